@@ -1,0 +1,6 @@
+namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
+{
+	public partial class AssetAttributeExpressionBuilder:ExpressionsHelper
+	{
+	}
+}

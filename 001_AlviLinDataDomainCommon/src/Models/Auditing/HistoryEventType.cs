@@ -1,0 +1,14 @@
+namespace AlviLin.DataDomain.Common.Models.Auditing
+{
+    /// <summary>
+    /// Kind of change a history record describes.
+    /// </summary>
+    public enum HistoryEventType
+    {
+        Status,
+        Assignee,
+        Outcome,
+        Automation,
+        Task
+    }
+}

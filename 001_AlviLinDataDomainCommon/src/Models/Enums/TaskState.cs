@@ -1,0 +1,26 @@
+namespace AlviLin.DataDomain.Common.Models.Enums
+{
+    /// <summary>
+    /// Lifecycle state of a task; NotSet is the default.
+    /// </summary>
+    public enum TaskState
+    {
+        NotSet,
+
+        NotStarted,
+
+        Complete,
+
+        InProgress,
+
+        CompletedWithWarning,
+
+        IncompleteError,
+
+        Added,
+
+        Deleted,
+
+        Synchronized
+    }
+}
