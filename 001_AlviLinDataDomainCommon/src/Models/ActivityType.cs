@@ -8,6 +8,10 @@ namespace AlviLin.DataDomain.Common.Models
         ApplicationStart,
         TaskStart,
         ApplicationExit,
-        TaskExit
+        TaskExit,
+        ApplicationOpened = ApplicationStart,
+        JobTask_StartWork = TaskStart,
+        Exit = ApplicationExit,
+        JobTask_StopWork = TaskExit
     }
 }

@@ -52,7 +52,7 @@ namespace AlviLin.Device.Interfaces
         bool VerifyCredentials(string userName, string password);
         void Logout();
         System.Threading.Tasks.Task<bool> ResetDatabase();
-        System.Threading.Tasks.Task<bool> ChallengeToken(bool renew);
+        System.Threading.Tasks.Task<bool> ChallengeToken(bool renew = false);
         System.Threading.Tasks.Task<bool> SaveUserActivities(System.Collections.Generic.ICollection<DataDomain.Common.Models.UserActivityLog> userActivityLogs);
     }
 }

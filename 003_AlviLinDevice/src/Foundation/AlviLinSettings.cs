@@ -65,6 +65,12 @@ namespace AlviLin.Device.Foundation
                     LastJobItemSync = null;
                     LastJobTaskItemSync = System.DateTime.MinValue.ToString("o");
                     LastJobAssetSync = null;
+                    LastJobSync = null;
+                    LastLocationSync = null;
+                    LastContactSync = null;
+                    LastAttributeSync = null;
+                    LastJobNoteSync = null;
+                    LastJobAssetAttributeSync = null;
                 }
                 AppSettings.AddOrUpdateValue(nameof(UserName), (value ?? "").Trim());
             }
@@ -229,6 +235,59 @@ namespace AlviLin.Device.Foundation
         {
             get => AppSettings.GetValueOrDefault(nameof(LastJobAssetSync), (string)null);
             set => AppSettings.AddOrUpdateValue(nameof(LastJobAssetSync), value);
+        }
+
+        public string LastJobSync
+        {
+            get => AppSettings.GetValueOrDefault(nameof(LastJobSync), (string)null);
+            set => AppSettings.AddOrUpdateValue(nameof(LastJobSync), value);
+        }
+
+        public string LastLocationSync
+        {
+            get => AppSettings.GetValueOrDefault(nameof(LastLocationSync), (string)null);
+            set => AppSettings.AddOrUpdateValue(nameof(LastLocationSync), value);
+        }
+
+        public string LastContactSync
+        {
+            get => AppSettings.GetValueOrDefault(nameof(LastContactSync), (string)null);
+            set => AppSettings.AddOrUpdateValue(nameof(LastContactSync), value);
+        }
+
+        public string LastAttributeSync
+        {
+            get => AppSettings.GetValueOrDefault(nameof(LastAttributeSync), (string)null);
+            set => AppSettings.AddOrUpdateValue(nameof(LastAttributeSync), value);
+        }
+
+        public string LastJobNoteSync
+        {
+            get => AppSettings.GetValueOrDefault(nameof(LastJobNoteSync), (string)null);
+            set => AppSettings.AddOrUpdateValue(nameof(LastJobNoteSync), value);
+        }
+
+        public string LastJobAssetAttributeSync
+        {
+            get => AppSettings.GetValueOrDefault(nameof(LastJobAssetAttributeSync), (string)null);
+            set => AppSettings.AddOrUpdateValue(nameof(LastJobAssetAttributeSync), value);
+        }
+
+        /// <summary>
+        /// Media ids whose attachment is not yet held remotely, kept as a comma-separated list.
+        /// </summary>
+        public string PendingRemoteUploads
+        {
+            get => AppSettings.GetValueOrDefault(nameof(PendingRemoteUploads), string.Empty);
+            set => AppSettings.AddOrUpdateValue(nameof(PendingRemoteUploads), value);
+        }
+
+        public System.Threading.Tasks.Task AddPendingRemoteUploadAsync(System.Guid mediaId)
+        {
+            var pending = new HashSet<string>(PendingRemoteUploads.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries));
+            if (pending.Add(mediaId.ToString()))
+                PendingRemoteUploads = string.Join(",", pending);
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public int HttpTimeout

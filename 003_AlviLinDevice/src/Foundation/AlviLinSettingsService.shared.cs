@@ -37,6 +37,13 @@ namespace AlviLin.Device.Foundation
         string LastJobItemSync { get; set; }
         string LastJobTaskItemSync { get; set; }
         string LastJobAssetSync { get; set; }
+        string LastJobSync { get; set; }
+        string LastLocationSync { get; set; }
+        string LastContactSync { get; set; }
+        string LastAttributeSync { get; set; }
+        string LastJobNoteSync { get; set; }
+        string LastJobAssetAttributeSync { get; set; }
+        System.Threading.Tasks.Task AddPendingRemoteUploadAsync(System.Guid mediaId);
         int HttpTimeout { get; set; }
         bool EnableBatchTaskSync { get; set; }
         bool RequireFastMobileConnection { get; set; }

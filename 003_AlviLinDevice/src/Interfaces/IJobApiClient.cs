@@ -19,6 +19,14 @@ namespace AlviLin.Device.Interfaces
         /// be limited to items changed since then for the listed jobs.
         /// </summary>
         Task<ICollection<JobItem>> GetJobItems(DateTime lastModified, IEnumerable<SyncMetaData<Guid>> jobs);
+        Task<ICollection<JobItem>> GetJobItems(DateTime lastModified);
+        Task<ICollection<Job>> GetJobs(DateTime lastModified);
+        Task<ICollection<JobLocation>> GetJobLocations(DateTime lastModified);
+        Task<ICollection<JobContact>> GetJobContacts(DateTime lastModified);
+        Task<ICollection<JobAttribute>> GetJobAttributes(DateTime lastModified);
+        Task<ICollection<JobTaskNote>> GetJobTaskNotes(DateTime lastModified);
+        Task<ICollection<Asset>> GetJobAssets(DateTime lastModified);
+        Task<ICollection<AssetAttribute>> GetJobAssetAttributes(DateTime lastModified, IEnumerable<Guid> assetIds);
         Task<ICollection<JobTaskItem>> GetJobTaskItems(DateTime lastModified);
         /// <summary>
         /// Delta calls take the device's sync metadata for entities it already holds, so the result

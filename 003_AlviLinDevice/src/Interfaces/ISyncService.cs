@@ -29,7 +29,7 @@ namespace AlviLin.Device.Interfaces
         void WorkOffline();
 
         void ResetHttpClient();
-        void StartBackgroundSyncProcess(AlviLinUser currentUser);
+        void StartBackgroundSyncProcess(AlviLinUser currentUser = null);
 
         Task<bool> RequestJob(AlviLinUser user, GeoPoint location);
 

@@ -1,5 +1,6 @@
 using AlviLin.DataDomain.Common.Sync;
 using System.Net.Http;
+using System.Linq;
 using System;
 using System.Threading.Tasks;
 using System.Text;
@@ -1090,6 +1091,45 @@ namespace AlviLin.Device.Services
             }
             return arrResults;
         }
+
+        /// <summary>
+        /// The job pulls by date: what changed on the server since lastModified, through the job
+        /// client with the doubled timeout.
+        /// </summary>
+        private async Task<ICollection<T>> GetJobDataModified<T>(string route, DateTime lastModified, params JsonConverter[] converters)
+        {
+            if (IsOnline() && _authenticationService.IsLoggedIn())
+            {
+                var response = await GetJobHttpClient(moreTimeRequired: true).GetAsync($"{route}/modified/{lastModified:O}");
+
+                response.EnsureSuccessStatusCode();
+                var responseString = await response.Content.ReadAsStringAsync();
+
+                return JsonConvert.DeserializeObject<ICollection<T>>(responseString, GetSerializerSettings(converters));
+            }
+
+            return new List<T>();
+        }
+
+        public Task<ICollection<Job>> GetJobs(DateTime lastModified) => GetJobDataModified<Job>("Jobs", lastModified);
+
+        public Task<ICollection<JobLocation>> GetJobLocations(DateTime lastModified) => GetJobDataModified<JobLocation>("JobLocations", lastModified, new LocationConverter());
+
+        public Task<ICollection<JobContact>> GetJobContacts(DateTime lastModified) => GetJobDataModified<JobContact>("JobContacts", lastModified, new ContactConverter());
+
+        public Task<ICollection<JobAttribute>> GetJobAttributes(DateTime lastModified) => GetJobDataModified<JobAttribute>("JobAttributes", lastModified);
+
+        public Task<ICollection<JobTaskNote>> GetJobTaskNotes(DateTime lastModified) => GetJobDataModified<JobTaskNote>("JobNotes", lastModified, new MediaConverter(), new JobItemConverter(), new NoteConverter());
+
+        public Task<ICollection<Asset>> GetJobAssets(DateTime lastModified) => GetJobDataModified<Asset>("JobAssets", lastModified);
+
+        /// <summary>
+        /// Job items changed since lastModified, for all jobs (no job list is sent).
+        /// </summary>
+        public Task<ICollection<JobItem>> GetJobItems(DateTime lastModified) => GetJobItems(lastModified, new List<SyncMetaData<Guid>>());
+
+        public Task<ICollection<AssetAttribute>> GetJobAssetAttributes(DateTime lastAttrModified, IEnumerable<Guid> assetIds) =>
+            GetJobAssetAttributes(lastAttrModified, assetIds.Select(id => new SyncMetaData<Guid> { Id = id }).ToList());
 
         public async Task<ICollection<JobTaskNote>> GetJobNotesDelta(IEnumerable<SyncMetaData<Guid>> sync)
         {

@@ -17,7 +17,7 @@ using Xamarin.Forms;
 
 namespace AlviLin.Device.Services
 {
-    public class SyncService : ISyncService
+    public class SyncService : ISyncService, IPushDataHandler<JobDownload>, IPushDataHandler<JobUpload>
     {
         protected readonly IAlviLinUserDataStore AlviLinUserDataStore;
         protected readonly IConfigurationDataStore ConfigurationDataStore;

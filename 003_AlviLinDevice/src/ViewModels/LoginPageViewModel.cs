@@ -362,6 +362,12 @@ namespace AlviLin.Device.ViewModels
             _settings.LastJobItemSync = null;
             _settings.LastJobTaskItemSync = DateTime.MinValue.ToString("o");
             _settings.LastJobAssetSync = null;
+            _settings.LastJobSync = null;
+            _settings.LastLocationSync = null;
+            _settings.LastContactSync = null;
+            _settings.LastAttributeSync = null;
+            _settings.LastJobNoteSync = null;
+            _settings.LastJobAssetAttributeSync = null;
         }
 
         private async void DoChangePortal()

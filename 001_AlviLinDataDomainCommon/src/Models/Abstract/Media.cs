@@ -44,6 +44,13 @@ namespace AlviLin.DataDomain.Common.Models.Abstract
         [DataMember]
         public string Discriminator { get; set; }
 
+        /// <summary>
+        /// Where the attachment stands remotely (see MediaConstants); sent by the server, not stored.
+        /// </summary>
+        [DataMember]
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+        public string RemoteLocation { get; set; }
+
         [DataMember]
         public bool IsDeleted { get; set; }
     }

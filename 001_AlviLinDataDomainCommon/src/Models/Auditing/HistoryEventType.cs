@@ -9,6 +9,10 @@ namespace AlviLin.DataDomain.Common.Models.Auditing
         Assignee,
         Outcome,
         Automation,
-        Task
+        Task,
+        JobStatusChanged = Status,
+        JobAssigneeChanged = Assignee,
+        JobOutComeChanged = Outcome,
+        TaskStateProcessed = Task
     }
 }

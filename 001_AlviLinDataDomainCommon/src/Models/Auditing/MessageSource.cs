@@ -9,6 +9,7 @@ namespace AlviLin.DataDomain.Common.Models.Auditing
         Device,
         WebApp,
         Integration,
-        Api
+        Api,
+        Mobile_Phone = Device
     }
 }

@@ -7,6 +7,7 @@ namespace AlviLin.DataDomain.Common.Models.Enums
     {
         Value,
         Length,
-        Date
+        Date,
+        Number = Value
     }
 }

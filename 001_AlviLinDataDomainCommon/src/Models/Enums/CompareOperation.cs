@@ -12,6 +12,7 @@ namespace AlviLin.DataDomain.Common.Models.Enums
         GreaterThanEqualTo,
         LessThan,
         LessThanEqualTo,
-        Between
+        Between,
+        None = NotSet
     }
 }

@@ -21,6 +21,30 @@ namespace AlviLin.DataDomain.Common.Models.Enums
 
         Deleted,
 
-        Synchronized
+        Synchronized,
+
+        Draft,
+
+        Created,
+
+        Passed,
+
+        Failed,
+
+        RequireUpgrade,
+
+        ReconnectRequired,
+
+        NONE = NotSet,
+
+        NOTSTARTED = NotStarted,
+
+        INPROGRESS = InProgress,
+
+        TaskCompleted = Complete,
+
+        TaskWarning = CompletedWithWarning,
+
+        TaskError = IncompleteError
     }
 }

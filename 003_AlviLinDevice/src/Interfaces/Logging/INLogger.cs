@@ -27,6 +27,6 @@ namespace AlviLin.Device.Interfaces.Logging
         /// <summary>
         /// Records an exception together with string properties.
         /// </summary>
-        void TrackError(Exception exception, Dictionary<string, string> properties);
+        void TrackError(Exception exception, Dictionary<string, string> properties = null);
     }
 }
