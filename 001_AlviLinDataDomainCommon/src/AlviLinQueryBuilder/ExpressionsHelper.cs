@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using AlviLin.DataDomain.Common.AlviLinQueryBuilder.Model;
+using AlviLin.DataDomain.Common.AlviLinQueryBuilder.Models;
 
 namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
 {

@@ -22,7 +22,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
         /// <param name="value">The value.</param>
         /// <param name="otherSource">The other source.</param>
         /// <param name="oper">The oper.</param>
-        void EvalNumberCondition(
+        internal void EvalNumberCondition(
             ExpressionStarter<Job> condition, 
             string cond, 
             string attrName,

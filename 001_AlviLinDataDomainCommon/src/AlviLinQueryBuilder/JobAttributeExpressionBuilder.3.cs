@@ -5,13 +5,13 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using static AlviLin.DataDomain.Common.AlviLinQueryBuilder.JobAttributeQueryBuilder;
+using static AlviLin.DataDomain.Common.AlviLinQueryBuilder.JobAttributeExpressionBuilder;
 
 namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
 {
     public partial class JobAttributeExpressionBuilder : ExpressionsHelper
     {
-        private void EvalDateCondition(ExpressionStarter<Models.JobModels.Job> condition, string cond, string attrName, string value, string otherSource, QueryOperator oper)
+        internal void EvalDateCondition(ExpressionStarter<Job> condition, string cond, string attrName, string value, string otherSource, QueryOperator oper)
         {
             if (string.IsNullOrEmpty(otherSource))
             {
@@ -20,7 +20,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
             }
             else
             {
-                var builder = PredicateBuilder.New<Models.JobModels.Job>();
+                var builder = PredicateBuilder.New<Job>();
                 if (otherSource.Equals("Job Attribute", StringComparison.OrdinalIgnoreCase))
                 {
                     // Here value is the name of a second job attribute, and this attribute's date

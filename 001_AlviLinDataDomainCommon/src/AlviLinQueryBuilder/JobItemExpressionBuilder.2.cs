@@ -18,7 +18,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
         /// attribute, task item or asset attribute to compare with. Blank answers and blank
         /// right-hand values never match.
         /// </summary>
-        private void EvalNumberCondition(ExpressionStarter<Job> condition, string cond, string taskKey, string itemKey, string value, string otherSource, QueryOperator oper)
+        internal void EvalNumberCondition(ExpressionStarter<Job> condition, string cond, string taskKey, string itemKey, string value, string otherSource, QueryOperator oper)
         {
             if (string.IsNullOrEmpty(otherSource))
             {

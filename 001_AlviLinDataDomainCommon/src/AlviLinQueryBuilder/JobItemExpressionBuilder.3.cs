@@ -15,7 +15,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
         /// joined with AND when cond is exactly "AND" and with OR otherwise; otherSource picks what
         /// the item is compared with, and an empty otherSource means the fixed string value.
         /// </summary>
-        private void EvalDateCondition(ExpressionStarter<Job> condition, string cond, string taskKey, string itemKey, string value, string otherSource, QueryOperator oper)
+        internal void EvalDateCondition(ExpressionStarter<Job> condition, string cond, string taskKey, string itemKey, string value, string otherSource, QueryOperator oper)
         {
 
             if (string.IsNullOrEmpty(otherSource))
