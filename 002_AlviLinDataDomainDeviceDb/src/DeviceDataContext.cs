@@ -16,6 +16,7 @@ using AlviLin.DataDomain.Common.Models.Spatial;
 using AlviLin.DataDomain.Common.Models.ValidationRules;
 using AlviLin.DataDomain.Common.Sync;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata;
