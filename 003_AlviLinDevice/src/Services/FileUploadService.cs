@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using AlviLin.Device.Foundation;
 using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.Logging;
-using AlviLin.Device.ViewModels;
 using GoogleApi.Entities.Maps.Common;
 
 namespace AlviLin.Device.Services

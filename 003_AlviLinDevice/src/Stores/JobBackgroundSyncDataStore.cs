@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using AlviLin.DataDomain.Common.Contracts;
 using AlviLin.DataDomain.Common.Models;
 using AlviLin.DataDomain.Common.Models.Constants;
 using AlviLin.DataDomain.Common.Models.Identity;

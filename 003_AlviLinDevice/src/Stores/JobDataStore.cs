@@ -1,5 +1,4 @@
 using AlviLin.Device.Foundation.Converters;
-using AlviLin.Device.Foundation.General;
 using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.DataStores;
 using AlviLin.Device.Interfaces.Logging;

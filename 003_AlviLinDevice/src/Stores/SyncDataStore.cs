@@ -18,7 +18,6 @@ using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.DataStores;
 using AlviLin.Device.Interfaces.Logging;
 using AlviLin.Device.Models;
-using AlviLin.Device.Native;
 using AlviLin.Device.Services;
 using Microsoft.AspNetCore.Cryptography.KeyDerivation;
 using Microsoft.EntityFrameworkCore;
