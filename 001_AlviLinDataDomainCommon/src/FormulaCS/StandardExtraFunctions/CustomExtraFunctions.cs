@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Numerics;
 using FormulaCS.Common;
 
@@ -88,14 +89,13 @@ namespace FormulaCS.StandardExtraFunctions
                     return;
                 }
 
-                // The parse is chosen by the text form. With a "." the text is parsed and returned
-                // as a double; without one it is parsed as an int. So the double -3 comes back as
-                // the int 3.
-                string strArg0 = arg0.ToString();
-                if (strArg0.Contains("."))
+                // The text is read in the invariant culture. A whole number within Int32 comes back
+                // as an int (so the double -3 gives the int 3); any other number as a double.
+                string strArg0 = Convert.ToString(arg0, CultureInfo.InvariantCulture);
+                if (strArg0.Contains(".") || !int.TryParse(strArg0, NumberStyles.Integer, CultureInfo.InvariantCulture, out int intArg0) || intArg0 == int.MinValue)
                 {
                     double number;
-                    if(double.TryParse(strArg0, out number))
+                    if(double.TryParse(strArg0, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                     {
                         if (number < 0)
                             number = number * -1;
@@ -106,7 +106,7 @@ namespace FormulaCS.StandardExtraFunctions
                 else
                 {
                     int number;
-                    if (int.TryParse(strArg0, out number))
+                    if (int.TryParse(strArg0, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
                     {
                         if (number < 0)
                             number = number * -1;
@@ -115,8 +115,7 @@ namespace FormulaCS.StandardExtraFunctions
                     }
                 }
 
-                // This is reached when the chosen parse fails, for example on non-numeric text or
-                // on a value with no "." that lies beyond Int32 range.
+                // This is reached on non-numeric text.
                 args.Result = 0;
                 return;
             }
