@@ -3,7 +3,6 @@ namespace Xamarin.Forms.GoogleMaps
 {
     public enum PinType
     {
-        Generic,
         Place
     }
 
