@@ -1,18 +1,16 @@
-using Prism.Forms;
 using Prism.Unity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace AlviLin.Device
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : PrismApplication
     {
         /// <summary>
         /// Builds one list cell: caption, a status picker overlaid with an arrow and a value label,
         /// and an optional suffix. Returns object so it can serve as a DataTemplate factory.
         /// </summary>
-        private object LoadDataTemplate()
+        private object CreateJobStatusTemplate()
         {
             var cell = new ViewCell();
 

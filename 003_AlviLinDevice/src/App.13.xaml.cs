@@ -3,28 +3,20 @@ using System.Reflection;
 using System.Threading.Tasks;
 
 using AlviLin.Device.Views;
-using AlviLin.Device.Core.IoC;
 using Prism.Unity;
-using Prism.Mvp.Interfaces;
 using Xamarin.Forms;
-using Prism.Plugin.Contextual;
-using Prism.Mvp.Services;
 using Unity;
-using AlviLin.Device.Core.Struct;
 using System.Resources;
-using AlviLin.Device.Core.Data;
 using Xamarin.Essentials;
 using AlviLin.Device.Foundation;
-using AlviLin.Device.Foundation.Data;
 using Xamarin.Forms.Xaml;
-using AlviLin.Device.Helpers;
 using Telerik.XamarinForms.Primitives;
 
 namespace AlviLin.Device
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : PrismApplication
     {
+#if LEFT_OUT // members of another app: their types exist nowhere in this tree
         private Page _page;
 
         string imo { get; set; }
@@ -191,6 +183,7 @@ namespace AlviLin.Device
                 App.MessageListener.InitializeRecipientListAsync();
             }
         }
+#endif
 
         /// <summary>
         /// Builds one row cell per item. The bindings expect each item to have Label,

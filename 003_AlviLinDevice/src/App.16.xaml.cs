@@ -5,19 +5,17 @@ using Prism.Ioc;
 using AlviLin.Device.Foundation;
 using AlviLin.Device.ViewModels;
 using AlviLin.Device.Views;
-using AlviLin.Device.Foundation.Services;
 using Xamarin.Essentials;
-using AlviLin.Device.Foundation.Services.ToastMessage;
 using Plugin.Iconize;
 using Unity;
 using System;
-using Plugin.Iconize.EntypoPlus;
 using AlviLin.Device.Resources;
 
 namespace AlviLin.Device
 {
     public partial class App : PrismApplication
     {
+#if LEFT_OUT // members of another app: their types exist nowhere in this tree
         /* 
          * The Xamarin Forms XAML Previewer in Visual Studio uses System.Activator.CreateInstance.
          * This imposes a limitation in which the App class must have a default constructor. 
@@ -72,10 +70,11 @@ namespace AlviLin.Device
             Container.Resolve<IUnityContainer>().Resolve<IViewModelLocator>().Register<AlviLinSignatureCanvas, AlviLinSignatureViewModel>();
         }
 
+#endif
 
         /* NOTE: This section provides a way to load a DataTemplate programatically. */
 
-        private object LoadDataTemplate()
+        private object CreatePhotoTemplate()
         {
             // Label of each item.
             Label label = new Label

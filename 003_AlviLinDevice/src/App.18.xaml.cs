@@ -3,21 +3,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AlviLin.DataDomain.Common;
 using AlviLin.DataDomain.DeviceDb;
-using AlviLin.Device.Services.MasterData;
 using Plugin.Settings.Abstractions;
 using Plugin.Settings;
-using AlviLin.Device.Foundation.Helpers;
-using AlviLin.Device.Services.Serial;
-using AlviLin.Device.Services.ConfigData;
-using AlviLin.Device.Services.User;
-using AlviLin.DataDomain.Common.Services;
-using AlviLin.DataDomain.Common.Services.Http;
 using System.Net.Http;
-using AlviLin.Device.Core;
 using AlviLin.Device.Resources;
 using AlviLin.Device.Views;
-using AlviLin.Device.Data;
-using AlviLin.Device.Mocks;
 using Unity;
 using Microsoft.EntityFrameworkCore;
 using Unity.Lifetime;
@@ -26,9 +16,9 @@ using Plugin.Iconize;
 
 namespace AlviLin.Device
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Prism.Unity.PrismApplication
     {
+#if LEFT_OUT // members of another app: their types exist nowhere in this tree
         #region Properties
 
         public static ISettings SettingsHelper
@@ -218,6 +208,7 @@ namespace AlviLin.Device
         }
 
         #endregion
+#endif
 
         #region Templates
 

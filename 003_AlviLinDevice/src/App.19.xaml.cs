@@ -1,21 +1,6 @@
 using AlviLin.DataDomain.DeviceDb;
-using AlviLin.DataDomain.DeviceDb.Entities;
-using AlviLin.DataDomain.DeviceDb.Entities.Devices;
-using AlviLin.DataDomain.DeviceDb.Entities.DynamicForm;
-using AlviLin.DataDomain.DeviceDb.Entities.Insps;
-using AlviLin.DataDomain.DeviceDb.Entities.Settings;
-using AlviLin.DataDomain.DeviceDb.Entities.Sharepoint;
-using AlviLin.DataDomain.DeviceDb.Entities.Vehicles;
-using AlviLin.DataDomain.DeviceDb.Entities.Video;
-using AlviLin.DataDomain.DeviceDb.Entities.Workplaces;
-using AlviLin.DataDomain.DeviceDb.Users;
 using AlviLin.Device.Foundation;
-using AlviLin.Device.Foundation.Configurations;
-using AlviLin.Device.Foundation.Forms.AddressForm;
-using AlviLin.Device.Modules.Settings;
-using AlviLin.Device.Modules.SpecificFormsModule;
 using AlviLin.Device.Views;
-using AlviLin.Foundation.Forms.AddressForm;
 using Microsoft.EntityFrameworkCore;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
@@ -28,9 +13,9 @@ using Xamarin.Forms.Xaml;
 
 namespace AlviLin.Device
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : PrismApplication
     {
+#if LEFT_OUT // members of another app: their types exist nowhere in this tree
         protected override void OnInitialized()
         {
             InitializeComponent();
@@ -137,6 +122,7 @@ namespace AlviLin.Device
 
         }
 
+#endif
         /// <summary>
         /// Builds one list row: a caption, an editable text value and an optional unit suffix. Each
         /// row view is created per item, so the handlers and trigger below are attached once per

@@ -4,12 +4,8 @@ using System.Xml.Serialization;
 
 using AlviLin.Device.Resources;
 using AlviLin.DataDomain.Common;
-using AlviLin.DataDomain.Common.Contracts;
 using AlviLin.DataDomain.DeviceDb;
 
-using AlviLin.Device.Components.Utility.Platform;
-using AlviLin.Device.Data;
-using AlviLin.Device.Foundation.Context;
 using AlviLin.Device.Services;
 
 using Newtonsoft.Json;
@@ -20,12 +16,9 @@ using Prism.Navigation;
 using Prism.Services;
 
 using Plugin.Iconize;
-using Plugin.Iconize.Forms;
 using Prism.Logging;
-using AlviLin.Device.Forms.Extensions;
 
 using AlviLin.DataDomain.Common;
-using AlviLin.DataDomain.Common.Contracts;
 using AlviLin.Device.Services;
 using AlviLin.DataDomain.DeviceDb;
 using Xamarin.Forms.PlatformConfiguration;
@@ -33,17 +26,18 @@ using Xamarin.Essentials;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms;
 using Telerik.XamarinForms.DataGrid;
-using AlviLin.Device.Foundation.Behaviors;
 using AlviLin.Device.Foundation.Converters;
 
 namespace AlviLin.Device
 {
     public partial class App : PrismApplication
     { 
+#if LEFT_OUT // a second OnStart; App.xaml.cs holds the one built
         protected override void OnStart()
         {
             base.OnStart();
         }
+#endif
 
         private DataTemplate CreateItemTemplate()
         {

@@ -13,7 +13,7 @@ namespace AlviLin.Device
         /// event handlers. Every style and color is looked up by key in the application resources,
         /// and a missing key throws when the cell is built.
         /// </summary>
-        internal object LoadDataTemplate
+        internal object CreateBarcodeTemplate
         (
         )
 

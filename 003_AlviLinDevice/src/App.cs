@@ -8,7 +8,7 @@ namespace AlviLin.Device
         /// <summary>
         /// Builds the data template for an editable item with a caption, a value editor, a list of valid values and a suffix
         /// </summary>
-        public DataTemplate LoadDataTemplate()
+        public DataTemplate CreateComboBoxTemplate()
         {
             // The factory runs once per cell the list creates, so each cell gets its own controls
             // and its own event handlers; nothing here is shared between rows.

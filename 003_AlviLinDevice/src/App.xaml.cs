@@ -27,10 +27,8 @@ using AlviLin.Device.Interfaces.DataStores;
 using AlviLin.Device.Interfaces.Logging;
 using AlviLin.Device.Views;
 using AlviLin.Device.ViewModels;
-using AlviLin.Device.Interfaces.Auth;
 using AlviLin.DataDomain.Common.Models;
 using Xamarin.Forms.Internals;
-using AlviLin.Device.Foundation.ViewModels;
 using AlviLin.Device.Foundation.Controls;
 
 namespace AlviLin.Device

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AlviLin.Device.Resources
 {
-    [XamlFilePath("Resources\\Commands.Xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Commands : ResourceDictionary
     {

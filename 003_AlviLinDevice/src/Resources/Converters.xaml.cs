@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AlviLin.Device.Resources
 {
-    [XamlFilePath("Resources\\Converters.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Converters : ResourceDictionary
     {

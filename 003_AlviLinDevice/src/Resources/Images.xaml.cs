@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AlviLin.Device.Resources
 {
-    [XamlFilePath("Resources\\Images.xaml")]
     public partial class Images : ResourceDictionary
     {
         public static ResourceDictionary _resdict = null;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AlviLin.DataDomain.Common.Models;
 using AlviLin.DataDomain.Common.Models.JobModels;
-using AlviLin.Device.Data;
 using AlviLin.Device.Models;
 using Prism.Commands;
 using Prism.Mvvm;

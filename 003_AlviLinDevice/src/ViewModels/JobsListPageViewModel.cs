@@ -1,6 +1,5 @@
 using AlviLin.DataDomain.Common.Models;
 using AlviLin.DataDomain.Common.Models.JobModels;
-using AlviLin.Device.Common.Helpers;
 using AlviLin.Device.Foundation.Controls;
 using AlviLin.Device.Foundation.Converters;
 using AlviLin.Device.Interfaces.Logging;

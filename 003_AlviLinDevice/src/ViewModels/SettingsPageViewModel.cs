@@ -14,9 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using AlviLin.DataDomain.Common.Models.Responses;
 using Xamarin.Essentials;
-using AlviLin.Device.Views.Control;
 
 namespace AlviLin.Device.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using AlviLin.Device.Foundation;
 using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.Logging;
-using AlviLin.DataDomain.Common.Models.Responses;
 using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Forms;

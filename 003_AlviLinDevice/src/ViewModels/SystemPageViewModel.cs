@@ -1,7 +1,6 @@
 using AlviLin.Device.Foundation;
 using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.Logging;
-using AlviLin.DataDomain.Common.Models.Responses;
 using Prism.Navigation;
 using Prism.Services;
 using System.Windows.Input;

@@ -1,5 +1,3 @@
-using AlviLin.Device.DataService;
-using AlviLin.Device.Foundation.Extensions;
 using AlviLin.Device.Foundation.Controls;
 using AlviLin.Device.Models;
 using AlviLin.Device.ViewModels;
@@ -14,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AlviLin.Device.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobsListPage : ContentPage
     {
         private SearchBar JobSearchBar;
@@ -44,16 +41,16 @@ namespace AlviLin.Device.Views
             searchBarStyle.Setters.Add(new Setter { Property = SearchBar.TextColorProperty, Value = GetStaticResource("DarkTextColor") });
             searchBarStyle.Setters.Add(new Setter { Property = SearchBar.FontSizeProperty, Value = Xamarin.Forms.Device.GetNamedSize(NamedSize.Medium, typeof(SearchBar)) });
             searchBarStyle.Setters.Add(new Setter { Property = BackgroundColorProperty, Value = GetStaticResource("LightBackgroundColor") });
-            searchBarStyle.Setters.Add(new Setter { Property = HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
-            searchBarStyle.Setters.Add(new Setter { Property = VerticalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
+            searchBarStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
+            searchBarStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
             resources.Add("SearchBarStyle", searchBarStyle);
 
             var headerRadButtonStyle = new Style(typeof(RadButton));
             headerRadButtonStyle.Setters.Add(new Setter { Property = BackgroundColorProperty, Value = GetStaticResource("PrimaryDark") });
             headerRadButtonStyle.Setters.Add(new Setter { Property = RadButton.HorizontalContentAlignmentProperty, Value = Xamarin.Forms.TextAlignment.Start });
             headerRadButtonStyle.Setters.Add(new Setter { Property = Button.FontSizeProperty, Value = Xamarin.Forms.Device.GetNamedSize(NamedSize.Medium, typeof(RadButton)) });
-            headerRadButtonStyle.Setters.Add(new Setter { Property = VerticalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
-            headerRadButtonStyle.Setters.Add(new Setter { Property = HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
+            headerRadButtonStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
+            headerRadButtonStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
             headerRadButtonStyle.Setters.Add(new Setter { Property = Button.TextColorProperty, Value = GetStaticResource("LightTextColor") });
             headerRadButtonStyle.Setters.Add(new Setter { Property = Button.CornerRadiusProperty, Value = 2 });
             resources.Add("HeaderRadButtonStyle", headerRadButtonStyle);
@@ -64,7 +61,7 @@ namespace AlviLin.Device.Views
             resources.Add("GroupHeaderTemplate", groupHeaderTemplate);
 
             ViewModelLocator.SetAutowireViewModel(this, true);
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
             BackgroundColor = (Color)GetStaticResource("LightBackgroundColor");
 
             // Header row: search, split view and show-all buttons

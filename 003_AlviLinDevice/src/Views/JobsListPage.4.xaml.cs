@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+using Xamarin.Forms;
 namespace AlviLin.Device.Views {
     
     

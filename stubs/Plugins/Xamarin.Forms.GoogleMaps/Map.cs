@@ -16,6 +16,15 @@ namespace Xamarin.Forms.GoogleMaps
         public static readonly BindableProperty HasZoomEnabledProperty =
             BindableProperty.Create(nameof(HasZoomEnabled), typeof(bool), typeof(Map), true);
 
+        public static readonly BindableProperty MyLocationEnabledProperty =
+            BindableProperty.Create(nameof(MyLocationEnabled), typeof(bool), typeof(Map), false);
+
+        public static readonly BindableProperty IsTrafficEnabledProperty =
+            BindableProperty.Create(nameof(IsTrafficEnabled), typeof(bool), typeof(Map), false);
+
+        public static readonly BindableProperty MapTypeProperty =
+            BindableProperty.Create(nameof(MapType), typeof(MapType), typeof(Map), MapType.Street);
+
         MapRegion _region;
 
         public bool IsShowingUser
@@ -34,6 +43,24 @@ namespace Xamarin.Forms.GoogleMaps
         {
             get => (bool)GetValue(HasZoomEnabledProperty);
             set => SetValue(HasZoomEnabledProperty, value);
+        }
+
+        public bool MyLocationEnabled
+        {
+            get => (bool)GetValue(MyLocationEnabledProperty);
+            set => SetValue(MyLocationEnabledProperty, value);
+        }
+
+        public bool IsTrafficEnabled
+        {
+            get => (bool)GetValue(IsTrafficEnabledProperty);
+            set => SetValue(IsTrafficEnabledProperty, value);
+        }
+
+        public MapType MapType
+        {
+            get => (MapType)GetValue(MapTypeProperty);
+            set => SetValue(MapTypeProperty, value);
         }
 
         /// <summary>The pins on the map; a renderer follows it through INotifyCollectionChanged.</summary>
@@ -59,6 +86,15 @@ namespace Xamarin.Forms.GoogleMaps
                 return;
             Region = MapRegion.FromSpan(span);
         }
+    }
+
+    public enum MapType
+    {
+        Street,
+        Satellite,
+        Hybrid,
+        Terrain,
+        None
     }
 
     public sealed class UiSettings
