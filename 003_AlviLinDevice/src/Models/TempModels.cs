@@ -74,7 +74,7 @@ namespace AlviLin.Device.Models
 
     public class TempJobAssetAttributesModel : AbstractTempModel
     {
-        public Guid AssetId { get; set; }
+        public Guid? AssetId { get; set; }
     }
 
     /// <summary>

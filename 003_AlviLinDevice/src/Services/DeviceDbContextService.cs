@@ -67,7 +67,7 @@ namespace AlviLin.Device.Services
                 }
                 
                 // Foreign key enforcement is switched off for this SQLite connection.
-                builder.UseSqlite($"Filename={_platformFilePath.GetDbPath()}", x=>x.SuppressForeignKeyEnforcement(true));
+                builder.UseSqlite($"Filename={_platformFilePath.GetDbPath()};Foreign Keys=False");
 
                 _instance = new DeviceDataContext(builder.Options);
                 _instance.Database.SetCommandTimeout(_commandTimeout);

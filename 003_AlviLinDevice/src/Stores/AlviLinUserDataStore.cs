@@ -103,6 +103,42 @@ namespace AlviLin.Device.Stores
             return (await GetItemsAsync()).SingleOrDefault(u => u.UserName.ToLower() == name.ToLower());
         }
 
+        /// <summary>
+        /// Pulls the users the server changed since the newest user held here, password hashes
+        /// included, so a later login can be checked against the device's copy. New users are added,
+        /// known ones overwritten; the cache is reloaded.
+        /// </summary>
+        public async Task SyncUsersAsync()
+        {
+            try
+            {
+                var lastModified = await AppDb.Users.AsNoTracking().IgnoreQueryFilters()
+                    .Select(a => (DateTime?)a.ModifiedTime).MaxAsync() ?? DateTime.MinValue;
+                var dataFromApi = await _apiClientService.GetUsersAsync(lastModified);
+                if (dataFromApi == null || !dataFromApi.Any())
+                    return;
+
+                var ids = dataFromApi.Select(a => a.Id).ToList();
+                var existing = await AppDb.Users.IgnoreQueryFilters().Where(a => ids.Contains(a.Id)).ToListAsync();
+                foreach (var user in dataFromApi)
+                {
+                    var current = existing.FirstOrDefault(a => a.Id == user.Id);
+                    if (current == null)
+                        await AppDb.Users.AddAsync(user);
+                    else
+                        AppDb.Entry(current).CurrentValues.SetValues(user);
+                }
+
+                await AppDb.SaveChangesAsync();
+                await GetItemsAsync(true);
+            }
+            catch (Exception e)
+            {
+                _logger.Error($"UserDataStore.SyncUsersAsync() exception: {e} ");
+                throw;
+            }
+        }
+
         public Task<bool> UpdateItemAsync(AlviLinUser item)
         {
             throw new NotImplementedException();

@@ -1219,7 +1219,7 @@ namespace AlviLin.Device.Stores
 			var tempData = await SyncDb.AssetAttributes.AsNoTracking().ToListAsync();
 			var main = await AppDb.AssetAttributes.AsNoTracking().ToListAsync();
 			var dbData = tempData.Select(a => a as ISyncEntity<Guid>).ToList();
-			AssignedAssetIds.AddRange(tempData.Where(t => AssignedAssetIds.Contains(t.AssetId)).Select(t => t.Id));
+			AssignedAssetIds.AddRange(tempData.Where(t => AssignedAssetIds.Contains(t.AssetId.GetValueOrDefault())).Select(t => t.Id));
 			// Every staged asset id is added as well, so attributes of assets staged by earlier
 			// runs still count.
 			AssignedAssetIds.AddRange(await SyncDb.Assets.AsNoTracking().Select(a => a.Id).ToListAsync());
@@ -1227,8 +1227,8 @@ namespace AlviLin.Device.Stores
 			var tAssIds = await SyncDb.Assets.Select(a=>a.Id).ToListAsync();
 			// Existing attributes are limited to those whose asset is staged, merged from the temp
 			// and main databases.
-			var theData = GetSyncData(tempData.Where(a=> tAssIds.Contains(a.AssetId)).Select(a => a as ISyncEntity<Guid>).ToList(),
-				main.Where(a=> tAssIds.Contains(a.AssetId)).Select(a => a as ISyncEntity<Guid>).ToList());
+			var theData = GetSyncData(tempData.Where(a=> tAssIds.Contains(a.AssetId.GetValueOrDefault())).Select(a => a as ISyncEntity<Guid>).ToList(),
+				main.Where(a=> tAssIds.Contains(a.AssetId.GetValueOrDefault())).Select(a => a as ISyncEntity<Guid>).ToList());
 			// The API rows are merged with all staged attributes. The result holds API and local
 			// rows together.
 			var deltas = GetSyncData(dbData, metaData);

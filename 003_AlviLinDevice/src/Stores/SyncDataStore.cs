@@ -349,7 +349,7 @@ namespace AlviLin.Device.Stores
                             // Only the first attachment of a note is checked for upload.
                             var model = note.Attachments.First();
 
-                            if (model is Image
+                            if (model is DataDomain.Common.Models.MediaTypes.Image
 
 
                                        && !string.IsNullOrWhiteSpace(model.Url) 
