@@ -23,7 +23,6 @@ using AlviLin.Device.Services;
 using AlviLin.DataDomain.DeviceDb;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Essentials;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms;
 using Telerik.XamarinForms.DataGrid;
 using AlviLin.Device.Foundation.Converters;

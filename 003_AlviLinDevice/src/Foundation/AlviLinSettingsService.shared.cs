@@ -72,6 +72,7 @@ namespace AlviLin.Device.Foundation
     public enum NavigationIndexes
     {
         RefreshProfile = 0,
+        None = RefreshProfile,
         Jobs = 1,
         Synchronize = 2,
         Settings = 3,

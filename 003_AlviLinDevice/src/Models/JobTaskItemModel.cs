@@ -1,5 +1,6 @@
 using AlviLin.DataDomain.Common.Models;
 using AlviLin.DataDomain.Common.Models.JobModels;
+using AlviLin.DataDomain.Common.Models.Identity;
 using AlviLin.Device.Foundation;
 using AlviLin.Device.Foundation.Validation;
 using Prism.Mvvm;
@@ -207,6 +208,22 @@ namespace AlviLin.Device.Models
         public EventHandler<JobTaskItemModel> ItemSelectedChanged { get; set; }
         public EventHandler<bool> HasBackButton { get; set; }
         public IAlviLinSettings Settings { get; set; }
+
+        /// <summary>
+        /// The model of a task item for the given user. ItemValue and the value lists exist before
+        /// an object initializer runs, since the selection setters write into ItemValue. Items show
+        /// until a task rule hides them.
+        /// </summary>
+        public JobTaskItemModel(JobTaskItem item, AlviLinUser user)
+        {
+            ItemValue = new ValidatableObject<string> { Value = item.Value };
+            ValidValueListItems = new ObservableCollection<ValidValueListItem>();
+            JobStatuses = new ObservableCollection<WorkCycleStatus>();
+            CurrentUserId = user?.Id;
+            CurrentUserName = user?.UserName;
+            IsVisible = true;
+            Init(item);
+        }
 
         /// <summary>
         /// item must be non-null. OrigValue keeps the raw stored value for later comparison, except

@@ -693,7 +693,7 @@ namespace AlviLin.Device.ViewModels
                 // overwritten.
                 var fileName = photo.Path.Substring(photo.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 var filePath = Path.Combine(FilePath, fileName);
-                File.Copy(photo.Path, filePath, true);
+                System.IO.File.Copy(photo.Path, filePath, true);
 
                 SelectedTaskNote.NewUrl = filePath;
 
@@ -719,7 +719,7 @@ namespace AlviLin.Device.ViewModels
                     {
                         foreach (var path in paths)
                         {
-                            File.Delete(path);
+                            System.IO.File.Delete(path);
                         }
                     }
                     catch (Exception ex2)

@@ -326,11 +326,11 @@ namespace AlviLin.Device.ViewModels
                 // set's Id and its asset sits under the set's asset.
                 if (set.Tasks != null && set.Tasks.Any())
                 {
-                    foreach (WorkflowTask task in set.Tasks)
+                    foreach (WorkflowTask setTask in set.Tasks)
                     {
-                        if(task.IsDefault)
+                        if(setTask.IsDefault)
                         {
-                            JobItem subTask = CreateNewTask(task, taskSet);
+                            JobItem subTask = CreateNewTask(setTask, taskSet);
                             if (subTask != null)
                             {
                                 // The cast holds because a WorkflowTask always yields a JobTask

@@ -10,6 +10,16 @@ namespace Telerik.XamarinForms.Input
             BindableProperty.Create(nameof(BackgroundImage), typeof(ImageSource), typeof(RadButton), null,
                 propertyChanged: (b, o, n) => ((RadButton)b).ImageSource = (ImageSource)n);
 
+        public static readonly BindableProperty HorizontalContentAlignmentProperty =
+            BindableProperty.Create(nameof(HorizontalContentAlignment), typeof(TextAlignment), typeof(RadButton), TextAlignment.Center);
+
+        /// <summary>Where the button's text sits horizontally; a renderer lays the content out by it.</summary>
+        public TextAlignment HorizontalContentAlignment
+        {
+            get => (TextAlignment)GetValue(HorizontalContentAlignmentProperty);
+            set => SetValue(HorizontalContentAlignmentProperty, value);
+        }
+
         /// <summary>The image drawn on the button (shown through Button.ImageSource).</summary>
         public ImageSource BackgroundImage
         {

@@ -39,7 +39,7 @@ namespace AlviLin.Device.Views.JobDetail
                 {
                     ViewModel.SelectedAsset.Attributes.Clear();
                 }
-                IList<AssetAttribute> attrList = await ViewModel.RefreshAssetAttributes(model.Id);
+                var attrList = await ViewModel.RefreshAssetAttributes(model.Id);
                 foreach (AssetAttribute attr in attrList)
                 {
                     ViewModel.SelectedAsset.Attributes.Add(attr);
