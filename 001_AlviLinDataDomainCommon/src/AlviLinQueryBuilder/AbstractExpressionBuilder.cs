@@ -38,8 +38,8 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
 				if (rule.Rules?.Count > 0)
 				{
 					var condition = Parse(rule);
-					// Any condition other than exactly "AND" joins nested groups with OR.
-					if (parentCond == "AND")
+					// Any condition other than "AND", in any case, joins nested groups with OR.
+					if (string.Equals(parentCond, "AND", StringComparison.OrdinalIgnoreCase))
 						filter.And(condition);
 					else
 						filter.Or(condition);

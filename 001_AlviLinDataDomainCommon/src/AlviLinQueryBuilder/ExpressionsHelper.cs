@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using AlviLin.DataDomain.Common.AlviLinQueryBuilder.Models;
 
@@ -86,12 +87,15 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
 					string[] sp = value2.Split(' ');
 					if (sp.Length > 1)
 						value2 = sp[0] ?? "";
-					var parsed1 = DateTime.TryParse(value1, out var vout1);
-					var parsed2 = DateTime.TryParse(value2, out var vout2);
+					// Dates are read in the date part of FromDateFormat first, then in any form the
+					// current culture accepts.
+					var dateFormat = GetDatePart(FromDateFormat);
+					var parsed1 = DateTime.TryParseExact(value1, dateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var vout1) || DateTime.TryParse(value1, out vout1);
+					var parsed2 = DateTime.TryParseExact(value2, dateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var vout2) || DateTime.TryParse(value2, out vout2);
 
 					if (parsed1 && parsed2)
 					{
-						Log($"CompareNumber [{value1}] {opr}  [{value2}]");
+						Log($"CompareDate [{value1}] {opr}  [{value2}]");
 						switch (opr)
 						{
 							case QueryOperator.Equal:

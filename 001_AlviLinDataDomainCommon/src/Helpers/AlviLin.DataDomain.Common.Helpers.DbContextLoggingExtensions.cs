@@ -26,9 +26,7 @@ namespace AlviLin.DataDomain.Common.Helpers
             LoggingCategories categories = LoggingCategories.All)
         {
             var dbInfrastructure = db.GetInfrastructure<IServiceProvider>();
-            // This overload needs the context's registered factory to be a concrete LoggerFactory,
-            // or the cast throws InvalidCastException.
-            var dbLoggerFactory = (LoggerFactory)dbInfrastructure.GetService(typeof(ILoggerFactory));
+            var dbLoggerFactory = (ILoggerFactory)dbInfrastructure.GetService(typeof(ILoggerFactory));
             // Any category value other than SQL or All configures nothing.
             if (categories == LoggingCategories.SQL)
             {

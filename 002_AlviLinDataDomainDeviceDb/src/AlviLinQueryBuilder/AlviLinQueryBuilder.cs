@@ -52,7 +52,7 @@ namespace AlviLin.DataDomain.DeviceDb.AlviLinQueryBuilder
         {
             // A null rule or one with no child rules returns an empty list without touching the
             // database, rather than loading every job.
-            if (rule != null && rule.Rules.Any())
+            if (rule?.Rules != null && rule.Rules.Any())
             {
                 var expBuilder = new AlviLinQueryExpressionBuilder(CurrentUser,CurrentTaskId)
                 {
@@ -83,11 +83,10 @@ namespace AlviLin.DataDomain.DeviceDb.AlviLinQueryBuilder
                     .Include(j => j.JobItems)
                     .ThenInclude(c => c.Asset)
                     .ThenInclude(c=> c.ParentAsset)
-                    .ThenInclude(c => c.Attributes)
-                    .Where(queryCondition);
-                // The query runs only here, so any failure in translating the parsed condition
-                // surfaces at this point.
-                var jobs = await query.ToListAsync();
+                    .ThenInclude(c => c.Attributes);
+                // The parsed condition calls the builders' comparers, which the database cannot
+                // run, so it is applied to the loaded jobs.
+                var jobs = (await query.ToListAsync()).Where(queryCondition.Compile()).ToList();
                 return jobs;
             }
             else
