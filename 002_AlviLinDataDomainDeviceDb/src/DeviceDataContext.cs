@@ -251,7 +251,8 @@ namespace AlviLin.DataDomain.DeviceDb
                 {
                     continue;
                 }
-                if(entityType.ClrType.IsSubclassOf(typeof(Note)))
+                // Note itself is not mapped, so JobTaskNote is a root and keeps its filter.
+                if(entityType.ClrType.IsSubclassOf(typeof(Note)) && entityType.BaseType != null)
                 {
                     continue;
                 }
