@@ -10,6 +10,9 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            // Every table the link tables below point at, parents first (Initial.Schema.cs).
+            CreateTables(migrationBuilder);
+
             // Both key columns are strings because they point at the Id columns of the Identity
             // user and role tables.
             migrationBuilder.CreateTable(
@@ -44,8 +47,8 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
                 name: "OrganisationOrganisationTypes",
                 columns: table => new
                 {
-                    OrganisationId = table.Column<int>(nullable: false),
-                    OrganisationTypeId = table.Column<int>(nullable: false)
+                    OrganisationId = table.Column<long>(nullable: false),
+                    OrganisationTypeId = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -70,8 +73,8 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
                 name: "WorkCycleTransitions",
                 columns: table => new
                 {
-                    WorkCycleStatusId = table.Column<int>(nullable: false),
-                    WorkCycleStatusToId = table.Column<int>(nullable: false)
+                    WorkCycleStatusId = table.Column<long>(nullable: false),
+                    WorkCycleStatusToId = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -93,7 +96,7 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
                 columns: table => new
                 {
                     WorkflowItemId = table.Column<long>(nullable: false),
-                    WorkCycleStatusId = table.Column<int>(nullable: false)
+                    WorkCycleStatusId = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -113,6 +116,9 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
+
+            CreateUserGroups(migrationBuilder);
+            CreateIndexesAndSeedData(migrationBuilder);
         }
     }
 }

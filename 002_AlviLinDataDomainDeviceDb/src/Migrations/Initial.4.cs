@@ -9,14 +9,14 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
         /// Creates only the link table; AlviLinGroups and AspNetUsers must already exist for the
         /// foreign keys.
         /// </summary>
-        protected override void Up(MigrationBuilder migrationBuilder)
+        private void CreateUserGroups(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.CreateTable(
                 name: "AlviLinUserGroups",
                 columns: table => new
                 {
                     AlviLinUserId = table.Column<string>(nullable: false),
-                    AlviLinGroupId = table.Column<Guid>(nullable: false)
+                    AlviLinGroupId = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
