@@ -25,7 +25,7 @@ namespace AlviLin.Tests
         {
             _connection.Open();
             using var db = NewContext();
-            db.Database.EnsureCreated();
+            db.Database.Migrate();
             var reading = new WorkflowTaskItem { Name = "Reading", TaskItemKey = "READING" };
             db.Jobs.Add(NewJob(1, "5", "13/03/2024", new JobTask
             {

@@ -21,11 +21,8 @@ namespace AlviLin.DataDomain.Common.Models.Identity
         [DataMember]
         public string Description { get; set; }
 
-        /// <summary>
-        /// Starts at 1, the restriction the default group is seeded with.
-        /// </summary>
         [DataMember]
-        public int? DataRestrictionId { get; set; } = 1;
+        public int? DataRestrictionId { get; set; }
 
         [DataMember]
         public virtual DataRestriction DataRestriction { get; set; }
