@@ -18,7 +18,6 @@ using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.DataStores;
 using AlviLin.Device.Interfaces.Logging;
 using AlviLin.Device.Models;
-using AlviLin.Device.Native;
 using AlviLin.Device.Services;
 using Microsoft.AspNetCore.Cryptography.KeyDerivation;
 using Microsoft.EntityFrameworkCore;
@@ -350,7 +349,7 @@ namespace AlviLin.Device.Stores
                             // Only the first attachment of a note is checked for upload.
                             var model = note.Attachments.First();
 
-                            if (model is Image
+                            if (model is DataDomain.Common.Models.MediaTypes.Image
 
 
                                        && !string.IsNullOrWhiteSpace(model.Url) 
