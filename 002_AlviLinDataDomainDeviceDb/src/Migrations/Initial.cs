@@ -16,17 +16,21 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
             // Jobs and Contact point at each other and Jobs points at AspNetUsers, so no table
             // order alone clears these links. Dropping the foreign keys first breaks the cycle
             // before any table goes.
-            migrationBuilder.DropForeignKey(
-                name: "FK_Jobs_AspNetUsers_AssignedUserId",
-                table: "Jobs");
+            // SQLite cannot drop a foreign key on its own; there each key goes with its table below.
+            if (!migrationBuilder.IsSqlite())
+            {
+                migrationBuilder.DropForeignKey(
+                    name: "FK_Jobs_AspNetUsers_AssignedUserId",
+                    table: "Jobs");
 
-            migrationBuilder.DropForeignKey(
-                name: "FK_Jobs_AspNetUsers_OutcomeById",
-                table: "Jobs");
+                migrationBuilder.DropForeignKey(
+                    name: "FK_Jobs_AspNetUsers_OutcomeById",
+                    table: "Jobs");
 
-            migrationBuilder.DropForeignKey(
-                name: "FK_Contact_Jobs_JobId",
-                table: "Contact");
+                migrationBuilder.DropForeignKey(
+                    name: "FK_Contact_Jobs_JobId",
+                    table: "Contact");
+            }
 
             // Identity join and claim tables reference AspNetUsers and AspNetRoles, so they go
             // before either parent.
