@@ -817,9 +817,9 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
                     b.ToTable("AlviLinGroups");
 
                     // The default group is seeded with Id 1 so other rows can point at it by a
-                    // known number. Its DataRestrictionId is fixed at 1 as well.
+                    // known number. It has no data restriction.
                     b.HasData(
-                        new { Id = 1L, CreatedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), DataRestrictionId = 1, Description = "Default Group", IsDeleted = false, ModifiedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), Name = "Default Group" }
+                        new { Id = 1L, CreatedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), Description = "Default Group", IsDeleted = false, ModifiedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), Name = "Default Group" }
                     );
                 });
 

@@ -805,11 +805,10 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
 
                     b.ToTable("AlviLinGroups");
 
-                    // A single group with id 1 is seeded. It refers to DataRestriction id 1, which
-                    // this snapshot does not seed. Changing the id changes seeded data in the next
-                    // migration.
+                    // A single group with id 1 is seeded, with no data restriction. Changing the id
+                    // changes seeded data in the next migration.
                     b.HasData(
-                        new { Id = 1L, CreatedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), DataRestrictionId = 1, Description = "Default Group", IsDeleted = false, ModifiedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), Name = "Default Group" }
+                        new { Id = 1L, CreatedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), Description = "Default Group", IsDeleted = false, ModifiedTime = new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), Name = "Default Group" }
                     );
                 });
 

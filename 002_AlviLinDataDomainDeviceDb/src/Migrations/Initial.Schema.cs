@@ -1646,7 +1646,7 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
             migrationBuilder.InsertData(
                 table: "AlviLinGroups",
                 columns: new[] { "Id", "AttachmentTypeTemplateId", "CreatedBy", "CreatedTime", "DataRestrictionId", "Description", "IsDeleted", "ModifiedBy", "ModifiedTime", "Name" },
-                values: new object[] { 1L, null, null, new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), 1, "Default Group", false, null, new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), "Default Group" });
+                values: new object[] { 1L, null, null, new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), null, "Default Group", false, null, new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), "Default Group" });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
