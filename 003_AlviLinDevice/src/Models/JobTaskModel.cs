@@ -48,6 +48,14 @@ namespace AlviLin.Device.Models
         public long? WorkflowItemId { get; set; }
         public bool IsAdHoc { get; set; }
         public GeoPoint GPS { get; set; }
+        public AlviLin.DataDomain.Common.Models.Abstract.WorkflowItem WorkflowItem => Task.WorkflowItem;
+        public System.Guid? AssetId => Task.AssetId;
+        public System.Guid? JobTaskSetId => (Task as JobTask)?.JobTaskSetId;
+        public string ModifiedBy
+        {
+            get => Task.ModifiedBy;
+            set => Task.ModifiedBy = value;
+        }
 
         public bool IsTaskSet => Task is JobTaskSet;
         public bool IsTask => !IsTaskSet;
