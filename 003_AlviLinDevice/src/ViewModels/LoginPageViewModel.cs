@@ -93,6 +93,16 @@ namespace AlviLin.Device.ViewModels
                 
             }
         }
+
+        private string _notification;
+        /// <summary>
+        /// A line of notice shown on the login form under the user's picture; empty shows nothing.
+        /// </summary>
+        public string Notification
+        {
+            get => _notification;
+            set => SetProperty(ref _notification, value);
+        }
         
         public string UserName
         {
