@@ -203,8 +203,10 @@ namespace Prism.Navigation
                 var navigationPage = from as NavigationPage ?? (useModal == true ? null : from.Parent as NavigationPage);
                 if (navigationPage != null)
                 {
+                    var pages = segments.Select(s => CreatePage(s, arrived)).ToList();
                     NotifyFrom(navigationPage.CurrentPage, parameters);
-                    await PushAll(navigationPage, segments, 0, arrived, animated);
+                    foreach (var page in pages)
+                        await navigationPage.PushAsync(page, animated);
                 }
                 else if (useModal == false)
                 {
@@ -251,17 +253,14 @@ namespace Prism.Navigation
                 if (page is FlyoutPage flyout)
                     flyout.Detail = await Build(segments, index + 1, arrived);
                 else if (page is NavigationPage navigationPage)
-                    await PushAll(navigationPage, segments, index + 1, arrived, false);
+                {
+                    for (var i = index + 1; i < segments.Count; i++)
+                        await navigationPage.PushAsync(CreatePage(segments[i], arrived), false);
+                }
                 else
                     throw new NotSupportedException($"'{segments[index].Name}' holds no other page, so '{segments[index + 1].Name}' cannot follow it.");
             }
             return page;
-        }
-
-        private async Task PushAll(NavigationPage navigationPage, List<Segment> segments, int index, List<Segment> arrived, bool animated)
-        {
-            for (var i = index; i < segments.Count; i++)
-                await navigationPage.PushAsync(CreatePage(segments[i], arrived), animated);
         }
 
         private Page CreatePage(Segment segment, List<Segment> arrived)
