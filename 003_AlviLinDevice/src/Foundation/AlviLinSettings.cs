@@ -16,14 +16,14 @@ namespace AlviLin.Device.Foundation
                 if (portal.Equals("demo", System.StringComparison.OrdinalIgnoreCase)
                     || portal.Equals("staging", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    if (AzureImageStore != _devImageStore)
+                    if (AzureImageStore == _prodImageStore)
                     {
                         AzureImageStore = _devImageStore;
                     }
                 }
                 else
                 {
-                    if (AzureImageStore != _prodImageStore)
+                    if (AzureImageStore == _devImageStore)
                     {
                         AzureImageStore = _prodImageStore;
                     }
@@ -38,14 +38,14 @@ namespace AlviLin.Device.Foundation
                 {
                     value = "demo";
                     Environment = "api.portal-dev.example";
-                    AzureImageStore = _devImageStore;
+                    if (AzureImageStore == _prodImageStore) AzureImageStore = _devImageStore;
                     DebiEndpoint = _debiDevEndpoint;
                 }
                 else
                 {
                     ApiProtocol = "https";
                     Environment = "portal.example";
-                    AzureImageStore = _prodImageStore;
+                    if (AzureImageStore == _devImageStore) AzureImageStore = _prodImageStore;
                     DebiEndpoint = _debiProdEndpoint;
                 }
 
