@@ -100,11 +100,16 @@ namespace AlviLin.Stubs.Server
         public static DateTime ModifiedTime(JsonNode record) => ParseTime(record?["ModifiedTime"]?.ToString());
 
         /// <summary>
-        /// Drops the reference bookkeeping of the app's serializer ($id, and $ref stubs that point into the
-        /// payload), so stored records stand on their own when they are served back.
+        /// Drops the reference bookkeeping of the app's serializer ($id, $ref stubs that point into the payload,
+        /// and the {"$values": [...]} wrapping of arrays), so stored records stand on their own when served back.
         /// </summary>
         public static JsonNode Clean(JsonNode node)
         {
+            if (node is JsonObject wrapper && wrapper["$values"] is JsonArray values)
+            {
+                wrapper.Remove("$values");
+                return Clean(values);
+            }
             if (node is JsonObject obj)
             {
                 obj.Remove("$id");
@@ -112,18 +117,18 @@ namespace AlviLin.Stubs.Server
                 {
                     if (member.Value is JsonObject child && child.ContainsKey("$ref"))
                         obj.Remove(member.Key);
-                    else
-                        Clean(member.Value);
+                    else if (Clean(member.Value) is JsonNode cleaned && cleaned != member.Value)
+                        obj[member.Key] = cleaned;
                 }
             }
             else if (node is JsonArray array)
             {
-                foreach (var item in array.ToList())
+                for (var i = array.Count - 1; i >= 0; i--)
                 {
-                    if (item is JsonObject child && child.ContainsKey("$ref"))
-                        array.Remove(item);
-                    else
-                        Clean(item);
+                    if (array[i] is JsonObject child && child.ContainsKey("$ref"))
+                        array.RemoveAt(i);
+                    else if (Clean(array[i]) is JsonNode cleaned && cleaned != array[i])
+                        array[i] = cleaned;
                 }
             }
             return node;

@@ -129,7 +129,7 @@ namespace AlviLin.Stubs.Server
                 {
                     if (!Pulls.TryGetValue(collection, out var name))
                         return Results.NotFound();
-                    var held = (await ReadBody(ctx) as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                    var held = (JsonStore.Clean(await ReadBody(ctx)) as JsonArray ?? new JsonArray()).OfType<JsonObject>()
                         .GroupBy(m => m["Id"]?.ToString() ?? "", StringComparer.OrdinalIgnoreCase)
                         .ToDictionary(g => g.Key, g => g.Max(JsonStore.ModifiedTime), StringComparer.OrdinalIgnoreCase);
                     lock (store.Sync)
@@ -274,7 +274,7 @@ namespace AlviLin.Stubs.Server
         /// Ids named in a body: plain values (ids) or objects carrying an Id (sync metadata).
         /// </summary>
         private static HashSet<string> Ids(JsonNode body) =>
-            (body as JsonArray ?? new JsonArray()).Where(n => n != null)
+            (JsonStore.Clean(body) as JsonArray ?? new JsonArray()).Where(n => n != null)
             .Select(n => n is JsonObject o ? o["Id"]?.ToString() : n.ToString())
             .Where(id => id != null).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
