@@ -4,7 +4,6 @@
 // Platform.CreateRendererWithContext.
 using System;
 using System.ComponentModel;
-using System.Reflection;
 using Android.App;
 using Android.Content;
 using Android.Widget;
@@ -60,9 +59,6 @@ namespace Xamarin.Forms.Platform.Android
 
     public abstract class VisualElementRenderer<TElement> : FormsViewGroup, IVisualElementRenderer where TElement : VisualElement
     {
-        static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
-            .GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
         protected VisualElementRenderer(Context context) : base(context) { }
 
         public TElement Element { get; private set; }
@@ -98,7 +94,7 @@ namespace Xamarin.Forms.Platform.Android
         protected virtual void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e) { }
 
         /// <summary>Tells the element whether it has the focus (raising its Focused/Unfocused events).</summary>
-        protected void SetElementFocused(bool focused) => ((IVisualElementController)Element).SetValueFromRenderer(IsFocusedKey, focused);
+        protected void SetElementFocused(bool focused) => ((IVisualElementController)Element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
