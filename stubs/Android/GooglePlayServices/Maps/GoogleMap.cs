@@ -40,9 +40,6 @@ namespace Android.Gms.Maps
         public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) =>
             new CameraUpdate(map => map.Fit(bounds, padding));
 
-        public static CameraUpdate NewLatLngZoom(LatLng latLng, float zoom) =>
-            new CameraUpdate(map => new CameraPosition(latLng, zoom, 0, 0));
-
         public static CameraUpdate NewLatLng(LatLng latLng) =>
             new CameraUpdate(map => new CameraPosition(latLng, map.CameraPosition.Zoom, 0, 0));
     }

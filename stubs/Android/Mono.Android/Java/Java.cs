@@ -60,21 +60,8 @@ namespace Java.IO
             Path = path;
         }
 
-        public File(File parent, string child) : this(System.IO.Path.Combine(parent.AbsolutePath, child)) { }
-
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
-
-        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
-
-        public bool Mkdirs()
-        {
-            if (System.IO.Directory.Exists(Path))
-                return false;
-            System.IO.Directory.CreateDirectory(Path);
-            return true;
-        }
 
         /// <summary>Makes the file readable by its owner; false when it does not exist.</summary>
         public bool SetReadable(bool readable)

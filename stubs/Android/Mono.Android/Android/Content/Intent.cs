@@ -10,12 +10,9 @@ namespace Android.Content
     public enum ActivityFlags
     {
         GrantReadUriPermission = 0x1,
-        GrantWriteUriPermission = 0x2,
-        NoHistory = 0x40000000,
         ClearTop = 0x4000000,
         NewTask = 0x10000000,
-        ReorderToFront = 0x20000,
-        ClearTask = 0x8000
+        ReorderToFront = 0x20000
     }
 
     public class Intent : Java.Lang.Object, IParcelable
@@ -23,17 +20,12 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
-        public const string ActionSendto = "android.intent.action.SENDTO";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraCc = "android.intent.extra.CC";
         public const string ExtraBcc = "android.intent.extra.BCC";
         public const string ExtraStream = "android.intent.extra.STREAM";
-        public const string ExtraIntent = "android.intent.extra.INTENT";
-        public const string ExtraTitle = "android.intent.extra.TITLE";
 
         public Intent() { }
 
@@ -68,8 +60,6 @@ namespace Android.Content
 
         public Intent PutExtra(string name, string value) { Extras.PutString(name, value); return this; }
         public Intent PutExtra(string name, string[] value) { Extras.PutStringArray(name, value); return this; }
-        public Intent PutExtra(string name, int value) { Extras.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { Extras.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Extras.PutParcelable(name, value); return this; }
 
         public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value)
@@ -80,14 +70,6 @@ namespace Android.Content
 
         public string GetStringExtra(string name) => Extras.GetString(name);
         public string[] GetStringArrayExtra(string name) => Extras.GetStringArray(name);
-
-        public static Intent CreateChooser(Intent target, string title)
-        {
-            var chooser = new Intent(ActionChooser);
-            chooser.PutExtra(ExtraIntent, target);
-            chooser.PutExtra(ExtraTitle, title);
-            return chooser;
-        }
 
         public override string ToString()
         {

@@ -162,8 +162,6 @@ namespace Android.Graphics
             internal SKBlendMode Blend { get; }
 
             public static Mode SrcAtop { get; } = new Mode(SKBlendMode.SrcATop);
-            public static Mode SrcIn { get; } = new Mode(SKBlendMode.SrcIn);
-            public static Mode Multiply { get; } = new Mode(SKBlendMode.Multiply);
         }
     }
 

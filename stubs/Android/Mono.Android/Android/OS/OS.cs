@@ -23,15 +23,10 @@ namespace Android.OS
         public void PutString(string key, string value) => _values[key] = value;
         public string[] GetStringArray(string key) => _values.TryGetValue(key, out var v) ? v as string[] : null;
         public void PutStringArray(string key, string[] value) => _values[key] = value;
-        public int GetInt(string key) => _values.TryGetValue(key, out var v) && v is int i ? i : 0;
-        public void PutInt(string key, int value) => _values[key] = value;
-        public bool GetBoolean(string key) => _values.TryGetValue(key, out var v) && v is bool b && b;
-        public void PutBoolean(string key, bool value) => _values[key] = value;
         public IParcelable GetParcelable(string key) => _values.TryGetValue(key, out var v) ? v as IParcelable : null;
         public void PutParcelable(string key, IParcelable value) => _values[key] = value;
 
         internal void PutObject(string key, object value) => _values[key] = value;
-        internal object GetObject(string key) => _values.TryGetValue(key, out var v) ? v : null;
 
         public override string ToString() =>
             "Bundle[{" + string.Join(", ", _values.Select(p => p.Key + "=" + Show(p.Value))) + "}]";
@@ -59,8 +54,6 @@ namespace Android.OS
     {
         public static string Model => Phone.Model;
         public static string Manufacturer => Phone.Manufacturer;
-        public static string Brand => Phone.Manufacturer;
-        public static string Device => Phone.Model;
 
         public static class VERSION
         {
@@ -93,16 +86,10 @@ namespace Android.OS
         }
 
         public static string DirectoryDownloads => "Download";
-        public static string DirectoryPictures => "Pictures";
-        public static string DirectoryDocuments => "Documents";
-
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
-            new Java.IO.File(System.IO.Path.Combine(Phone.ExternalStorageDirectory, type));
     }
 
     public static class Process
     {
         public static int MyUid() => Phone.Uid;
-        public static int MyPid() => System.Environment.ProcessId;
     }
 }
