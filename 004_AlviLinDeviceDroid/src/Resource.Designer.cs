@@ -15,6 +15,66 @@ namespace AlviLin.Device.Droid {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
     public partial class Resource {
 
+        public partial class Drawable {
+            
+            // aapt resource value: 0x7f020000
+            public const int icon = 2130837504;
+            
+            // aapt resource value: 0x7f020001
+            public const int marker = 2130837505;
+            
+            static Drawable() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable() {
+            }
+        }
+        
+        public partial class Id {
+            
+            // aapt resource value: 0x7f030000
+            public const int info_message = 2130903040;
+            
+            // aapt resource value: 0x7f030001
+            public const int info_title = 2130903041;
+            
+            // aapt resource value: 0x7f030002
+            public const int spCameraPreview = 2130903042;
+            
+            // aapt resource value: 0x7f030003
+            public const int txtResult = 2130903043;
+            
+            static Id() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Id() {
+            }
+        }
+        
+        public partial class Layout {
+            
+            // aapt resource value: 0x7f040000
+            public const int Tabbar = 2130968576;
+            
+            // aapt resource value: 0x7f040001
+            public const int Toolbar = 2130968577;
+            
+            // aapt resource value: 0x7f040002
+            public const int barcode_scanner = 2130968578;
+            
+            // aapt resource value: 0x7f040003
+            public const int map_info_window = 2130968579;
+            
+            static Layout() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
+            }
+        }
+
         public class Xml {
             
             // aapt resource value: 0x7f070000

@@ -11,6 +11,7 @@ using AlviLin.Device.Foundation.Controls;
 using View = Android.Views.View;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(BarcodeScanner), typeof(BarcodeScannerRenderer))]
 namespace AlviLin.Device.Droid.Renderers
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System;
 using Xamarin.Forms.Platform.Android;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(CustomDatePicker), typeof(AlviLin.Device.Droid.Renderers.CustomDatePickerRenderer))]
 namespace AlviLin.Device.Droid.Renderers
 {
     /// <summary>

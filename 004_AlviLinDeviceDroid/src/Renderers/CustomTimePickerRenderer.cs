@@ -6,6 +6,7 @@ using AlviLin.Device.Models;
 using System;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(CustomTimePicker), typeof(AlviLin.Device.Droid.Renderers.CustomTimePickerRenderer))]
 namespace AlviLin.Device.Droid.Renderers
 {
     /// <summary>

@@ -13,6 +13,7 @@ namespace Android.Content
         public const string LocationService = "location";
         public const string LayoutInflaterService = "layout_inflater";
         public const string ConnectivityService = "connectivity";
+        public const string BatteryService = "batterymanager";
 
         public virtual Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name, this);
 

@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.OS types: Bundle, Build, Environment, Process, IBinder, IParcelable.
+// Stand-in for Mono.Android's Android.OS types: Bundle, Build, Environment, Process, IBinder, IParcelable,
+// BatteryManager (the phone's battery).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,5 +92,18 @@ namespace Android.OS
     public static class Process
     {
         public static int MyUid() => Phone.Uid;
+    }
+
+    public enum BatteryProperty
+    {
+        Capacity = 4
+    }
+
+    /// <summary>The battery the host sets on the phone.</summary>
+    public class BatteryManager : Java.Lang.Object
+    {
+        public bool IsCharging => Phone.Charging;
+
+        public int GetIntProperty(int id) => id == (int)BatteryProperty.Capacity ? Phone.BatteryLevel : int.MinValue;
     }
 }

@@ -65,6 +65,10 @@ namespace Android.StandIn
         /// <summary>Folder standing for the shared external storage (/sdcard).</summary>
         public static string ExternalStorageDirectory { get; set; } = Path.Combine(Path.GetTempPath(), "alvilin-sdcard");
 
+        /// <summary>Battery charge in percent, and whether the phone is on its charger.</summary>
+        public static int BatteryLevel { get; set; } = 100;
+        public static bool Charging { get; set; } = true;
+
         public static bool Online { get; set; } = true;
         public static Android.Net.ConnectivityType NetworkType { get; set; } = Android.Net.ConnectivityType.Wifi;
 
@@ -237,6 +241,7 @@ namespace Android.StandIn
                     {
                         Context.NotificationService => new NotificationManager(),
                         Context.ConnectivityService => new Android.Net.ConnectivityManager(),
+                        Context.BatteryService => new BatteryManager(),
                         _ => null
                     };
                     if (service != null)
