@@ -58,7 +58,8 @@ namespace AlviLin.Device.Foundation
 
             // The fetched ids are sent into the query so only local rows that also came from the
             // server are loaded.
-            var inDbQuery = await ModelContext.Where(m => fetchedEntities.Select(s => s.Id).Contains(m.Id)).ToListAsync();
+            var fetchedIds = fetchedEntities.Select(s => s.Id).ToList();
+            var inDbQuery = await ModelContext.Where(m => fetchedIds.Contains(m.Id)).ToListAsync();
 
             foreach (var fromDb in inDbQuery)
             {
@@ -82,7 +83,8 @@ namespace AlviLin.Device.Foundation
         {
             var entries = new List<TModel>();
 
-            var inDbQuery = ModelContext.Where(m => fetchedEntities.Select(s => s.Id).Contains(m.Id)).ToList();
+            var fetchedIds = fetchedEntities.Select(s => s.Id).ToList();
+            var inDbQuery = ModelContext.Where(m => fetchedIds.Contains(m.Id)).ToList();
 
             foreach (var fromDb in inDbQuery)
             {
@@ -103,7 +105,8 @@ namespace AlviLin.Device.Foundation
 
             // Returns the local rows, not the fetched ones, for records the server flags as
             // deleted and that are not already deleted locally.
-            List<TModel> removed = await ModelContext.Where(m => !m.IsDeleted && fetchedEntities.Where(f => f.IsDeleted).Select(s => s.Id).Contains(m.Id)).ToListAsync();
+            var deletedIds = fetchedEntities.Where(f => f.IsDeleted).Select(s => s.Id).ToList();
+            List<TModel> removed = await ModelContext.Where(m => !m.IsDeleted && deletedIds.Contains(m.Id)).ToListAsync();
 
             entries.AddRange(removed);
 
@@ -116,7 +119,8 @@ namespace AlviLin.Device.Foundation
         {
             var entries = new List<TModel>();
 
-            List<TModel> removed = ModelContext.Where(m => !m.IsDeleted && fetchedEntities.Where(f => f.IsDeleted).Select(s => s.Id).Contains(m.Id)).ToList();
+            var deletedIds = fetchedEntities.Where(f => f.IsDeleted).Select(s => s.Id).ToList();
+            List<TModel> removed = ModelContext.Where(m => !m.IsDeleted && deletedIds.Contains(m.Id)).ToList();
 
             entries.AddRange(removed);
 
@@ -231,7 +235,8 @@ namespace AlviLin.Device.Foundation
         {
             var entries = new List<TModel>();
 
-            var inDbQuery = await ModelContext.Where(m => fetchedEntities.Select(s => s.Id).Contains(m.Id)).ToListAsync();
+            var fetchedIds = fetchedEntities.Select(s => s.Id).ToList();
+            var inDbQuery = await ModelContext.Where(m => fetchedIds.Contains(m.Id)).ToListAsync();
 
             foreach (var fromDb in inDbQuery)
             {

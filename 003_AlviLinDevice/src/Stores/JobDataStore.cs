@@ -251,7 +251,7 @@ namespace AlviLin.Device.Stores
             var processedQueues = await GetProcessedQueues();
 
             var syncSettings = await AppDb.SyncSettings.AsNoTracking()
-                .Where(a => a.ModifiedBy.Equals(userId, StringComparison.OrdinalIgnoreCase))
+                .Where(a => a.ModifiedBy.ToLower() == userId.ToLower())
                 .OrderByDescending(a => a.ModifiedTime).ToListAsync();
 
             // A setting counts as pending when its id is not among the queue ids in the staging

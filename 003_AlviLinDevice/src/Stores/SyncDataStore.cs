@@ -63,7 +63,7 @@ namespace AlviLin.Device.Stores
         {
             var processedQueues = await GetProcessedQueues();
 
-            return (await SyncDbContext.SyncSettings.AsNoTracking().Where(a => a.ModifiedBy.Equals(userId, StringComparison.OrdinalIgnoreCase)).OrderByDescending(a => a.ModifiedTime).ToListAsync())
+            return (await SyncDbContext.SyncSettings.AsNoTracking().Where(a => a.ModifiedBy.ToLower() == userId.ToLower()).OrderByDescending(a => a.ModifiedTime).ToListAsync())
                 .Where(a => !processedQueues.Contains(a.Id)).ToList();
         }
 
@@ -583,12 +583,12 @@ namespace AlviLin.Device.Stores
 
                 //Assume that if the notes is saved as file location then it should be either uploaded or removed
                 var notesImages =  await SyncDbContext.Attachments.AsNoTracking().Where(a => !string.IsNullOrEmpty(a.Url) &&
-                    !a.Url.StartsWith("http", StringComparison.OrdinalIgnoreCase)).ToListAsync();
+                    !a.Url.ToLower().StartsWith("http")).ToListAsync();
 
                 //Assume that if the job item attribute have images as local file it should be uploaded before first
                 var tasksItemImages = await SyncDbContext.JobTaskItems.AsNoTracking().Where(a => photoControls.Contains(a.DisplayedControlTypeId.Value) && 
                         !string.IsNullOrEmpty(a.Value) &&
-                        !a.Value.StartsWith("http", StringComparison.OrdinalIgnoreCase)).ToListAsync();
+                        !a.Value.ToLower().StartsWith("http")).ToListAsync();
 
                 var localFilesTobeRemoved = new List<string>();
                 
