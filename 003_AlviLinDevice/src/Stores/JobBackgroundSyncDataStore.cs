@@ -164,7 +164,7 @@ namespace AlviLin.Device.Stores
 				AssignedJobIds.AddRange(assigned.Select(a => a.Id));
 			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.Jobs.ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.Jobs.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// Staged jobs owned by the user also count as assigned, so their children are still
 			// picked up when the server returns no change for the job itself.
 			AssignedJobIds.AddRange(tempData.Where(a => a.Owner == user.Id).Select(a => a.Id));
@@ -175,9 +175,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<Job> adds = new List<Job>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -203,7 +203,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count} jobs");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							// First throws if an updated id is not staged. updatedIds comes from a
@@ -221,7 +221,7 @@ namespace AlviLin.Device.Stores
 					var deltaDeletes = apiDelta.Where(a => a.IsDeleted).Select(a => a.Id).ToList();
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deltaDeletes.Count} jobs");
 						foreach (var d in deletes)
 						{
@@ -285,7 +285,7 @@ namespace AlviLin.Device.Stores
 
 			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobLocations.ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobLocations.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// JobId.Value throws InvalidOperationException for a staged location with no JobId.
 			AssignedJobIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
@@ -295,9 +295,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<JobLocation> adds = new List<JobLocation>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -323,7 +323,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count()} job locations");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
@@ -342,7 +342,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deltaDeletes.Count} job locations");
 						foreach (var d in deletes)
 						{
@@ -402,7 +402,7 @@ namespace AlviLin.Device.Stores
 
 			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobContacts.ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobContacts.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// Same rule as for locations: a staged contact with no JobId throws here.
 			AssignedJobIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
@@ -412,9 +412,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<JobContact> adds = new List<JobContact>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -440,7 +440,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count()} job contacts");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
@@ -459,7 +459,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deltaDeletes.Count} job contacts");
 						foreach (var d in deletes)
 						{
@@ -513,7 +513,7 @@ namespace AlviLin.Device.Stores
 
 			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobsAttributes.ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobAttributes.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// A staged attribute with no JobId throws here.
 			AssignedJobIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
@@ -523,9 +523,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<JobAttribute> adds = new List<JobAttribute>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -551,7 +551,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count()} job attributes");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
@@ -569,7 +569,7 @@ namespace AlviLin.Device.Stores
 					Debug.WriteLine($"SyncAttibutesAsync:Deltas, Adds={deltaAdds.Count}, Updates={updatedIds.Count} Deletes={deltaDeletes.Count}");
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 
 						LogDebug($"Deleting {deltaDeletes.Count} job attributes");
 						foreach (var d in deletes)
@@ -627,7 +627,7 @@ namespace AlviLin.Device.Stores
 
 			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobTaskNotes.ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobTaskNotes.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			AssignedJobItemIds.AddRange(tempData.Where(a => AssignedJobItemIds.Contains(a.JobItemId.Value)).Select(a => a.Id));
 
 			using (SyncDb.Database.BeginTransaction())
@@ -636,9 +636,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<JobTaskNote> adds = new List<JobTaskNote>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -671,7 +671,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count} job task notes");
-						var updates = evk.Where(a => updatedIds.Contains(a.Id)).ToList();
+						var updates = evk.Where(a => updatedIds.Contains(a.Id) && tempData.Any(t => t.Id == a.Id)).ToList();
 						foreach (var att in updates)
 						{
 							var temp = tempData.First(t => t.Id == att.Id);
@@ -697,7 +697,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deletes.Count()} job task notes");
 						foreach (var d in deletes)
 						{
@@ -761,7 +761,7 @@ namespace AlviLin.Device.Stores
 			// The rows are read without tracking, so the field changes below reach the database
 			// only through the raw SQL update.
 			var tempData = await SyncDb.JobItems.AsNoTracking().ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobItems.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			AssignedJobItemIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
 			using (SyncDb.Database.BeginTransaction())
@@ -770,9 +770,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<JobItem> adds = new List<JobItem>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -799,7 +799,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count()} job items");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
@@ -818,7 +818,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deletes.Count()} job items");
 						foreach (var d in deletes)
 						{
@@ -888,10 +888,8 @@ namespace AlviLin.Device.Stores
 			{
 				var updates = new List<ISyncEntity<Guid>>();
 				var apiDelta = evk.Select(a => a as ISyncEntity<Guid>).ToList();
-				// Only staged and main rows under assigned job items are compared. Rows of other
-				// job items count as new if the API returns them.
-				var tempData = await SyncDb.JobTaskItems.AsNoTracking().Where(a => AssignedJobItemIds.Contains(a.JobItemId.Value)).ToListAsync();
-				var mainData = await AppDb.JobTaskItems.AsNoTracking().Where(a => AssignedJobItemIds.Contains(a.JobItemId.Value)).ToListAsync();
+				var tempData = await SyncDb.JobTaskItems.AsNoTracking().ToListAsync();
+				var mainData = await AppDb.JobTaskItems.AsNoTracking().ToListAsync();
 				var existingData = GetSyncData(tempData.Select(a => a as ISyncEntity<Guid>).ToList(), mainData.Select(a => a as ISyncEntity<Guid>).ToList());
 
 				List<ISyncEntity<Guid>> adds;
@@ -1065,10 +1063,8 @@ namespace AlviLin.Device.Stores
 						$"Elapsed: {sw.Elapsed.TotalSeconds} secs, PROCESSED = {deletes.Count}");
 				}
 
-				// The watermark here is the newest ModifiedTime among rows already held locally in
-				// the temp and main databases, not among the rows just fetched. When nothing is
-				// held locally it falls back to the device clock.
-				var last = existingData.OrderBy(a => a.ModifiedTime).LastOrDefault();
+				// The watermark is the newest ModifiedTime among the rows just fetched.
+				var last = evk.OrderBy(a => a.ModifiedTime).LastOrDefault();
 				_settings.LastJobTaskItemSync = last != null ? last.ModifiedTime.ToString("o") : DateTime.Now.ToString("o");
 				// LastJobItemSync is cleared only after task items were fetched and processed. The
 				// next run of the block above then sees an empty value and keeps the task item
@@ -1101,7 +1097,7 @@ namespace AlviLin.Device.Stores
 			}
 			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.Assets.AsNoTracking().ToListAsync();
-			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), apiDelta);
+			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.Assets.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// This re-adds staged assets already in the list, so the list can hold duplicates.
 			AssignedAssetIds.AddRange(tempData.Where(a => AssignedAssetIds.Contains(a.Id))
 				.Select(a => a.Id));
@@ -1112,9 +1108,9 @@ namespace AlviLin.Device.Stores
 				{
 					var deltaAdds = apiDelta.Except(existingData, new SyncMetaIdComparer()).Select(a => a.Id).ToList();
 					IEnumerable<Asset> adds = new List<Asset>();
-					var updatedIds = apiDelta.Intersect(existingData, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
+					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id));
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
@@ -1141,7 +1137,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count()} job assets");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
@@ -1163,7 +1159,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deletes.Count()} job assets");
 						foreach (var d in deletes)
 						{
@@ -1224,11 +1220,9 @@ namespace AlviLin.Device.Stores
 			// runs still count.
 			AssignedAssetIds.AddRange(await SyncDb.Assets.AsNoTracking().Select(a => a.Id).ToListAsync());
 
-			var tAssIds = await SyncDb.Assets.Select(a=>a.Id).ToListAsync();
-			// Existing attributes are limited to those whose asset is staged, merged from the temp
-			// and main databases.
-			var theData = GetSyncData(tempData.Where(a=> tAssIds.Contains(a.AssetId.GetValueOrDefault())).Select(a => a as ISyncEntity<Guid>).ToList(),
-				main.Where(a=> tAssIds.Contains(a.AssetId.GetValueOrDefault())).Select(a => a as ISyncEntity<Guid>).ToList());
+			// Existing attributes, merged from the temp and main databases.
+			var theData = GetSyncData(tempData.Select(a => a as ISyncEntity<Guid>).ToList(),
+				main.Select(a => a as ISyncEntity<Guid>).ToList());
 			// The API rows are merged with all staged attributes. The result holds API and local
 			// rows together.
 			var deltas = GetSyncData(dbData, metaData);
@@ -1240,15 +1234,13 @@ namespace AlviLin.Device.Stores
 			{
 				if (theData.Any())
 				{
-					// Only deltas whose id already exists locally are considered in this branch.
-					// deltaAdds is therefore always empty here.
-					var data = deltas.Where(a => theData.Any(x => x.Id == a.Id)).ToList();
+					var data = metaData;
 					var deltaAdds = data.Except(theData, new SyncComparer<ISyncEntity<Guid>>()).Select(a => a.Id).ToList();
 
 					var adds = new List<ISyncEntity<Guid>>();
-					var updatedIds = data.Intersect(theData, new SyncUpdateComparer<ISyncEntity<Guid>>()).Select(a => a.Id).ToList();
+					var updatedIds = theData.Intersect(data, new SyncUpdateComparer<ISyncEntity<Guid>>()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id)).Select(a=>a as ISyncEntity<Guid>).ToList();
+						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id)).Select(a=>a as ISyncEntity<Guid>).ToList();
 
 					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id))).ToList();
 					if (adds.Any())
@@ -1276,7 +1268,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count} job asset attributes");
-						foreach (var id in updatedIds)
+						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
@@ -1295,7 +1287,7 @@ namespace AlviLin.Device.Stores
 					if (deltaDeletes.Any())
 					{
 						LogDebug($"Deleting {deltaDeletes.Count} job asset attributes");
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id));
+						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 
 						foreach (var d in deletes)
 						{
