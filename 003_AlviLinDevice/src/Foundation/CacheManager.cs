@@ -23,12 +23,13 @@ namespace AlviLin.Device.Foundation
 
         public static IEnumerable<Guid> AssignedJobIds => _assignedJobIds;
 
-        public static void AddOrRemoveAssignedJobId(Guid jobId, bool add)
+        /// <summary>Records a job as the user's (remove false), or drops it (remove true).</summary>
+        public static void AddOrRemoveAssignedJobId(Guid jobId, bool remove)
         {
-            if (add)
-                _assignedJobIds.Add(jobId);
-            else
+            if (remove)
                 _assignedJobIds.Remove(jobId);
+            else
+                _assignedJobIds.Add(jobId);
         }
 
         /// <summary>

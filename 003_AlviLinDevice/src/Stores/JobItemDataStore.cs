@@ -617,8 +617,7 @@ namespace AlviLin.Device.Stores
                     }
                     
                 }
-                // The job is recorded in the cache as assigned after any change, including when
-                // the assignee was removed.
+                // A job given to someone else (or to no one) is no longer the user's: it leaves the cache.
                 if (jobAssigneesChanged)
                 {
                     CacheManager.AddOrRemoveAssignedJobId(targetJob.Id, true);
