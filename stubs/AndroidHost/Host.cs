@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Xml.Linq;
 using Android.App;
@@ -63,10 +65,17 @@ namespace AlviLin.AndroidHost
             Phone.ExternalStorageDirectory = Path.Combine(DataFolder, "sdcard");
             Directory.CreateDirectory(Phone.ExternalStorageDirectory);
 
+            // The phone's proxy setting (http_proxy, given by the start): the app's requests go through it,
+            // this machine's own addresses go direct.
+            var proxy = Environment.GetEnvironmentVariable("http_proxy");
+            if (!string.IsNullOrEmpty(proxy))
+                HttpClient.DefaultProxy = new WebProxy(proxy, true);
+
             ReadManifest(Path.Combine(AppFolder, "AndroidManifest.xml"));
             Phone.RegisterResources(resourceClass, Path.Combine(AppFolder, "Resources"));
 
             // The app reads its assets ("assets/...") relative to the package.
+            Directory.CreateDirectory(AppFolder);
             Directory.SetCurrentDirectory(AppFolder);
 
             Looper.PrepareMainLooper();
@@ -154,7 +163,7 @@ namespace AlviLin.AndroidHost
             if (root != null && (changes > 0 || root.Bounds.Width <= 0))
             {
                 // The page fills the phone's screen.
-                var size = Device.Info.ScaledScreenSize;
+                var size = Xamarin.Forms.Device.Info.ScaledScreenSize;
                 if (root.Bounds.Width <= 0)
                     root.Layout(new Rectangle(0, 0, size.Width, size.Height));
                 else

@@ -230,7 +230,7 @@ namespace AlviLin.AndroidHost
                 _text.AppendLine("[services] " + string.Join(", ", running.Select(s => s.GetType().Name)));
             var toasts = Phone.Toasts.ToList();
             for (; _toasts < toasts.Count; _toasts++)
-                _text.AppendLine("[toast] " + toasts[_toasts].Text);
+                _text.AppendLine("[toast] " + (toasts[_toasts].Text ?? "").Replace("\r", "").Replace("\n", "\\n"));
             var activities = Phone.StartedActivities.ToList();
             for (; _activities < activities.Count; _activities++)
                 _text.AppendLine("[intent] " + activities[_activities]);
