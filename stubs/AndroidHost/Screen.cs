@@ -169,9 +169,13 @@ namespace AlviLin.AndroidHost
             _text.Clear();
             var pages = ShownPages();
             var page = CurrentPage;
-            if (page == null)
+            if (_host.Activity == null || _host.Activity.IsFinishing)
             {
-                _text.AppendLine(_host.Activity == null || _host.Activity.IsFinishing ? "== (the app is closed)" : "== (no page)");
+                _text.AppendLine("== (the app is closed)");
+            }
+            else if (page == null)
+            {
+                _text.AppendLine("== (no page)");
             }
             else
             {
@@ -293,7 +297,11 @@ namespace AlviLin.AndroidHost
                     Add(depth, "SearchBar", null, search, owner, $"placeholder={Quote(search.Placeholder)} text={Quote(search.Text)}");
                     return true;
                 case Button button:
-                    Add(depth, "Button", button.Text, button, owner, Disabled(button));
+                    // A button without text laid over other views in its grid reads as what it covers.
+                    var covered = string.IsNullOrEmpty(button.Text) && button.Parent is Grid grid
+                        ? string.Join(" ", grid.Children.Where(c => c != button && c.IsVisible && Touch.Above(c) == button).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t)))
+                        : "";
+                    Add(depth, "Button", button.Text, button, owner, string.Join(" ", new[] { covered.Length > 0 ? "over " + Quote(covered) : null, Disabled(button) }.Where(d => d != null)));
                     return true;
                 case Picker picker:
                     var items = picker.Items.Take(12).ToList();

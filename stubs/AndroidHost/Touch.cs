@@ -225,6 +225,13 @@ namespace AlviLin.AndroidHost
         {
             for (var e = element; e != null && !(e is Page); e = e.Parent)
             {
+                // What is drawn over it in the same grid cell takes the touch first.
+                var above = Above(e);
+                if (above != null)
+                {
+                    TapElement(above);
+                    return;
+                }
                 if (e is VisualElement v && !v.IsEnabled)
                     throw new CommandException(e.GetType().Name + " is disabled");
                 switch (e)
@@ -267,6 +274,23 @@ namespace AlviLin.AndroidHost
             }
             throw new CommandException("nothing takes a tap there");
         }
+
+        /// <summary>The topmost later sibling in a grid that covers the element's cell and takes touches.</summary>
+        internal static View Above(Element element)
+        {
+            if (!(element is View view) || !(view.Parent is Grid grid))
+                return null;
+            var children = grid.Children.ToList();
+            int row = Grid.GetRow(view), column = Grid.GetColumn(view);
+            return children.Skip(children.IndexOf(view) + 1).Reverse().FirstOrDefault(o =>
+                o.IsVisible && !o.InputTransparent && TakesTouch(o)
+                && row >= Grid.GetRow(o) && row < Grid.GetRow(o) + Grid.GetRowSpan(o)
+                && column >= Grid.GetColumn(o) && column < Grid.GetColumn(o) + Grid.GetColumnSpan(o));
+        }
+
+        static bool TakesTouch(View view) =>
+            view is Button || view is InputView || view is Picker || view is DatePicker || view is TimePicker || view is Switch || view is CheckBox
+            || view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer);
 
         void Hold(string args)
         {
