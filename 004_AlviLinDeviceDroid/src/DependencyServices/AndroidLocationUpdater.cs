@@ -276,15 +276,15 @@ namespace AlviLin.Device.Droid.DependencyServices
 
         public void OnProviderDisabled(string provider)
         {
-            // Forgetting the provider name means a later enable of it will not match and will not
-            // restart tracking.
+            // Tracking of that provider stops, so fixes come from the other provider; the next
+            // GetLastKnownLocation, or enabling the provider again, starts it anew.
             if (provider.Equals(this.GpsProvider ?? ""))
             {
-                this.GpsProvider = null;
+                this.IsGpsTracking = false;
             }
             else if (provider.Equals(this.NetworkProvider ?? ""))
             {
-                this.NetworkProvider = null;
+                this.IsNetworkTracking = false;
             }
         }
 

@@ -41,7 +41,7 @@ namespace AlviLin.Device.Droid.DependencyServices
 
                     // Black strokes on white background are baked into the png.
                     using (Stream bitmap = await signaturePad.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White))
-                    using (FileStream dest = File.OpenWrite(file))
+                    using (FileStream dest = File.Create(file))
                     {
                         await bitmap.CopyToAsync(dest);
                         return file;

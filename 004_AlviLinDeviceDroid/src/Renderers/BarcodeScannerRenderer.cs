@@ -73,6 +73,7 @@ namespace AlviLin.Device.Droid.Renderers
 
             if (e.NewElement != null)
             {
+                _scanner = (BarcodeScanner)e.NewElement;
                 _scanner.StartScanner += OnStartScanner;
                 _scanner.StopScanner += StopScanner;
             }

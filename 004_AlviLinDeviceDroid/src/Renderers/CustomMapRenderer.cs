@@ -59,6 +59,7 @@ namespace AlviLin.Device.Droid.Renderers
                 _customMap.HideJobMarkers -= HideMarkers;
                 _customMap.RefreshMarkers -= RefreshMarkers;
                 _customMap.GoToCurrentLocation -= CurrentLocation;
+                _customMap.IsMarkerInRange -= IsMarkerInRange;
             }
 
             if (e.NewElement != null)
@@ -394,18 +395,17 @@ namespace AlviLin.Device.Droid.Renderers
                             }
 
                             NativeMap?.AddPolyline(polylineOptions);
+                        }
 
-                            if (distance != null)
-                            {
-                                distances = distance.Text ?? "";
-                            }
-                            else
-                            {
-                                // This fallback is used only when directions arrived without a leg
-                                // distance; when directions are null the distance stays empty.
-                                distances = _customMap.GetDistance(_customMap.CurrentLocation, pin.Pin.Position);
-                            }
-
+                        if (distance != null)
+                        {
+                            distances = distance.Text ?? "";
+                        }
+                        else
+                        {
+                            // Without directions, or without a leg distance, the straight-line
+                            // distance is shown.
+                            distances = _customMap.GetDistance(_customMap.CurrentLocation, pin.Pin.Position);
                         }
 
                         // For example: "<address>\nDistance: 4.2 km\nDuration : 9 mins".

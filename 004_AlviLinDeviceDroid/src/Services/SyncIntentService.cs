@@ -153,10 +153,10 @@ namespace AlviLin.Device.Droid.Services
             // or pull, no location update.
             if (Settings.SyncInterval > 0)
             {
-                // The call with true gates the whole run, and the call with false in the finally
-                // block is its counterpart, so every run that gets past this point reaches that
-                // release call.
-                if (SyncService.GetRunStatus(true))
+                // A run starts only when no sync is running; the call with true then marks it
+                // running, and the call with false in the finally block is its counterpart, so
+                // every run that gets past this point reaches that release call.
+                if (!SyncService.GetRunStatus() && SyncService.GetRunStatus(true))
                 {
                     var watch = System.Diagnostics.Stopwatch.StartNew();
                     // These starting values and the stopwatch are passed to Finalize, so it can
@@ -278,7 +278,7 @@ namespace AlviLin.Device.Droid.Services
                         // The location is recorded after every gated run, whatever the sync
                         // outcome. A failure here is only logged, so it cannot change the sync
                         // messages already sent.
-                        UserDataStore.UpdateLocation(Authentication.CurrentUser);
+                        await UserDataStore.UpdateLocation(Authentication.CurrentUser);
                     }
                     catch (Exception ex)
                     {
