@@ -33,11 +33,11 @@ namespace AlviLin.AndroidHost
         readonly HashSet<VisualElement> _rendered = new HashSet<VisualElement>();
 
         /// <param name="dataFolder">The app's data folder (default: APP_DATA_DIR, else ./.run/app-data).</param>
-        /// <param name="appFolder">The installed package: AndroidManifest.xml, Resources, assets (default: "app" beside the program).</param>
+        /// <param name="appFolder">The installed package: Properties/AndroidManifest.xml, Resources, assets (default: beside the program, where 004's build puts them).</param>
         public Host(string dataFolder = null, string appFolder = null)
         {
             DataFolder = Path.GetFullPath(dataFolder ?? Environment.GetEnvironmentVariable(DataFolderVariable) ?? Path.Combine(".run", "app-data"));
-            AppFolder = Path.GetFullPath(appFolder ?? Path.Combine(AppContext.BaseDirectory, "app"));
+            AppFolder = Path.GetFullPath(appFolder ?? AppContext.BaseDirectory);
             Screen = new Screen(this);
             Touch = new Touch(this);
         }
@@ -71,11 +71,10 @@ namespace AlviLin.AndroidHost
             if (!string.IsNullOrEmpty(proxy))
                 HttpClient.DefaultProxy = new WebProxy(proxy, true);
 
-            ReadManifest(Path.Combine(AppFolder, "AndroidManifest.xml"));
+            ReadManifest(Path.Combine(AppFolder, "Properties", "AndroidManifest.xml"));
             Phone.RegisterResources(resourceClass, Path.Combine(AppFolder, "Resources"));
 
             // The app reads its assets ("assets/...") relative to the package.
-            Directory.CreateDirectory(AppFolder);
             Directory.SetCurrentDirectory(AppFolder);
 
             Looper.PrepareMainLooper();
