@@ -145,28 +145,32 @@ namespace AlviLin.AndroidHost
         {
             var changes = 0;
             var pages = Screen.ShownPages();
-            foreach (var gone in _shown.Where(p => !pages.Contains(p)).ToList())
+            try
             {
-                _shown.Remove(gone);
-                gone.SendDisappearing();
-                changes++;
-            }
-            foreach (var page in pages.Where(p => !_shown.Contains(p)))
-            {
-                _shown.Add(page);
-                page.IsPlatformEnabled = true;
-                page.SendAppearing();
-                changes++;
-            }
-            var root = pages.FirstOrDefault();
-            if (root != null && (changes > 0 || root.Bounds.Width <= 0))
-            {
+                foreach (var gone in _shown.Where(p => !pages.Contains(p)).ToList())
+                {
+                    _shown.Remove(gone);
+                    changes++;
+                    gone.SendDisappearing();
+                }
+                foreach (var page in pages.Where(p => !_shown.Contains(p)))
+                {
+                    _shown.Add(page);
+                    changes++;
+                    page.IsPlatformEnabled = true;
+                    page.SendAppearing();
+                }
                 // The page fills the phone's screen.
+                var root = pages.FirstOrDefault();
                 var size = Xamarin.Forms.Device.Info.ScaledScreenSize;
-                if (root.Bounds.Width <= 0)
+                if (root != null && root.Bounds.Width <= 0)
                     root.Layout(new Rectangle(0, 0, size.Width, size.Height));
-                else
+                else if (root != null && changes > 0)
                     root.ForceLayout();
+            }
+            catch (Exception e)
+            {
+                Screen.Fail(e);
             }
             foreach (var element in Screen.ShownElements())
             {
@@ -177,13 +181,20 @@ namespace AlviLin.AndroidHost
                 }
                 if (_rendered.Add(element) && Activity != null)
                 {
-                    var renderer = Platform.CreateRendererWithContext(element, Activity);
-                    if (renderer != null)
+                    try
                     {
-                        var width = element.Width > 0 ? (int)element.Width : 400;
-                        var height = element.Height > 0 ? (int)element.Height : 700;
-                        renderer.View.Layout(0, 0, width, height);
-                        changes++;
+                        var renderer = Platform.CreateRendererWithContext(element, Activity);
+                        if (renderer != null)
+                        {
+                            var width = element.Width > 0 ? (int)element.Width : 400;
+                            var height = element.Height > 0 ? (int)element.Height : 700;
+                            renderer.View.Layout(0, 0, width, height);
+                            changes++;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Screen.Fail(e);
                     }
                 }
             }

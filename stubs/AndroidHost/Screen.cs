@@ -15,6 +15,7 @@ using Android.Gms.Maps.Model;
 using Android.StandIn;
 using SignaturePad.Forms;
 using Telerik.XamarinForms.DataControls;
+using Telerik.XamarinForms.DataControls.ListView;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -39,12 +40,16 @@ namespace AlviLin.AndroidHost
         readonly Host _host;
         readonly List<ScreenItem> _items = new List<ScreenItem>();
         readonly StringBuilder _text = new StringBuilder();
+        readonly List<Exception> _failures = new List<Exception>();
         int _toasts, _activities, _crashes;
 
         internal Screen(Host host)
         {
             _host = host;
         }
+
+        /// <summary>A failure on the main thread outside the looper (in a touch or a renderer), shown at the next look.</summary>
+        internal void Fail(Exception e) => _failures.Add(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e);
 
         /// <summary>The numbered items of the last look.</summary>
         public IReadOnlyList<ScreenItem> Items => _items;
@@ -238,6 +243,9 @@ namespace AlviLin.AndroidHost
             var activities = Phone.StartedActivities.ToList();
             for (; _activities < activities.Count; _activities++)
                 _text.AppendLine("[intent] " + activities[_activities]);
+            foreach (var failure in _failures)
+                _text.AppendLine("[crash] " + failure.GetType().Name + ": " + failure.Message);
+            _failures.Clear();
             var crashes = Phone.Crashes.ToList();
             for (; _crashes < crashes.Count; _crashes++)
                 _text.AppendLine("[crash] " + crashes[_crashes].GetType().Name + ": " + crashes[_crashes].Message);
@@ -267,8 +275,11 @@ namespace AlviLin.AndroidHost
             }
             else if (tappable && !(e is Button))
             {
-                var kind = e is ExpanderHeader ? "Expander" : e.Parent is RadListView || e.Parent?.Parent is RadListView ? "Row" : e.GetType().Name;
-                var state = e is ExpanderHeader && e.Parent is RadExpander expander ? (expander.IsExpanded ? "(expanded)" : "(collapsed)") : "(tap)";
+                var inList = InList(e) != null;
+                var group = inList ? e.BindingContext as GroupHeaderContext : null;
+                var kind = e is ExpanderHeader ? "Expander" : group != null ? "Group" : inList ? "Row" : e.GetType().Name;
+                var state = e is ExpanderHeader && e.Parent is RadExpander expander ? (expander.IsExpanded ? "(expanded)" : "(collapsed)")
+                    : group != null ? (group.IsExpanded ? "(expanded)" : "(collapsed)") : inList ? null : "(tap)";
                 Add(depth, kind, null, e, null, state);
                 owner = e;
                 depth++;
@@ -278,6 +289,15 @@ namespace AlviLin.AndroidHost
                 return;
             foreach (var child in Children(e))
                 Walk(child, depth, owner);
+        }
+
+        /// <summary>The RadListView the element is shown in, if any.</summary>
+        internal static RadListView InList(Element e)
+        {
+            for (var parent = e.Parent; parent != null; parent = parent.Parent)
+                if (parent is RadListView list)
+                    return list;
+            return null;
         }
 
         /// <summary>Adds the line for an element that shows something itself; true when its children are not walked.</summary>

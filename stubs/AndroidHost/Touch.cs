@@ -97,6 +97,11 @@ namespace AlviLin.AndroidHost
             {
                 error = "! " + e.Message + Environment.NewLine;
             }
+            catch (Exception e)
+            {
+                // What the app throws on the main thread while handling the touch.
+                _host.Screen.Fail(e);
+            }
             _host.Settle();
             return error + _host.Screen.Show();
         }
@@ -292,14 +297,14 @@ namespace AlviLin.AndroidHost
             view is Button || view is InputView || view is Picker || view is DatePicker || view is TimePicker || view is Switch || view is CheckBox
             || view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer);
 
+        /// <summary>A long press on a RadListView row (the row under the element).</summary>
         void Hold(string args)
         {
             var item = Find(args);
             NoDialogOpen();
-            var row = (item.Owner ?? item.Target) as Element;
-            for (var e = row; e != null; e = e.Parent)
+            for (var e = item.Target as Element; e != null; e = e.Parent)
             {
-                if (e is RadListView list)
+                if (e is View row && row.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Screen.InList(row) is RadListView list)
                 {
                     list.HoldItem(row.BindingContext);
                     return;
