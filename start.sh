@@ -23,6 +23,16 @@ build() {
 build "$root/stubs/Server/AlviLin.Stubs.Server.csproj"
 build "$root/stubs/AndroidHost/AlviLin.AndroidHost.csproj"
 
+answers() {
+  (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null
+}
+for p in "$port" "$blob_port"; do
+  if answers "$p"; then
+    echo "127.0.0.1:$p is in use; set SERVER_PORT / AZURITE_BLOB_PORT to free ports" >&2
+    exit 1
+  fi
+done
+
 pids=()
 stop() {
   for pid in "${pids[@]}"; do
@@ -43,7 +53,7 @@ pids+=($!)
 # Waits until something answers on 127.0.0.1:<port>.
 await() {
   for _ in $(seq 1 600); do
-    if (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; then
+    if answers "$1"; then
       return 0
     fi
     if ! kill -0 "$3" 2>/dev/null; then
