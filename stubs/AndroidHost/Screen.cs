@@ -3,15 +3,12 @@
 // look. The elements come from the Forms tree the app built (LogicalChildren, list rows from their templates,
 // the map's markers from the GoogleMap the project's renderer drew on).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using Android.App;
-using Android.Content;
 using Android.Gms.Maps;
-using Android.Gms.Maps.Model;
 using Android.StandIn;
 using SignaturePad.Forms;
 using Telerik.XamarinForms.DataControls;
