@@ -3,18 +3,16 @@
 // look. The elements come from the Forms tree the app built (LogicalChildren, list rows from their templates,
 // the map's markers from the GoogleMap the project's renderer drew on).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using Android.App;
-using Android.Content;
 using Android.Gms.Maps;
-using Android.Gms.Maps.Model;
 using Android.StandIn;
 using SignaturePad.Forms;
 using Telerik.XamarinForms.DataControls;
+using Telerik.XamarinForms.DataControls.ListView;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -39,12 +37,16 @@ namespace AlviLin.AndroidHost
         readonly Host _host;
         readonly List<ScreenItem> _items = new List<ScreenItem>();
         readonly StringBuilder _text = new StringBuilder();
+        readonly List<Exception> _failures = new List<Exception>();
         int _toasts, _activities, _crashes;
 
         internal Screen(Host host)
         {
             _host = host;
         }
+
+        /// <summary>A failure on the main thread outside the looper (in a touch or a renderer), shown at the next look.</summary>
+        internal void Fail(Exception e) => _failures.Add(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e);
 
         /// <summary>The numbered items of the last look.</summary>
         public IReadOnlyList<ScreenItem> Items => _items;
@@ -169,9 +171,13 @@ namespace AlviLin.AndroidHost
             _text.Clear();
             var pages = ShownPages();
             var page = CurrentPage;
-            if (page == null)
+            if (_host.Activity == null || _host.Activity.IsFinishing)
             {
-                _text.AppendLine(_host.Activity == null || _host.Activity.IsFinishing ? "== (the app is closed)" : "== (no page)");
+                _text.AppendLine("== (the app is closed)");
+            }
+            else if (page == null)
+            {
+                _text.AppendLine("== (no page)");
             }
             else
             {
@@ -230,10 +236,13 @@ namespace AlviLin.AndroidHost
                 _text.AppendLine("[services] " + string.Join(", ", running.Select(s => s.GetType().Name)));
             var toasts = Phone.Toasts.ToList();
             for (; _toasts < toasts.Count; _toasts++)
-                _text.AppendLine("[toast] " + toasts[_toasts].Text);
+                _text.AppendLine("[toast] " + (toasts[_toasts].Text ?? "").Replace("\r", "").Replace("\n", "\\n"));
             var activities = Phone.StartedActivities.ToList();
             for (; _activities < activities.Count; _activities++)
                 _text.AppendLine("[intent] " + activities[_activities]);
+            foreach (var failure in _failures)
+                _text.AppendLine("[crash] " + failure.GetType().Name + ": " + failure.Message);
+            _failures.Clear();
             var crashes = Phone.Crashes.ToList();
             for (; _crashes < crashes.Count; _crashes++)
                 _text.AppendLine("[crash] " + crashes[_crashes].GetType().Name + ": " + crashes[_crashes].Message);
@@ -263,8 +272,11 @@ namespace AlviLin.AndroidHost
             }
             else if (tappable && !(e is Button))
             {
-                var kind = e is ExpanderHeader ? "Expander" : e.Parent is RadListView || e.Parent?.Parent is RadListView ? "Row" : e.GetType().Name;
-                var state = e is ExpanderHeader && e.Parent is RadExpander expander ? (expander.IsExpanded ? "(expanded)" : "(collapsed)") : "(tap)";
+                var inList = InList(e) != null;
+                var group = inList ? e.BindingContext as GroupHeaderContext : null;
+                var kind = e is ExpanderHeader ? "Expander" : group != null ? "Group" : inList ? "Row" : e.GetType().Name;
+                var state = e is ExpanderHeader && e.Parent is RadExpander expander ? (expander.IsExpanded ? "(expanded)" : "(collapsed)")
+                    : group != null ? (group.IsExpanded ? "(expanded)" : "(collapsed)") : inList ? null : "(tap)";
                 Add(depth, kind, null, e, null, state);
                 owner = e;
                 depth++;
@@ -274,6 +286,15 @@ namespace AlviLin.AndroidHost
                 return;
             foreach (var child in Children(e))
                 Walk(child, depth, owner);
+        }
+
+        /// <summary>The RadListView the element is shown in, if any.</summary>
+        internal static RadListView InList(Element e)
+        {
+            for (var parent = e.Parent; parent != null; parent = parent.Parent)
+                if (parent is RadListView list)
+                    return list;
+            return null;
         }
 
         /// <summary>Adds the line for an element that shows something itself; true when its children are not walked.</summary>
@@ -293,7 +314,11 @@ namespace AlviLin.AndroidHost
                     Add(depth, "SearchBar", null, search, owner, $"placeholder={Quote(search.Placeholder)} text={Quote(search.Text)}");
                     return true;
                 case Button button:
-                    Add(depth, "Button", button.Text, button, owner, Disabled(button));
+                    // A button without text laid over other views in its grid reads as what it covers.
+                    var covered = string.IsNullOrEmpty(button.Text) && button.Parent is Grid grid
+                        ? string.Join(" ", grid.Children.Where(c => c != button && c.IsVisible && Touch.Above(c) == button).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t)))
+                        : "";
+                    Add(depth, "Button", button.Text, button, owner, string.Join(" ", new[] { covered.Length > 0 ? "over " + Quote(covered) : null, Disabled(button) }.Where(d => d != null)));
                     return true;
                 case Picker picker:
                     var items = picker.Items.Take(12).ToList();
