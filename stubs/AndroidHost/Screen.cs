@@ -140,6 +140,9 @@ namespace AlviLin.AndroidHost
             return ((IElementController)e).LogicalChildren;
         }
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, Dictionary<object, Cell>> ShownCells =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
+
         /// <summary>A ListView's rows as its platform list shows them: group headers, then each group's cells.</summary>
         internal static List<(Cell Cell, int Group, int Index, bool Header)> Rows(ListView list)
         {
@@ -147,8 +150,19 @@ namespace AlviLin.AndroidHost
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (!list.IsGroupingEnabled)
             {
+                // With RecycleElement the list keeps no cells: the platform list holds one per row shown,
+                // bound to its item, as long as the row stays.
+                var cells = list.CachingStrategy == ListViewCachingStrategy.RecycleElement ? ShownCells.GetOrCreateValue(list) : null;
                 for (var i = 0; i < templated.Count; i++)
-                    rows.Add((templated[i], 0, i, false));
+                {
+                    var item = templated.ListProxy[i];
+                    if (cells == null)
+                        rows.Add((templated[i], 0, i, false));
+                    else if (item != null && cells.TryGetValue(item, out var kept))
+                        rows.Add((kept, 0, i, false));
+                    else
+                        rows.Add((item == null ? templated[i] : cells[item] = templated[i], 0, i, false));
+                }
                 return rows;
             }
             for (var g = 0; g < templated.Count; g++)
