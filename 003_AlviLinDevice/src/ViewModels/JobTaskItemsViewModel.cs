@@ -233,17 +233,24 @@ namespace AlviLin.Device.ViewModels
                 {
                     // The task is marked completed before validation. ValidateTaskItems may then
                     // lower it to TaskError, or to TaskWarning once the user continues, and that
-                    // state is what CompleteTaskAsync receives.
+                    // state is what CompleteTaskAsync receives; a cancel restores the old state.
                     SelectedTask.JobStatusId = null;
                     SelectedTask.JobId = job.Id;
 
                     // Task rules are evaluated before the items are validated, so any values the
                     // rules produce are included in the validation.
                     JobDetailPage.TaskRuleService.EvalTaskCompleted(JobDetailPage.JobModel, JobDetailPage.TaskViewModel.TaskRules, SelectedTaskItems);
+                    var state = SelectedTask.State;
                     SelectedTask.State = TaskState.TaskCompleted;
                     SelectedTask.ModifiedBy = CurrentUser?.Id ?? "";
 
-                    if (await ValidateTaskItems(SelectedTaskItems))
+                    if (!await ValidateTaskItems(SelectedTaskItems))
+                    {
+                        // Cancelled at the warnings: the task keeps the state it had.
+                        if (SelectedTask.State == TaskState.TaskCompleted)
+                            SelectedTask.State = state;
+                    }
+                    else
                     {
                         AddTrace($"Before CompleteTaskAsync");
                         if (await JobDetailPage.JobItemDataStore.CompleteTaskAsync(SelectedTask, SelectedTaskItems))
