@@ -165,7 +165,7 @@ namespace AlviLin.Device.Stores
                 // The workflow item is replaced on the passed-in task. It becomes null when
                 // WorkflowItem_Id does not match a stored item, and the warning further down
                 // reports that case.
-                task.WorkflowItem = await DbContext.WorkflowItems.AsNoTracking().Include(i => i.WorkflowTaskItems).ThenInclude(t => t.ValidateRules).FirstOrDefaultAsync(a => a.Id == task.WorkflowItem_Id);
+                task.WorkflowItem = await DbContext.WorkflowItems.AsNoTracking().Include(i => i.WorkflowItemWorkCycleStatuses).Include(i => i.WorkflowTaskItems).ThenInclude(t => t.ValidateRules).FirstOrDefaultAsync(a => a.Id == task.WorkflowItem_Id);
 
                 // All valid value lists are fetched in one query rather than one per item.
                 var jvlIds = items.Where(a => a.ValidValueListId.HasValue).Select(a => a.ValidValueListId.Value).ToList();

@@ -204,9 +204,11 @@ namespace AlviLin.Device.Stores
                 
                 if (!item.IsDeleted)
                 {
-                    // Images are only uploaded for tasks that are in the Passed or Failed state,
-                    // and never for deleted items.
-                    if (item is JobTask completedTask && (completedTask.State == TaskState.Passed || completedTask.State == TaskState.Failed))
+                    // Images are only uploaded for completed tasks (Passed or Failed, or as the task
+                    // view completes them: completed, with warnings, with errors), and never for
+                    // deleted items.
+                    if (item is JobTask completedTask && (completedTask.State == TaskState.Passed || completedTask.State == TaskState.Failed
+                        || completedTask.State == TaskState.TaskCompleted || completedTask.State == TaskState.TaskWarning || completedTask.State == TaskState.TaskError))
                     {
                         var taskWithImages = item.TaskItems.Where(a => a.DisplayedControlType != null)
                             .Where(a => a.DisplayedControlType.Name.Equals("PHOTOCAPTURE",
@@ -262,6 +264,7 @@ namespace AlviLin.Device.Stores
                                         ModifiedBy = ti.ModifiedBy,
                                         ParentId = item.Id,
                                         JobId = item.JobId,
+                                        Type = TempOfflineModel.Task,
                                         State = AbstractTempModel.Processed
                                     };
                                     
@@ -386,6 +389,7 @@ namespace AlviLin.Device.Stores
                                             ModifiedBy = note.ModifiedBy,
                                             ParentId = note.Id,
                                             JobItemId = note.JobItemId,
+                                            Type = TempOfflineModel.Note,
                                             State = AbstractTempModel.Processed
                                         };
                                         
