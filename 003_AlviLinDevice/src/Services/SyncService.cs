@@ -225,7 +225,12 @@ namespace AlviLin.Device.Services
         {
             lock (_syncLock)
             {
-                //False means stop, True means start
+                //False means stop, True means start; starting while a run is going returns false
+                if (stopOrStart == true && _syncRunning)
+                {
+                    return false;
+                }
+
                 if (stopOrStart != null)
                 {
                     _syncRunning = (bool)stopOrStart;
@@ -342,11 +347,10 @@ namespace AlviLin.Device.Services
                     Xamarin.Forms.Device.StartTimer(new TimeSpan(0, 0, _timerIntervalInSeconds), () =>
                     {
                         // The timer fires every 20 seconds, but a push runs only once the
-                        // StopWatch has reached _defaultTimespan minutes. Elapsed.Minutes is the
-                        // minutes part only (0 to 59), not the total minutes.
+                        // StopWatch has reached _defaultTimespan minutes.
                         if (StopWatch.IsRunning && _defaultTimespan > 0)
                         {
-                            if (StopWatch.Elapsed.Minutes >= _defaultTimespan)
+                            if (StopWatch.Elapsed.TotalMinutes >= _defaultTimespan)
                             {
                                 // The task is fired and not awaited. Returning true keeps the
                                 // Xamarin timer repeating, and the StopWatch is stopped inside
