@@ -555,8 +555,10 @@ namespace AlviLin.Device.Stores
                             a.Name.Equals("SIGNATUREBOX", StringComparison.OrdinalIgnoreCase))
                 .Select(a => a.Id).ToList();
 
+            // A job staged for the user (newly assigned to them) is not someone else's any more.
+            var stagedForUser = await TempDbContext.Jobs.AsNoTracking().Where(a => a.Owner == user.Id).Select(a => a.Id).ToListAsync();
             var listOfJobsAssignedToSomeOneElse = await SyncDbContext.Jobs.AsNoTracking()
-                .Where(a => a.AssignedUserId != user.Id).ToListAsync();
+                .Where(a => a.AssignedUserId != user.Id && !stagedForUser.Contains(a.Id)).ToListAsync();
             
             var oldJobsToDelete = new List<Guid>();
 
@@ -733,17 +735,15 @@ namespace AlviLin.Device.Stores
                 alJobsIds = alJobsIds.Distinct().ToList();
                 
                 var allAssetsIds = allAssetsToDelete.Select(a => a.Id).ToList();
-                // This filter compares temp asset ids against job ids, not against an asset's job
-                // id. Any temp asset whose id is not in that list of jobs is added to the delete
-                // set.
-                var tempAssetsIds = await TempDbContext.Assets.AsNoTracking().Where(a => !alJobsIds.Contains(a.Id)).Select(a => a.Id).ToListAsync();
+                // Temp assets of jobs that are not the user's are added to the delete set.
+                var tempAssetsIds = await TempDbContext.Assets.AsNoTracking().Where(a => !alJobsIds.Contains(a.JobId.Value)).Select(a => a.Id).ToListAsync();
                 allAssetsIds.AddRange(tempAssetsIds);
                 allAssetsIds = allAssetsIds.Distinct().ToList();
     
-                // Same rule for temp job items: any temp item whose own id is not in the user's
-                // job list is taken, together with every main-store item of the purged jobs.
+                // Same rule for temp job items, together with every main-store item of the purged
+                // jobs.
                 var tempTaskIds = await TempDbContext.JobItems.AsNoTracking()
-                    .Where(a => !alJobsIds.Contains(a.Id)).Select(a => a.Id).ToListAsync();
+                    .Where(a => !alJobsIds.Contains(a.JobId.Value)).Select(a => a.Id).ToListAsync();
 
                 tempTaskIds.AddRange(allTaskIds);
                 
