@@ -1066,11 +1066,6 @@ namespace AlviLin.Device.Stores
 				// The watermark is the newest ModifiedTime among the rows just fetched.
 				var last = evk.OrderBy(a => a.ModifiedTime).LastOrDefault();
 				_settings.LastJobTaskItemSync = last != null ? last.ModifiedTime.ToString("o") : DateTime.Now.ToString("o");
-				// LastJobItemSync is cleared only after task items were fetched and processed. The
-				// next run of the block above then sees an empty value and keeps the task item
-				// watermark. This only happens when the API returned task items; with none, the
-				// job item watermark stays for the next run.
-				_settings.LastJobItemSync = null;
 			}
 		}
 
