@@ -299,7 +299,7 @@ namespace AlviLin.Device.Stores
                     // The earliest creation time among live workflows is stored, not the latest.
                     // The item sync then compares it against its own watermark and falls back to
                     // whichever is older.
-                    var wfLastModified = dataFromApi.Where(a => !a.IsDeleted).Select(a => a.CreatedTime).OrderBy(a => a).First();
+                    var wfLastModified = dataFromApi.Where(a => !a.IsDeleted).Select(a => a.CreatedTime).OrderBy(a => a).FirstOrDefault();
                     _settings.LastWorkflowSync = wfLastModified.ToString("o");
 
                 }
