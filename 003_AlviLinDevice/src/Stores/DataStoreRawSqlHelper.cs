@@ -89,7 +89,12 @@ namespace AlviLin.Device.Stores
         public Task AddWorkflowTaskItem(WorkflowTaskItem item, DbContext dbContext) => InsertRawSql(item, dbContext);
         public Task UpdateWorkflowTaskItem(WorkflowTaskItem item, DbContext dbContext) => UpdateRawSql(item, dbContext);
 
-        public Task AddWfTaskRulesRawSql(WorkflowTaskRule rule, DbContext dbContext) => InsertRawSql(rule, dbContext);
+        public async Task AddWfTaskRulesRawSql(WorkflowTaskRule rule, DbContext dbContext)
+        {
+            await InsertRawSql(rule, dbContext);
+            foreach (var action in Live(rule.Actions))
+                await InsertRawSql(action, dbContext);
+        }
         public Task UpdateWfTaskRulesRawSql(WorkflowTaskRule rule, DbContext dbContext) => UpdateRawSql(rule, dbContext);
 
         public Task AddTaskRuleAction(WorkflowTaskRuleAction action, DbContext dbContext) => InsertRawSql(action, dbContext);
