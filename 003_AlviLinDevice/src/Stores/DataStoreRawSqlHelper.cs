@@ -81,7 +81,14 @@ namespace AlviLin.Device.Stores
         public Task AddWorkflowRawSql(Workflow workflow, DbContext dbContext) => InsertRawSql(workflow, dbContext);
         public Task UpdateWorkflowRawSql(Workflow workflow, DbContext dbContext) => UpdateRawSql(workflow, dbContext);
 
-        public Task AddWfItemRawSql(WorkflowItem item, DbContext dbContext) => InsertRawSql(item, dbContext);
+        public async Task AddWfItemRawSql(WorkflowItem item, DbContext dbContext)
+        {
+            await InsertRawSql(item, dbContext);
+            foreach (var status in item.WorkflowItemWorkCycleStatuses ?? Enumerable.Empty<WorkflowItemWorkCycleStatus>())
+                await InsertRawSql(status, dbContext);
+            foreach (var taskItem in Live(item.WorkflowTaskItems))
+                await InsertRawSql(taskItem, dbContext);
+        }
         public Task UpdateWorkflowItem(WorkflowItem item, DbContext dbContext) => UpdateRawSql(item, dbContext);
 
         public Task AddWorkflowItemStatus(WorkflowItemWorkCycleStatus status, DbContext dbContext) => InsertRawSql(status, dbContext);
