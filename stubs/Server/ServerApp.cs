@@ -4,7 +4,6 @@
 // the app uploads. It listens on 127.0.0.1 only and answers for any host name, so the app reaches it through its
 // settings or through the phone's HTTP proxy setting.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -56,7 +55,6 @@ namespace AlviLin.Stubs.Server
 
             var app = builder.Build();
             var store = new JsonStore(seed, dataFolder);
-            var tokens = new ConcurrentDictionary<string, (string UserId, DateTime Expires)>();
             var hasher = new PasswordHasher<object>();
 
             // ---- account (AuthenticationService) ----
@@ -78,12 +76,22 @@ namespace AlviLin.Stubs.Server
                     return Results.Unauthorized();
                 }
                 var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
-                tokens[token] = (JsonStore.IdOf(user), DateTime.UtcNow.Add(TokenLifetime));
+                // Tokens are kept in the store, so a device's session outlives a restart of the server.
+                lock (store.Sync)
+                {
+                    store.Collection("Tokens").Add(new JsonObject
+                    {
+                        ["Id"] = token,
+                        ["UserId"] = JsonStore.IdOf(user),
+                        ["Expires"] = DateTime.UtcNow.Add(TokenLifetime).ToString("o", System.Globalization.CultureInfo.InvariantCulture)
+                    });
+                    store.Save();
+                }
                 return Results.Json(token);
             });
 
             app.MapGet("/v1/Account/ChallengeToken", (HttpContext ctx) =>
-                CurrentUser(ctx, tokens) != null ? Results.Ok() : Results.Unauthorized());
+                CurrentUser(ctx, store) != null ? Results.Ok() : Results.Unauthorized());
 
             // ---- unauthenticated: the login page's logo, files, and the dispatcher ----
             app.MapGet("/sync/v1/ServiceProvider/LogoUrl", (HttpContext ctx) =>
@@ -112,7 +120,7 @@ namespace AlviLin.Stubs.Server
             // ---- sync API (ApiClientService), bearer token required ----
             var sync = app.MapGroup("/sync/v1");
             sync.AddEndpointFilter(async (context, next) =>
-                CurrentUser(context.HttpContext, tokens) == null ? Results.Unauthorized() : await next(context));
+                CurrentUser(context.HttpContext, store) == null ? Results.Unauthorized() : await next(context));
 
             sync.MapGet("/ControlTypes", () => Serve(store, "ControlTypes", DateTime.MinValue));
 
@@ -248,19 +256,18 @@ namespace AlviLin.Stubs.Server
             return app;
         }
 
-        private static string CurrentUser(HttpContext ctx, ConcurrentDictionary<string, (string UserId, DateTime Expires)> tokens)
+        private static string CurrentUser(HttpContext ctx, JsonStore store)
         {
             var header = ctx.Request.Headers.Authorization.ToString();
             if (!header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
                 return null;
             var token = header.Substring(7).Trim();
-            if (tokens.TryGetValue(token, out var entry))
+            lock (store.Sync)
             {
-                if (entry.Expires > DateTime.UtcNow)
-                    return entry.UserId;
-                tokens.TryRemove(token, out _);
+                var entry = store.Find("Tokens", token);
+                return entry != null && JsonStore.ParseTime(entry["Expires"]?.ToString()) > DateTime.UtcNow
+                    ? entry["UserId"]?.ToString() : null;
             }
-            return null;
         }
 
         private static async Task<JsonNode> ReadBody(HttpContext ctx)

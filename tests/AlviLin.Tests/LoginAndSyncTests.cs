@@ -88,6 +88,22 @@ namespace AlviLin.Tests
         }
 
         [Fact]
+        public async Task AutoLogin_NextStartKeepsTheSession()
+        {
+            Assert.True(await LogInOnline("field1", "Field1-pass"));
+            var settings = _app.Resolve<IAlviLinSettings>();
+            settings.UserName = "field1";
+            settings.Password = "Field1-pass";
+            await _server.DisposeAsync();
+
+            // server and app start again on their data
+            await InitializeAsync();
+            var auth = _app.Resolve<IAuthenticationService>();
+            Assert.True(await auth.ChallengeToken(false));
+            Assert.True(auth.VerifyCredentials(settings.UserName, settings.Password));
+        }
+
+        [Fact]
         public async Task Synchronise_AfterLoginPullsTheJobs_ASecondSyncOnlyWhatChanged()
         {
             Assert.True(await LogInOnline("field1", "Field1-pass"));
