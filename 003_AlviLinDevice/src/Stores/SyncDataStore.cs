@@ -262,6 +262,7 @@ namespace AlviLin.Device.Stores
                                         ModifiedBy = ti.ModifiedBy,
                                         ParentId = item.Id,
                                         JobId = item.JobId,
+                                        Type = TempOfflineModel.Task,
                                         State = AbstractTempModel.Processed
                                     };
                                     
@@ -386,6 +387,7 @@ namespace AlviLin.Device.Stores
                                             ModifiedBy = note.ModifiedBy,
                                             ParentId = note.Id,
                                             JobItemId = note.JobItemId,
+                                            Type = TempOfflineModel.Note,
                                             State = AbstractTempModel.Processed
                                         };
                                         
