@@ -121,6 +121,11 @@ namespace AlviLin.Tests
                 await Task.Delay(50);
             await jobs.CheckJobUpdates(user);
 
+            var db = _app.Resolve<IDeviceDbContextService>().DbContext;
+            Assert.NotEmpty(db.WorkflowTaskItems);
+            Assert.NotEmpty(db.WorkflowTaskRuleActions);
+            Assert.NotEmpty(db.DeviceProfiles);
+
             var list = await jobs.GetJobs(user);
             Assert.Equal(new long[] { 1001, 1002, 1003 }, list.Select(j => j.Number).OrderBy(n => n));
             Assert.All(list, j => Assert.NotNull(j.CurrentStatus));
