@@ -122,9 +122,9 @@ namespace AlviLin.Tests
             await jobs.CheckJobUpdates(user);
 
             var db = _app.Resolve<IDeviceDbContextService>().DbContext;
-            Assert.NotEmpty(db.WorkflowTaskItems);
-            Assert.NotEmpty(db.WorkflowTaskRuleActions);
-            Assert.NotEmpty(db.DeviceProfiles);
+            Assert.NotEmpty(db.WorkflowTaskItems.ToList());
+            Assert.NotEmpty(db.WorkflowTaskRuleActions.ToList());
+            Assert.NotEmpty(db.DeviceProfiles.ToList());
 
             var list = await jobs.GetJobs(user);
             Assert.Equal(new long[] { 1001, 1002, 1003 }, list.Select(j => j.Number).OrderBy(n => n));
