@@ -52,6 +52,8 @@ namespace Prism.Navigation
 
                 // Query-string values arrive as text, e.g. "true" read as bool.
                 var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                if (target == typeof(string))
+                    return (T)(object)Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture);
                 if (entry.Value is string text)
                     return (T)TypeDescriptor.GetConverter(target).ConvertFromInvariantString(text);
                 return (T)Convert.ChangeType(entry.Value, target, System.Globalization.CultureInfo.InvariantCulture);

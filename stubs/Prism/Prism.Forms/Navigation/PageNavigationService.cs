@@ -200,7 +200,7 @@ namespace Prism.Navigation
             }
             else
             {
-                var navigationPage = from as NavigationPage ?? (useModal == true ? null : from.Parent as NavigationPage);
+                var navigationPage = useModal == true ? null : from as NavigationPage ?? from.Parent as NavigationPage;
                 if (navigationPage != null)
                 {
                     var pages = segments.Select(s => CreatePage(s, arrived)).ToList();
