@@ -11,6 +11,7 @@ using AlviLin.Device.Foundation.Controls;
 using View = Android.Views.View;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(BarcodeScanner), typeof(BarcodeScannerRenderer))]
 namespace AlviLin.Device.Droid.Renderers
 {
     /// <summary>
@@ -72,6 +73,7 @@ namespace AlviLin.Device.Droid.Renderers
 
             if (e.NewElement != null)
             {
+                _scanner = (BarcodeScanner)e.NewElement;
                 _scanner.StartScanner += OnStartScanner;
                 _scanner.StopScanner += StopScanner;
             }
