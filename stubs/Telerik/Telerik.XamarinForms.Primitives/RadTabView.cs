@@ -162,6 +162,16 @@ namespace Telerik.XamarinForms.Primitives
             BindableProperty.Create(nameof(Content), typeof(View), typeof(TabViewItem), null,
                 propertyChanged: (b, o, n) => ((TabViewItem)b).Owner?.Refresh());
 
+        /// <summary>
+        /// An item that sets only HeaderText gets a header showing that text.
+        /// </summary>
+        public TabViewItem()
+        {
+            var header = new TabViewHeaderItem();
+            header.SetBinding(TabViewHeaderItem.TextProperty, new Binding(nameof(HeaderText), source: this));
+            Header = header;
+        }
+
         internal RadTabView Owner { get; set; }
 
         public bool IsSelected
