@@ -20,8 +20,10 @@ namespace AlviLin.Tests
 {
     /// <summary>
     /// Log in and Synchronise against the server stand-in on 127.0.0.1, reached as the phone reaches it: through
-    /// its HTTP proxy setting.
+    /// its HTTP proxy setting. They set the phone's process-wide settings folder and proxy, so they run beside
+    /// nothing else, as the start's tests do.
     /// </summary>
+    [Collection(nameof(StartTests))]
     public class LoginAndSyncTests : IAsyncLifetime
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), $"alvilin-sync-{Guid.NewGuid():N}");
