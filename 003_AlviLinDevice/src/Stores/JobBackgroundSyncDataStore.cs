@@ -206,8 +206,7 @@ namespace AlviLin.Device.Stores
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
 							var entity = evk.First(t => t.Id == id);
-							// First throws if an updated id is not staged. updatedIds comes from a
-							// merge that may also hold main-only rows.
+							// Rows held only in the main database were staged by the adds above.
 							var temp = tempData.First(t => t.Id == id);
 							temp.Owner = entity.AssignedUserId;
 							temp.ModifiedTime = entity.ModifiedTime;
@@ -346,8 +345,6 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Deleting {deltaDeletes.Count} job locations");
 						foreach (var d in deletes)
 						{
-							// First requires every deleted location returned by the API to be
-							// staged already. If one is not, the exception aborts the sync.
 							var temp = tempData.First(t => t.Id == d.Id);
 							temp.IsDeleted = d.IsDeleted;
 							temp.ModifiedTime = d.ModifiedTime;
