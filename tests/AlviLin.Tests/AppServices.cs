@@ -31,6 +31,9 @@ namespace AlviLin.Tests
             _host = Program.Start(dataFolder);
         }
 
+        /// <summary>The phone's screen and touch, for the user's part.</summary>
+        public Host Host => _host;
+
         public T Resolve<T>() => (T)((PrismApplicationBase)_host.App).Container.Resolve(typeof(T));
 
         /// <summary>Runs the work on the main thread, pumping it until the work is done.</summary>

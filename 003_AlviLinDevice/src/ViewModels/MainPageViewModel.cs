@@ -25,6 +25,7 @@ namespace AlviLin.Device.ViewModels
         /// instances skip SubscribeToServices until UnsubscribeMessaging clears it.
         /// </summary>
         protected static bool Subscribed = false;
+        private static MainPageViewModel _subscriber;
 
         private readonly ISyncService _syncService;
         private readonly ILocationUpdater _locationService;
@@ -79,10 +80,13 @@ namespace AlviLin.Device.ViewModels
         /// </summary>
         private void SubscribeToServices()
         {
-            if (!Subscribed)
+            if (!Subscribed || _subscriber != this)
             {
                 // Subscriptions are held against this instance, so only the instance that set
-                // Subscribed receives these messages.
+                // Subscribed receives these messages. The page model of an earlier start of the app
+                // (its process lives on) hands them over to this one.
+                _subscriber?.UnsubscribeMessaging();
+                _subscriber = this;
                 MessagingCenter.Subscribe<ISyncService>(this, "SyncStarted", ShowSyncModal);
                 MessagingCenter.Subscribe<ISyncService>(this, "SyncCompleted", HideSyncModal);
 
