@@ -36,14 +36,22 @@ namespace AlviLin.Device.Stores
         public Task AddTaskItemRawSql(JobTaskItem item, DbContext dbContext) => InsertRawSql(item, dbContext);
         public Task UpdateTaskItemRawSql(JobTaskItem item, DbContext dbContext) => UpdateRawSql(item, dbContext);
 
-        public Task AddJobTaskNoteRawSql(JobTaskNote note, DbContext dbContext) => InsertRawSql(note, dbContext);
+        /// <summary>
+        /// The note row and its attachments (a photo or file note's media).
+        /// </summary>
+        public async Task AddJobTaskNoteRawSql(JobTaskNote note, DbContext dbContext)
+        {
+            await InsertRawSql(note, dbContext);
+            foreach (var media in Live(note.Attachments))
+                await AddAttachmentRawSql(media, dbContext, note);
+        }
         public Task UpdateJobTaskNoteRawSql(JobTaskNote note, DbContext dbContext) => UpdateRawSql(note, dbContext);
 
         /// <summary>
         /// The attachment row is tied to its note through the note's id.
         /// </summary>
         public Task AddAttachmentRawSql(Media media, DbContext dbContext, JobTaskNote note) =>
-            InsertRawSql(media, dbContext, new Dictionary<string, object> { { "JobTaskNoteId", note?.Id } });
+            InsertRawSql(media, dbContext, new Dictionary<string, object> { { "JobTaskNoteId", note?.Id }, { "IsDeleted", false } });
         public Task UpdateAttachmentRawSql(Media media, DbContext dbContext, JobTaskNote note) =>
             UpdateRawSql(media, dbContext, new Dictionary<string, object> { { "JobTaskNoteId", note?.Id } });
 
