@@ -83,6 +83,8 @@ namespace AlviLin.AndroidHost
                     case "answer": Answer(rest); break;
                     case "back": Back(); break;
                     case "menu": Menu(); break;
+                    // The phone's network switch (airplane mode): the app sees it through the connectivity manager.
+                    case "network": Phone.Online = rest.ToLowerInvariant() != "off"; break;
                     case "wait":
                         if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
                             throw new CommandException("wait <seconds>");
@@ -90,7 +92,7 @@ namespace AlviLin.AndroidHost
                         break;
                     default:
                         throw new CommandException("unknown command: " + command
-                            + " (screen, tap, hold, type, pick, toggle, date, time, sign, photo, camera, answer, back, menu, wait, quit)");
+                            + " (screen, tap, hold, type, pick, toggle, date, time, sign, photo, camera, answer, back, menu, network, wait, quit)");
                 }
             }
             catch (CommandException e)
