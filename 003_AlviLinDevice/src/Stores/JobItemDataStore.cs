@@ -815,9 +815,9 @@ namespace AlviLin.Device.Stores
                                             newValues.ItemValue.Value = DateValueConverter.ConvertToUtcDateTime(forceDate.ToString("o"));
                                         }
                                     }
-                                    // This recomputes the change flag from the converted date and
-                                    // overwrites any flag set by earlier items.
-                                    hasChanges = (newValues.OrigValue ?? "").Equals(newValues.ItemValue.Value, StringComparison.OrdinalIgnoreCase) == false;
+                                    // The converted date counts as a change too, beside those of
+                                    // earlier items.
+                                    hasChanges |= (newValues.OrigValue ?? "").Equals(newValues.ItemValue.Value, StringComparison.OrdinalIgnoreCase) == false;
                                 }
                                 break;
 
