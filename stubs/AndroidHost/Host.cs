@@ -69,7 +69,11 @@ namespace AlviLin.AndroidHost
             // this machine's own addresses go direct.
             var proxy = Environment.GetEnvironmentVariable("http_proxy");
             if (!string.IsNullOrEmpty(proxy))
+            {
                 HttpClient.DefaultProxy = new WebProxy(proxy, true);
+                // WebClient's requests too (the app downloads files with it).
+                WebRequest.DefaultWebProxy = HttpClient.DefaultProxy;
+            }
 
             ReadManifest(Path.Combine(AppFolder, "Properties", "AndroidManifest.xml"));
             Phone.RegisterResources(resourceClass, Path.Combine(AppFolder, "Resources"));

@@ -67,7 +67,24 @@ namespace AlviLin.Tests
             Assert.Contains("dat=geo:-33.865,151.2094", Do("tap 12 River Street, Riverton(Site)", "answer Yes"));
             Assert.Contains("dat=tel:0400007007", Do("tap RITA RIVERS", "answer Mobile"));
 
+            // An ad-hoc task: the workflow's Meter Reading can be appended.
+            Assert.Contains("[toast] Job Item/s has been added.", Do("tap Task List", "tap Add Task", "toggle #5", "tap Save", "wait 1"));
+            var db = _app.Resolve<IDeviceDbContextService>().DbContext;
+            Assert.Equal(2, db.JobItems.AsNoTracking().Count(t => t.JobId == Guid.Parse(Job1001) && t.TaskKey == "READ"));
+
             Assert.StartsWith("== JobsListPage", Do("tap Close"));
+        }
+
+        [Fact]
+        public void TaskAttachments_FileOpensAndNoteIsAdded()
+        {
+            Do("tap Meter Reading", "wait 2", "tap Files - 1", "wait 1");
+            Assert.Contains("dat=content://alvilin.device.droid.fileprovider/external/Download/AlviLinFiles/meter-guide.txt",
+                Do("tap meter-guide", "wait 2"));
+
+            var screen = Do("tap Notes - 0", "tap Add Note", "type #4 Customer not home", "tap Save", "wait 1");
+            Assert.Contains("Tab \"Notes - 1\" (selected)", screen);
+            Assert.Contains("Label \"Customer not home\"", screen);
         }
 
         [Fact]

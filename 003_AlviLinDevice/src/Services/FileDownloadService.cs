@@ -6,8 +6,8 @@ using AlviLin.Device.Interfaces;
 namespace AlviLin.Device.Services
 {
     /// <summary>
-    /// Downloads share one WebClient and one LocalPath, so the completion handler writes to
-    /// whichever path was set last.
+    /// Each download runs on a client of its own and carries its path and open flag to the
+    /// completion handler, so downloads may overlap (a WebClient runs one at a time).
     /// </summary>
     public class FileDownloadService : IFileDownloadService
     {
@@ -33,12 +33,22 @@ namespace AlviLin.Device.Services
             {
                 // A failed or cancelled download throws from e.Result, and the error is dropped,
                 // so nothing is written or opened.
+                var (path, open) = (Tuple<string, bool>)e.UserState;
+                LocalPath = path;
+                _toOpenFile = open;
                 File.WriteAllBytes(LocalPath, e.Result);
                 OpenFile();
             }
             catch (Exception)
             {
             }
+        }
+
+        private void StartDownload(string url)
+        {
+            var client = new WebClient();
+            client.DownloadDataCompleted += WebClient_DownloadDataCompleted;
+            client.DownloadDataAsync(new Uri(url), Tuple.Create(LocalPath, _toOpenFile));
         }
 
         public string Download(string url,string filename)
@@ -51,7 +61,7 @@ namespace AlviLin.Device.Services
                 LocalPath = CombineWithinFolder(Platform.GetApplicationPath(), filename);
                 
                 if (!File.Exists(LocalPath)) 
-                    WebClient.DownloadDataAsync(new Uri(url));
+                    StartDownload(url);
                 return LocalPath;
             }
             
@@ -64,7 +74,7 @@ namespace AlviLin.Device.Services
             LocalPath = CombineWithinFolder(Platform.GetDownloadFolderPath(), filename);
             if (!File.Exists(LocalPath))
             {
-                WebClient.DownloadDataAsync(new Uri(url));
+                StartDownload(url);
             }
             else
             {
@@ -82,7 +92,7 @@ namespace AlviLin.Device.Services
             // effects.
             if (!File.Exists(LocalPath) | overwrite)
             {
-                WebClient.DownloadDataAsync(new Uri(url));
+                StartDownload(url);
             }
             else
             {
