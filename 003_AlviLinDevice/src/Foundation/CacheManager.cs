@@ -49,7 +49,6 @@ namespace AlviLin.Device.Foundation
             Workstreams = new List<Workstream>();
             OfflineTasks.Clear();
             _assignedJobIds.Clear();
-            _profiles = new List<DeviceProfile>();
         }
     }
 }

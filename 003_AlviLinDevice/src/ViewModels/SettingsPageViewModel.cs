@@ -524,14 +524,14 @@ namespace AlviLin.Device.ViewModels
         }
         
         /// <summary>
-        /// numberOfDays is not used; all stored activities are pushed at once.
+        /// Pushes and then deletes the stored activities older than numberOfDays.
         /// </summary>
         public async Task PushActivityLogs(long numberOfDays)
         {
             try
             {
                 IsBusy = true;
-                var activities = await UserActivityDataStore.GetAllActivities();
+                var activities = (await UserActivityDataStore.GetAllActivities()).Where(a => a.TimeStamp < DateTime.UtcNow.AddDays(-numberOfDays)).ToList();
                 if (activities.Any())
                 {
                     var isSent = await SyncDataStore.PushUserActivityLogs(activities);
