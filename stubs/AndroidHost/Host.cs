@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Xml.Linq;
 using Android.App;
@@ -31,11 +33,11 @@ namespace AlviLin.AndroidHost
         readonly HashSet<VisualElement> _rendered = new HashSet<VisualElement>();
 
         /// <param name="dataFolder">The app's data folder (default: APP_DATA_DIR, else ./.run/app-data).</param>
-        /// <param name="appFolder">The installed package: AndroidManifest.xml, Resources, assets (default: "app" beside the program).</param>
+        /// <param name="appFolder">The installed package: Properties/AndroidManifest.xml, Resources, assets (default: beside the program, where 004's build puts them).</param>
         public Host(string dataFolder = null, string appFolder = null)
         {
             DataFolder = Path.GetFullPath(dataFolder ?? Environment.GetEnvironmentVariable(DataFolderVariable) ?? Path.Combine(".run", "app-data"));
-            AppFolder = Path.GetFullPath(appFolder ?? Path.Combine(AppContext.BaseDirectory, "app"));
+            AppFolder = Path.GetFullPath(appFolder ?? AppContext.BaseDirectory);
             Screen = new Screen(this);
             Touch = new Touch(this);
         }
@@ -63,7 +65,13 @@ namespace AlviLin.AndroidHost
             Phone.ExternalStorageDirectory = Path.Combine(DataFolder, "sdcard");
             Directory.CreateDirectory(Phone.ExternalStorageDirectory);
 
-            ReadManifest(Path.Combine(AppFolder, "AndroidManifest.xml"));
+            // The phone's proxy setting (http_proxy, given by the start): the app's requests go through it,
+            // this machine's own addresses go direct.
+            var proxy = Environment.GetEnvironmentVariable("http_proxy");
+            if (!string.IsNullOrEmpty(proxy))
+                HttpClient.DefaultProxy = new WebProxy(proxy, true);
+
+            ReadManifest(Path.Combine(AppFolder, "Properties", "AndroidManifest.xml"));
             Phone.RegisterResources(resourceClass, Path.Combine(AppFolder, "Resources"));
 
             // The app reads its assets ("assets/...") relative to the package.
@@ -137,28 +145,32 @@ namespace AlviLin.AndroidHost
         {
             var changes = 0;
             var pages = Screen.ShownPages();
-            foreach (var gone in _shown.Where(p => !pages.Contains(p)).ToList())
+            try
             {
-                _shown.Remove(gone);
-                gone.SendDisappearing();
-                changes++;
-            }
-            foreach (var page in pages.Where(p => !_shown.Contains(p)))
-            {
-                _shown.Add(page);
-                page.IsPlatformEnabled = true;
-                page.SendAppearing();
-                changes++;
-            }
-            var root = pages.FirstOrDefault();
-            if (root != null && (changes > 0 || root.Bounds.Width <= 0))
-            {
+                foreach (var gone in _shown.Where(p => !pages.Contains(p)).ToList())
+                {
+                    _shown.Remove(gone);
+                    changes++;
+                    gone.SendDisappearing();
+                }
+                foreach (var page in pages.Where(p => !_shown.Contains(p)))
+                {
+                    _shown.Add(page);
+                    changes++;
+                    page.IsPlatformEnabled = true;
+                    page.SendAppearing();
+                }
                 // The page fills the phone's screen.
-                var size = Device.Info.ScaledScreenSize;
-                if (root.Bounds.Width <= 0)
+                var root = pages.FirstOrDefault();
+                var size = Xamarin.Forms.Device.Info.ScaledScreenSize;
+                if (root != null && root.Bounds.Width <= 0)
                     root.Layout(new Rectangle(0, 0, size.Width, size.Height));
-                else
+                else if (root != null && changes > 0)
                     root.ForceLayout();
+            }
+            catch (Exception e)
+            {
+                Screen.Fail(e);
             }
             foreach (var element in Screen.ShownElements())
             {
@@ -169,13 +181,20 @@ namespace AlviLin.AndroidHost
                 }
                 if (_rendered.Add(element) && Activity != null)
                 {
-                    var renderer = Platform.CreateRendererWithContext(element, Activity);
-                    if (renderer != null)
+                    try
                     {
-                        var width = element.Width > 0 ? (int)element.Width : 400;
-                        var height = element.Height > 0 ? (int)element.Height : 700;
-                        renderer.View.Layout(0, 0, width, height);
-                        changes++;
+                        var renderer = Platform.CreateRendererWithContext(element, Activity);
+                        if (renderer != null)
+                        {
+                            var width = element.Width > 0 ? (int)element.Width : 400;
+                            var height = element.Height > 0 ? (int)element.Height : 700;
+                            renderer.View.Layout(0, 0, width, height);
+                            changes++;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Screen.Fail(e);
                     }
                 }
             }

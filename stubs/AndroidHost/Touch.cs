@@ -97,6 +97,11 @@ namespace AlviLin.AndroidHost
             {
                 error = "! " + e.Message + Environment.NewLine;
             }
+            catch (Exception e)
+            {
+                // What the app throws on the main thread while handling the touch.
+                _host.Screen.Fail(e);
+            }
             _host.Settle();
             return error + _host.Screen.Show();
         }
@@ -225,6 +230,13 @@ namespace AlviLin.AndroidHost
         {
             for (var e = element; e != null && !(e is Page); e = e.Parent)
             {
+                // What is drawn over it in the same grid cell takes the touch first.
+                var above = Above(e);
+                if (above != null)
+                {
+                    TapElement(above);
+                    return;
+                }
                 if (e is VisualElement v && !v.IsEnabled)
                     throw new CommandException(e.GetType().Name + " is disabled");
                 switch (e)
@@ -268,14 +280,31 @@ namespace AlviLin.AndroidHost
             throw new CommandException("nothing takes a tap there");
         }
 
+        /// <summary>The topmost later sibling in a grid that covers the element's cell and takes touches.</summary>
+        internal static View Above(Element element)
+        {
+            if (!(element is View view) || !(view.Parent is Grid grid))
+                return null;
+            var children = grid.Children.ToList();
+            int row = Grid.GetRow(view), column = Grid.GetColumn(view);
+            return children.Skip(children.IndexOf(view) + 1).Reverse().FirstOrDefault(o =>
+                o.IsVisible && !o.InputTransparent && TakesTouch(o)
+                && row >= Grid.GetRow(o) && row < Grid.GetRow(o) + Grid.GetRowSpan(o)
+                && column >= Grid.GetColumn(o) && column < Grid.GetColumn(o) + Grid.GetColumnSpan(o));
+        }
+
+        static bool TakesTouch(View view) =>
+            view is Button || view is InputView || view is Picker || view is DatePicker || view is TimePicker || view is Switch || view is CheckBox
+            || view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer);
+
+        /// <summary>A long press on a RadListView row (the row under the element).</summary>
         void Hold(string args)
         {
             var item = Find(args);
             NoDialogOpen();
-            var row = (item.Owner ?? item.Target) as Element;
-            for (var e = row; e != null; e = e.Parent)
+            for (var e = item.Target as Element; e != null; e = e.Parent)
             {
-                if (e is RadListView list)
+                if (e is View row && row.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Screen.InList(row) is RadListView list)
                 {
                     list.HoldItem(row.BindingContext);
                     return;
