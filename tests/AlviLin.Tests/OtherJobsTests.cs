@@ -5,7 +5,9 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 using AlviLin.AndroidHost;
+using AlviLin.DataDomain.Common.Helpers;
 using AlviLin.DataDomain.Common.Models;
+using AlviLin.DataDomain.Common.Models.Interface;
 using AlviLin.Device.Foundation;
 using AlviLin.Device.Interfaces;
 using AlviLin.Device.Services;
@@ -203,6 +205,21 @@ namespace AlviLin.Tests
                 Assert.StartsWith("== " + key, screen);
                 Assert.IsType(viewModel, run.Host.Screen.CurrentPage.BindingContext);
                 Assert.Contains(content, screen);
+            }
+        }
+
+        [Fact]
+        public void ConfigureLoggingRoutesTheDeviceContextsSqlToTheCallback()
+        {
+            using (var run = new AppRun())
+            {
+                var db = run.Resolve<IDeviceDbContextService>().DbContext;
+                var lines = new List<string>();
+
+                db.ConfigureLogging(lines.Add, LoggingCategories.SQL);
+                db.Jobs.IgnoreQueryFilters().Count();
+
+                Assert.Contains(lines, l => l.Contains("SELECT COUNT(*)") && l.Contains("FROM \"Jobs\""));
             }
         }
 
