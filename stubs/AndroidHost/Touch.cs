@@ -56,6 +56,16 @@ namespace AlviLin.AndroidHost
             return _media.Task;
         }
 
+        /// <summary>The phone's GPS gets a fix: "location <latitude> <longitude>".</summary>
+        static void Location(string rest)
+        {
+            var parts = rest.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
+                throw new CommandException("location <latitude> <longitude>");
+            Phone.SetLocation(latitude, longitude);
+        }
+
         /// <summary>Carries out one command line (see the plan's table), then returns the screen.</summary>
         public string Do(string line)
         {
@@ -80,6 +90,7 @@ namespace AlviLin.AndroidHost
                     case "sign": Sign(rest); break;
                     case "photo": Photo(rest); break;
                     case "camera": Phone.SetCameraImage(File(rest)); break;
+                    case "location": Location(rest); break;
                     case "answer": Answer(rest); break;
                     case "back": Back(); break;
                     case "menu": Menu(); break;
@@ -90,7 +101,7 @@ namespace AlviLin.AndroidHost
                         break;
                     default:
                         throw new CommandException("unknown command: " + command
-                            + " (screen, tap, hold, type, pick, toggle, date, time, sign, photo, camera, answer, back, menu, wait, quit)");
+                            + " (screen, tap, hold, type, pick, toggle, date, time, sign, photo, camera, answer, back, menu, wait, location, quit)");
                 }
             }
             catch (CommandException e)

@@ -14,6 +14,8 @@ using AlviLin.Device.Services;
 using AlviLin.Device.Stores;
 using AlviLin.Device.ViewModels;
 using AlviLin.Device.Views;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
 using Android.StandIn;
 using Microsoft.EntityFrameworkCore;
 using AlviLin.Stubs.Server;
@@ -121,6 +123,25 @@ namespace AlviLin.Tests
 
                 Assert.StartsWith("== JobDetailMainPage", screen);
                 Assert.Contains("Label \"1001\"", screen);
+            }
+        }
+
+        [Fact]
+        public void TheListShowsTheJobsInTheMapAreaLastSeen()
+        {
+            using (var run = new AppRun())
+            {
+                run.Login("field1", "Field1-pass");
+                run.Do("tap Map");
+                var map = (GoogleMap)run.Host.Screen.Items.First(i => i.Kind == "Marker").Owner;
+
+                // The user zooms in on job 1001's street, then goes back to the list.
+                map.MoveCamera(CameraUpdateFactory.NewLatLngBounds(new LatLngBounds(new LatLng(-33.866, 151.208), new LatLng(-33.864, 151.210)), 0));
+                var screen = run.Do("tap Map", "wait 1");
+
+                Assert.Contains("Button \"1 Jobs out of 3\"", screen);
+                Assert.Contains("Label \"1001\"", screen);
+                Assert.DoesNotContain("Label \"1002\"", screen);
             }
         }
 

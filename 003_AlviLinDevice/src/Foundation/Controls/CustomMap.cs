@@ -105,7 +105,7 @@ namespace AlviLin.Device.Foundation.Controls
             else
             {
                 // Pins are matched on LocationId, which AddPin sets to the location Id.
-                var locationIds = JobLocations.Select(a => a.Id).ToList();
+                var locationIds = locations.Select(a => a.Id).ToList();
 
                 foreach (var pin in CustomPins.ToList())
                 {
