@@ -307,10 +307,14 @@ namespace AlviLin.Tests
                 Host.Screen.Show();
             }
 
-            /// <summary>The app's process ends: its pages go off screen (as the Forms platform does when the activity is destroyed).</summary>
+            /// <summary>The app's process ends: its pages go off screen (as the Forms platform does when the activity is
+            /// destroyed) and the services it started stop.</summary>
             private void Leave()
             {
                 Host.App?.MainPage?.SendDisappearing();
+                var context = Android.App.Application.Context;
+                foreach (var service in Phone.Running)
+                    context.StopService(new Android.Content.Intent(context, service.GetType()));
                 Host.Stop();
             }
 
