@@ -81,7 +81,14 @@ namespace AlviLin.Device.Stores
         public Task AddWorkflowRawSql(Workflow workflow, DbContext dbContext) => InsertRawSql(workflow, dbContext);
         public Task UpdateWorkflowRawSql(Workflow workflow, DbContext dbContext) => UpdateRawSql(workflow, dbContext);
 
-        public Task AddWfItemRawSql(WorkflowItem item, DbContext dbContext) => InsertRawSql(item, dbContext);
+        public async Task AddWfItemRawSql(WorkflowItem item, DbContext dbContext)
+        {
+            await InsertRawSql(item, dbContext);
+            foreach (var status in item.WorkflowItemWorkCycleStatuses ?? Enumerable.Empty<WorkflowItemWorkCycleStatus>())
+                await InsertRawSql(status, dbContext);
+            foreach (var taskItem in Live(item.WorkflowTaskItems))
+                await InsertRawSql(taskItem, dbContext);
+        }
         public Task UpdateWorkflowItem(WorkflowItem item, DbContext dbContext) => UpdateRawSql(item, dbContext);
 
         public Task AddWorkflowItemStatus(WorkflowItemWorkCycleStatus status, DbContext dbContext) => InsertRawSql(status, dbContext);
@@ -89,7 +96,12 @@ namespace AlviLin.Device.Stores
         public Task AddWorkflowTaskItem(WorkflowTaskItem item, DbContext dbContext) => InsertRawSql(item, dbContext);
         public Task UpdateWorkflowTaskItem(WorkflowTaskItem item, DbContext dbContext) => UpdateRawSql(item, dbContext);
 
-        public Task AddWfTaskRulesRawSql(WorkflowTaskRule rule, DbContext dbContext) => InsertRawSql(rule, dbContext);
+        public async Task AddWfTaskRulesRawSql(WorkflowTaskRule rule, DbContext dbContext)
+        {
+            await InsertRawSql(rule, dbContext);
+            foreach (var action in Live(rule.Actions))
+                await InsertRawSql(action, dbContext);
+        }
         public Task UpdateWfTaskRulesRawSql(WorkflowTaskRule rule, DbContext dbContext) => UpdateRawSql(rule, dbContext);
 
         public Task AddTaskRuleAction(WorkflowTaskRuleAction action, DbContext dbContext) => InsertRawSql(action, dbContext);
