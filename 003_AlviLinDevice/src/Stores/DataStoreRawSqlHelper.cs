@@ -58,7 +58,8 @@ namespace AlviLin.Device.Stores
             await InsertRawSql(workCycle, dbContext);
             foreach (var status in Live(workCycle.WorkCycleStatuses))
             {
-                await InsertRawSql(status, dbContext);
+                // A status holds its work cycle's id only as a shadow column.
+                await InsertRawSql(status, dbContext, new Dictionary<string, object> { ["WorkCycleId"] = workCycle.Id });
                 foreach (var transition in Live(status.Transitions))
                     await InsertRawSql(transition, dbContext);
             }
