@@ -268,6 +268,8 @@ namespace AlviLin.Tests
                 Server = ServerApp.Create(new[] { "--Port", "0", "--DataFolder", ServerData });
                 Server.StartAsync().GetAwaiter().GetResult();
                 Environment.SetEnvironmentVariable("http_proxy", Server.Urls.First());
+                // A fresh process: nothing an earlier app in this process started is still running.
+                StopServices();
                 Host = AndroidHost.Program.Start(Data);
                 Host.Screen.Show();
             }
@@ -312,10 +314,16 @@ namespace AlviLin.Tests
             private void Leave()
             {
                 Host.App?.MainPage?.SendDisappearing();
+                StopServices();
+                Host.Stop();
+            }
+
+            private static void StopServices()
+            {
                 var context = Android.App.Application.Context;
                 foreach (var service in Phone.Running)
                     context.StopService(new Android.Content.Intent(context, service.GetType()));
-                Host.Stop();
+                Android.OS.Looper.MainLooper?.RunPending();
             }
 
             public void Dispose()
