@@ -199,12 +199,14 @@ namespace AlviLin.Tests
         [Fact]
         public void LogsAreWrittenThroughNLogToTheLogFolder()
         {
-            using (var run = new AppRun())
+            using (var run = new AppRun(", \"EnableTrace\": true"))
             {
                 run.Login("field1", "Field1-pass");
 
-                var log = Path.Combine(run.Resolve<IPlatformFilePath>().GetDownloadFolderPath(), "alvilinDevice.logs");
-                Assert.Contains("DEBUG JobBackgroundSyncDataStore Jobs sync done", ReadShared(log));
+                var log = ReadShared(Path.Combine(run.Resolve<IPlatformFilePath>().GetDownloadFolderPath(), "alvilinDevice.logs"));
+                Assert.Contains("DEBUG JobBackgroundSyncDataStore Jobs sync done", log);
+                // With trace on, the device database's SQL is logged too.
+                Assert.Contains("DEBUG DeviceDataContext Executed DbCommand", log);
             }
         }
 

@@ -1,6 +1,9 @@
 using System;
+using AlviLin.DataDomain.Common.Helpers;
+using AlviLin.DataDomain.DeviceDb;
 using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.Logging;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
 namespace AlviLin.Device.Services
@@ -33,13 +36,19 @@ namespace AlviLin.Device.Services
         }
 
         /// <summary>
-        /// Used as the EF Core logger factory when trace is on; it is assigned from outside this
-        /// class.
+        /// Used as the EF Core logger factory when trace is on; EnableSqlLogging assigns it.
         /// </summary>
         public ILoggerFactory LoggerFactory { get; set; }
 
+        /// <summary>
+        /// The device database's SQL commands go to this service's log.
+        /// </summary>
         public void EnableSqlLogging()
         { 
+            LoggerFactory = new LoggerFactory();
+            var log = GetLogger(typeof(DeviceDataContext));
+            LogProvider.CreateOrModifyLoggerForDbContext(typeof(DeviceDataContext), LoggerFactory, text => log.Debug(text),
+                (category, level) => category == DbLoggerCategory.Database.Command.Name);
         }
          
     }
