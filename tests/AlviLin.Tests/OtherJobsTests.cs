@@ -111,6 +111,7 @@ namespace AlviLin.Tests
             using (var run = new AppRun())
             {
                 run.Login("field1", "Field1-pass");
+                Phone.SetLocation(-33.87, 151.21);
                 var screen = run.Do("tap Map");
 
                 var markers = run.Host.Screen.Items.Where(i => i.Kind == "Marker").ToList();
@@ -118,7 +119,8 @@ namespace AlviLin.Tests
                 Assert.Contains(markers, m => m.Text.Contains("1003 - Meter reading - no access last visit"));
                 run.Do("tap #" + markers.First(m => m.Text.Contains("1001 - ")).Number);
                 var info = run.Host.Screen.Items.Single(i => i.Kind == "InfoWindow");
-                Assert.Contains("12 River Street Riverton 2999", info.Line);
+                // No directions service answers here, so the straight-line distance from the user is shown.
+                Assert.Contains("12 River Street Riverton 2999\\nDistance: 2.6 km", info.Line);
                 screen = run.Do("tap #" + info.Number);
 
                 Assert.StartsWith("== JobDetailMainPage", screen);
