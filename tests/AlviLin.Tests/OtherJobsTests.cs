@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 using AlviLin.AndroidHost;
@@ -20,7 +19,6 @@ using Android.StandIn;
 using Microsoft.EntityFrameworkCore;
 using AlviLin.Stubs.Server;
 using Microsoft.AspNetCore.Builder;
-using Prism;
 using Xunit;
 
 namespace AlviLin.Tests
@@ -254,13 +252,11 @@ namespace AlviLin.Tests
                 return reader.ReadToEnd();
         }
 
-        /// <summary>The start with its own data folder, settings and server; the user's commands through the host.</summary>
+        /// <summary>The start (AppServices) with its own data folder, settings and server; the user's commands through the host.</summary>
         private sealed class AppRun : IDisposable
         {
             private readonly string _folder = Path.Combine(Path.GetTempPath(), "alvilin-jobs-" + Guid.NewGuid().ToString("N"));
-            private readonly string _home = Environment.GetEnvironmentVariable("HOME");
-            private readonly string _directory = Environment.CurrentDirectory;
-            private readonly SynchronizationContext _context = SynchronizationContext.Current;
+            private AppServices _app;
 
             public AppRun(string settings = "")
             {
@@ -271,19 +267,23 @@ namespace AlviLin.Tests
                 ServerData = Path.Combine(_folder, "server-data");
                 Server = ServerApp.Create(new[] { "--Port", "0", "--DataFolder", ServerData });
                 Server.StartAsync().GetAwaiter().GetResult();
-                Environment.SetEnvironmentVariable("http_proxy", Server.Urls.First());
                 // A fresh process: nothing an earlier app in this process started is still running.
                 StopServices();
-                Host = AndroidHost.Program.Start(Data);
-                Host.Screen.Show();
+                Start();
             }
 
             public string Data { get; }
             public string ServerData { get; }
             public WebApplication Server { get; }
-            public Host Host { get; private set; }
+            public Host Host => _app.Host;
 
-            public T Resolve<T>() => (T)((PrismApplicationBase)Host.App).Container.Resolve(typeof(T));
+            public T Resolve<T>() => _app.Resolve<T>();
+
+            private void Start()
+            {
+                _app = new AppServices(Data, Server.Urls.First());
+                Host.Screen.Show();
+            }
 
             /// <summary>Carries out the commands; returns the screens after each.</summary>
             public string Do(params string[] commands) => string.Concat(commands.Select(Host.Touch.Do));
@@ -309,8 +309,7 @@ namespace AlviLin.Tests
             public void Restart()
             {
                 Leave();
-                Host = AndroidHost.Program.Start(Data);
-                Host.Screen.Show();
+                Start();
             }
 
             /// <summary>The app's process ends: its pages go off screen (as the Forms platform does when the activity is
@@ -319,7 +318,7 @@ namespace AlviLin.Tests
             {
                 Host.App?.MainPage?.SendDisappearing();
                 StopServices();
-                Host.Stop();
+                _app.Dispose();
             }
 
             private static void StopServices()
@@ -336,10 +335,6 @@ namespace AlviLin.Tests
                 // The phone outlives the app: what this run left open goes.
                 foreach (var dialog in Phone.Dialogs.ToList())
                     dialog.Dismiss();
-                Environment.SetEnvironmentVariable("http_proxy", null);
-                Environment.SetEnvironmentVariable("HOME", _home);
-                Environment.CurrentDirectory = _directory;
-                SynchronizationContext.SetSynchronizationContext(_context);
                 Server.StopAsync().GetAwaiter().GetResult();
             }
         }
