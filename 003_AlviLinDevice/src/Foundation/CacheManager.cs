@@ -50,7 +50,6 @@ namespace AlviLin.Device.Foundation
             Workstreams = new List<Workstream>();
             OfflineTasks.Clear();
             _assignedJobIds.Clear();
-            _profiles = new List<DeviceProfile>();
         }
     }
 }
