@@ -121,5 +121,25 @@ namespace AlviLin.Tests
                 e.GetProperty("JobId").GetString() == Job1001 && e.GetProperty("Data").GetString() == "In Progress");
             Assert.NotEmpty(root.GetProperty("ActivityLogs").EnumerateArray());
         }
+
+        [Fact]
+        public void TaskPhoto_TakenViewedAndDeleted()
+        {
+            // An 8x8 red PNG for the camera.
+            var png = Path.Combine(_folder, "red.png");
+            File.WriteAllBytes(png, Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEklEQVR4nGP4z8CAFWEXHbQSACj/P8Fu7N9hAAAAAElFTkSuQmCC"));
+
+            var screen = Do("tap Completion", "wait 2", "tap Photos", "tap Add Photo", "photo " + png, "tap Save", "wait 1");
+            Assert.Contains("Tab \"Photos - 1\" (selected)", screen);
+            var db = _app.Resolve<IDeviceDbContextService>().DbContext;
+            var note = db.JobTaskNotes.AsNoTracking().Include(n => n.Attachments).Single(n => n.JobItem.JobId == Guid.Parse(Job1001) && n.JobItem.Name == "Completion");
+            Assert.True(File.Exists(note.Attachments.Single().Url));
+
+            // Viewing it opens the viewer with its delete button; deleting asks first.
+            Assert.Contains("Button \"ep-trash\"", Do("tap Completion-1", "wait 1"));
+            Assert.Contains("Tab \"Photos - 0\" (selected)", Do("tap ep-trash", "answer YES", "wait 1"));
+            Assert.True(db.JobTaskNotes.IgnoreQueryFilters().AsNoTracking().Single(n => n.Id == note.Id).IsDeleted);
+        }
     }
 }
