@@ -422,12 +422,14 @@ namespace AlviLin.Device.Foundation
         }
 
         /// <summary>
-        /// Fire-and-forget on the thread pool. Callers do not wait, and FlushEntries catches its
-        /// own exceptions.
+        /// Fire-and-forget, queued on the caller's (main) thread after the caller's own work, as the
+        /// pages' reads of the shared device contexts are (a save from the thread pool met a page's
+        /// read on the same context). Callers do not wait, and FlushEntries catches its own exceptions.
         /// </summary>
         public async void FlushTimingEntries()
         {
-            await Task.Run(FlushEntries);
+            await Task.Yield();
+            await FlushEntries();
         }
 
         /// <summary>
