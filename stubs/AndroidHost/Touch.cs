@@ -165,6 +165,8 @@ namespace AlviLin.AndroidHost
             {
                 var space = args.IndexOf(' ');
                 var item = ByNumber(space < 0 ? args : args.Substring(0, space));
+                if (!fits(item))
+                    throw new CommandException("#" + item.Number + " is no " + what);
                 return (item, space < 0 ? "" : args.Substring(space + 1).Trim());
             }
             if (args.StartsWith("\""))
