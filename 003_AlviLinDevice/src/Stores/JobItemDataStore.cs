@@ -976,7 +976,7 @@ namespace AlviLin.Device.Stores
 
                     if (taskSet == null)
                     {
-                        // The early return leaves the transaction open without committing it.
+                        DbContext.Database.RollbackTransaction();
                         return false;
                     }
                     if (taskSet.JobTasks.Any())
@@ -1043,6 +1043,7 @@ namespace AlviLin.Device.Stores
 
                     if (task == null)
                     {
+                        DbContext.Database.RollbackTransaction();
                         return false;
                     }
 
