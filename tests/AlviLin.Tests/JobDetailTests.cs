@@ -90,13 +90,15 @@ namespace AlviLin.Tests
         [Fact]
         public void CompleteTask_ValidationStopsThenRuleHidesAndTaskCompletes()
         {
-            Do("tap Meter Reading", "wait 2");
+            // The seed stores the new serial hidden: it shows only when a reading is below the previous one (2001).
+            Assert.DoesNotContain("New meter serial", Do("tap Meter Reading", "wait 2"));
             var screen = Do("tap Complete");
             Assert.Contains("\"Validation Errors\" \"- SERIAL : The meter serial is required", screen);
             Assert.Contains("- READING : The reading is required", screen);
 
-            // A reading not below the previous one (2001): the rule hides the new serial.
+            // A reading below the previous one shows the new serial; one not below hides it again.
             Do("answer OK");
+            Assert.Contains("Label \"New meter serial\"", Do("type #14 1500"));
             Assert.DoesNotContain("New meter serial", Do("type #14 2100"));
 
             Assert.Contains("[toast] Task has been completed.", Do("type #11 AB123456", "tap Complete", "wait 2"));
@@ -135,6 +137,7 @@ namespace AlviLin.Tests
             var db = _app.Resolve<IDeviceDbContextService>().DbContext;
             var note = db.JobTaskNotes.AsNoTracking().Include(n => n.Attachments).Single(n => n.JobItem.JobId == Guid.Parse(Job1001) && n.JobItem.Name == "Completion");
             Assert.True(File.Exists(note.Attachments.Single().Url));
+            Assert.Empty(Directory.GetFiles(Path.Combine(_folder, "app", "Pictures", "TempFiles")));
 
             // Viewing it opens the viewer with its delete button; deleting asks first.
             Assert.Contains("Button \"ep-trash\"", Do("tap Completion-1", "wait 1"));

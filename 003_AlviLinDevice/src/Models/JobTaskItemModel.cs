@@ -211,8 +211,8 @@ namespace AlviLin.Device.Models
 
         /// <summary>
         /// The model of a task item for the given user. ItemValue and the value lists exist before
-        /// an object initializer runs, since the selection setters write into ItemValue. Items show
-        /// until a task rule hides them.
+        /// an object initializer runs, since the selection setters write into ItemValue. An item shows
+        /// unless it is stored hidden, until a task rule shows or hides it.
         /// </summary>
         public JobTaskItemModel(JobTaskItem item, AlviLinUser user)
         {
@@ -221,7 +221,7 @@ namespace AlviLin.Device.Models
             JobStatuses = new ObservableCollection<WorkCycleStatus>();
             CurrentUserId = user?.Id;
             CurrentUserName = user?.UserName;
-            IsVisible = true;
+            IsVisible = !item.IsHidden;
             Init(item);
         }
 

@@ -724,7 +724,7 @@ namespace AlviLin.Device.ViewModels
                 {
                     try
                     {
-                        foreach (var path in paths)
+                        foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)))
                         {
                             System.IO.File.Delete(path);
                         }
