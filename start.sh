@@ -75,12 +75,18 @@ default_setting() {
   if [ ! -s "$settings" ] || ! grep -q '"[^"]*"[[:space:]]*:' "$settings"; then
     printf '{\n  "%s": "%s"\n}\n' "$1" "$2" > "$settings"
   elif ! grep -q "\"$1\"[[:space:]]*:" "$settings"; then
-    sed -i "0,/{/s//{\n  \"$1\": \"$2\",/" "$settings"
+    sed -i "0,/{/s|{|{\n  \"$1\": \"$2\",|" "$settings"
   fi
 }
 default_setting Portal demo
 default_setting ApiProtocol http
-default_setting AzureImageStore "UseDevelopmentStorage=true"
+# The image store is Azurite's development account (its documented key) on the port Azurite runs on; a store
+# already set to Azurite follows the port, another store is kept.
+image_store="DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:$blob_port/devstoreaccount1;"
+if [ -f "$settings" ]; then
+  sed -i "s#\"AzureImageStore\": \"\(UseDevelopmentStorage=true\|[^\"]*AccountName=devstoreaccount1;[^\"]*\)\"#\"AzureImageStore\": \"$image_store\"#" "$settings"
+fi
+default_setting AzureImageStore "$image_store"
 
 # The phone's proxy: the app's requests go to the server stand-in, this machine's own ones go direct.
 export http_proxy="http://127.0.0.1:$port"
