@@ -287,15 +287,13 @@ namespace AlviLin.AndroidHost
                         // Recognizers that want more taps get them when no single-tap one is there.
                         foreach (var tap in single.Count > 0 ? single : taps)
                             tap.SendTapped(view);
-                        foreach (var click in view.GestureRecognizers.OfType<ClickGestureRecognizer>())
-                            click.SendClicked(view, ButtonsMask.Primary);
                         return;
                 }
             }
             throw new CommandException("nothing takes a tap there");
         }
 
-        /// <summary>The topmost later sibling in a grid that covers the element's cell and takes touches.</summary>
+        /// <summary>The topmost later sibling in a grid that covers the element's place in its cell and takes touches.</summary>
         internal static View Above(Element element)
         {
             if (!(element is View view) || !(view.Parent is Grid grid))
@@ -305,8 +303,13 @@ namespace AlviLin.AndroidHost
             return children.Skip(children.IndexOf(view) + 1).Reverse().FirstOrDefault(o =>
                 o.IsVisible && !o.InputTransparent && TakesTouch(o)
                 && row >= Grid.GetRow(o) && row < Grid.GetRow(o) + Grid.GetRowSpan(o)
-                && column >= Grid.GetColumn(o) && column < Grid.GetColumn(o) + Grid.GetColumnSpan(o));
+                && column >= Grid.GetColumn(o) && column < Grid.GetColumn(o) + Grid.GetColumnSpan(o)
+                && !Apart(view.VerticalOptions, o.VerticalOptions) && !Apart(view.HorizontalOptions, o.HorizontalOptions));
         }
+
+        /// <summary>Two views placed at different ends (start, centre, end) of a cell, neither filling it, do not overlap.</summary>
+        static bool Apart(LayoutOptions a, LayoutOptions b) =>
+            a.Alignment != LayoutAlignment.Fill && b.Alignment != LayoutAlignment.Fill && a.Alignment != b.Alignment;
 
         static bool TakesTouch(View view) =>
             view is Button || view is InputView || view is Picker || view is DatePicker || view is TimePicker || view is Switch || view is CheckBox

@@ -76,11 +76,21 @@ namespace AlviLin.Tests
         }
 
         [Fact]
-        public void TaskAttachments_FileOpensAndNoteIsAdded()
+        public void TaskAttachments_ItemPhotoViewedAndClearedFileOpensOnceNoteIsAdded()
         {
-            Do("tap Meter Reading", "wait 2", "tap Files - 1", "wait 1");
-            Assert.Contains("dat=content://alvilin.device.droid.fileprovider/external/Download/AlviLinFiles/meter-guide.txt",
-                Do("tap meter-guide", "wait 2"));
+            // The Completion task's photo item: taken with its camera button, viewed with its download button,
+            // cleared with its cross (each button of the cell is reached where it is drawn), and stays empty.
+            var png = Path.Combine(_folder, "red.png");
+            File.WriteAllBytes(png, Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEklEQVR4nGP4z8CAFWEXHbQSACj/P8Fu7N9hAAAAAElFTkSuQmCC"));
+            Assert.Contains("Image ", Do("tap Completion", "wait 2", "tap ep-camera", "photo " + png, "wait 2"));
+            Assert.Contains("[intent] Intent { act=android.intent.action.VIEW", Do("tap ep-download", "wait 2"));
+            Assert.DoesNotContain("Image ", Do("tap ep-cross", "wait 1", "tap ep-arrow-with-circle-left", "wait 2", "tap Completion", "wait 2"));
+
+            Do("tap ep-arrow-with-circle-left", "wait 2", "tap Meter Reading", "wait 2", "tap Files - 1", "wait 1");
+            // One tap opens the file once.
+            Assert.Single(Do("tap meter-guide", "wait 2").Split('\n'), l => l.StartsWith("[intent]")
+                && l.Contains("dat=content://alvilin.device.droid.fileprovider/external/Download/AlviLinFiles/meter-guide.txt"));
 
             var screen = Do("tap Notes - 0", "tap Add Note", "type #4 Customer not home", "tap Save", "wait 1");
             Assert.Contains("Tab \"Notes - 1\" (selected)", screen);
