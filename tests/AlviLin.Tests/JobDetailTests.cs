@@ -57,6 +57,15 @@ namespace AlviLin.Tests
             return screens;
         }
 
+        /// <summary>An 8x8 red PNG for the camera.</summary>
+        private string RedPng()
+        {
+            var png = Path.Combine(_folder, "red.png");
+            File.WriteAllBytes(png, Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEklEQVR4nGP4z8CAFWEXHbQSACj/P8Fu7N9hAAAAAElFTkSuQmCC"));
+            return png;
+        }
+
         [Fact]
         public void OpenJob_DetailsWithMapAndCallIntents()
         {
@@ -80,9 +89,7 @@ namespace AlviLin.Tests
         {
             // The Completion task's photo item: taken with its camera button, viewed with its download button,
             // cleared with its cross (each button of the cell is reached where it is drawn), and stays empty.
-            var png = Path.Combine(_folder, "red.png");
-            File.WriteAllBytes(png, Convert.FromBase64String(
-                "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEklEQVR4nGP4z8CAFWEXHbQSACj/P8Fu7N9hAAAAAElFTkSuQmCC"));
+            var png = RedPng();
             Assert.Contains("Image ", Do("tap Completion", "wait 2", "tap ep-camera", "photo " + png, "wait 2"));
             Assert.Contains("[intent] Intent { act=android.intent.action.VIEW", Do("tap ep-download", "wait 2"));
             Assert.DoesNotContain("Image ", Do("tap ep-cross", "wait 1", "tap ep-arrow-with-circle-left", "wait 2", "tap Completion", "wait 2"));
@@ -137,10 +144,7 @@ namespace AlviLin.Tests
         [Fact]
         public void TaskPhoto_TakenViewedAndDeleted()
         {
-            // An 8x8 red PNG for the camera.
-            var png = Path.Combine(_folder, "red.png");
-            File.WriteAllBytes(png, Convert.FromBase64String(
-                "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEklEQVR4nGP4z8CAFWEXHbQSACj/P8Fu7N9hAAAAAElFTkSuQmCC"));
+            var png = RedPng();
 
             var screen = Do("tap Completion", "wait 2", "tap Photos", "tap Add Photo", "photo " + png, "tap Save", "wait 1");
             Assert.Contains("Tab \"Photos - 1\" (selected)", screen);
