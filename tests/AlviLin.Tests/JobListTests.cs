@@ -90,6 +90,14 @@ namespace AlviLin.Tests
             Assert.Contains("[toast] Synchronization has been completed.", Do("menu", "tap Synchronise"));
             var screen = WaitFor("4 Jobs");
             Assert.Contains("Label \"New connection check\"", screen);
+
+            // The profile's second view regroups by workstream, sorted by number descending; the first one back by status.
+            screen = Do("menu", "pick #3 Group By Workstream", "back");
+            Assert.Contains("Label \"Meter Services (4 Jobs)\"", screen);
+            Assert.True(screen.IndexOf("\"1004\"", StringComparison.Ordinal) < screen.IndexOf("\"1001\"", StringComparison.Ordinal));
+            screen = Do("menu", "pick #3 Group By Status", "back");
+            Assert.Contains("Label \"Assigned (2 Jobs)\"", screen);
+            Assert.True(screen.IndexOf("\"1001\"", StringComparison.Ordinal) < screen.IndexOf("\"1004\"", StringComparison.Ordinal));
         }
     }
 }

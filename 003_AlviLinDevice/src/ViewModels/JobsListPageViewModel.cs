@@ -374,7 +374,16 @@ namespace AlviLin.Device.ViewModels
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
-            // A second navigation while a load is running is ignored. IsBusy also blocks job
+            // Messages are subscribed only for a signed-in user, also on a second navigation while
+            // a load is running, since OnNavigatedFrom dropped them.
+            if (AuthenticationService.CurrentUser != null)
+            {
+                MessagingCenter.Subscribe<object, string>(this, "ViewJobDetails", OpenJobDetails);
+                MessagingCenter.Subscribe<object>(this, "JobListUpdated", JobListUpdated);
+                MessagingCenter.Subscribe<object>(this, "DisplayViewUpdated", OnDisplayViewUpdated);
+            }
+
+            // A second navigation while a load is running loads nothing. IsBusy also blocks job
             // selection and the map toggle.
             if (IsBusy)
             {
@@ -441,13 +450,9 @@ namespace AlviLin.Device.ViewModels
                 }
             });
 
-            // Messages are subscribed only for a signed-in user; otherwise the app goes to the
-            // login page.
+            // Without a signed-in user the app goes to the login page.
             if (AuthenticationService.CurrentUser != null)
             {
-                MessagingCenter.Subscribe<object, string>(this, "ViewJobDetails", OpenJobDetails);
-                MessagingCenter.Subscribe<object>(this, "JobListUpdated", JobListUpdated);
-                MessagingCenter.Subscribe<object>(this, "DisplayViewUpdated", OnDisplayViewUpdated);
                 MessagingCenter.Send<object, Foundation.NavigationIndexes>(this, "SelectMenuIndex", Foundation.NavigationIndexes.Jobs);
                 MessagingCenter.Send<object>(this, "UserChanged");
             }
@@ -1476,6 +1481,7 @@ namespace AlviLin.Device.ViewModels
                     else
                     {
                         GlobalAttributeKey = "";
+                        GroupDescriptors.Clear();
                         GroupDescriptors.Add(new PropertyGroupDescriptor() { PropertyName = groupBy, SortOrder = effectiveSortOrder });
                     }
 
@@ -1492,6 +1498,7 @@ namespace AlviLin.Device.ViewModels
                             sortOrder = setter[1].Trim().Equals("Ascending") ? SortOrder.Ascending : SortOrder.Descending;
                         }
                     }
+                    SortDescriptors.Clear();
                     SortDescriptors.Add(new PropertySortDescriptor() { PropertyName = sortBy, SortOrder = sortOrder });
                     GroupName = groupBy;
                 }
