@@ -81,6 +81,7 @@ default_setting() {
 default_setting Portal demo
 default_setting ApiProtocol http
 default_setting AzureImageStore "UseDevelopmentStorage=true"
+default_setting GoogleMapDirectionsApiUrl "http:\/\/127.0.0.1:$port\/maps\/api\/directions\/"
 
 # The phone's proxy: the app's requests go to the server stand-in, this machine's own ones go direct.
 export http_proxy="http://127.0.0.1:$port"

@@ -5,6 +5,7 @@
 // settings or through the phone's HTTP proxy setting.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -23,6 +24,9 @@ namespace AlviLin.Stubs.Server
     public static class ServerApp
     {
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(12);
+
+        // The speed a route of the Directions stand-in is driven at, in km/h.
+        private const double DrivingSpeed = 40;
 
         // Route names of the "modified since" and "Delta" pulls, and the store collection behind each.
         private static readonly Dictionary<string, string> Pulls = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -115,6 +119,21 @@ namespace AlviLin.Stubs.Server
                     return AssignNearestJob(store, body?["user"]?.ToString(),
                         Number(body?["location"]?["latitude"]), Number(body?["location"]?["longitude"]));
                 }
+            });
+
+            // ---- Directions (CustomMap.CalculateRoute): one route of one leg, the straight line at a fixed speed ----
+            app.MapGet("/maps/api/directions/json", (string origin, string destination) =>
+            {
+                var from = origin.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                var to = destination.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                var km = Distance(from[0], from[1], to[0], to[1]);
+                var minutes = (int)Math.Ceiling(km / DrivingSpeed * 60);
+                var leg = new
+                {
+                    distance = new { text = km.ToString("0.0", CultureInfo.InvariantCulture) + " km", value = (int)Math.Round(km * 1000) },
+                    duration = new { text = minutes + " mins", value = minutes * 60 }
+                };
+                return Results.Json(new { status = "OK", routes = new[] { new { legs = new[] { leg } } } });
             });
 
             // ---- sync API (ApiClientService), bearer token required ----

@@ -108,7 +108,13 @@ namespace AlviLin.Tests
         {
             using (var run = new AppRun())
             {
+                run.Resolve<IAlviLinSettings>().GoogleMapDirectionsApiUrl = run.Server.Urls.First() + "/maps/api/directions/";
                 run.Login("field1", "Field1-pass");
+                // The sync's end after a typed login revisits the list, which can come while its first load still runs.
+                var list = (JobsListPageViewModel)run.Host.Screen.CurrentPage.BindingContext;
+                list.IsBusy = true;
+                run.Do("menu", "tap Jobs");
+                list.IsBusy = false;
                 Phone.SetLocation(-33.87, 151.21);
                 var screen = run.Do("tap Map");
 
@@ -117,12 +123,19 @@ namespace AlviLin.Tests
                 Assert.Contains(markers, m => m.Text.Contains("1003 - Meter reading - no access last visit"));
                 run.Do("tap #" + markers.First(m => m.Text.Contains("1001 - ")).Number);
                 var info = run.Host.Screen.Items.Single(i => i.Kind == "InfoWindow");
-                // No directions service answers here, so the straight-line distance from the user is shown.
-                Assert.Contains("12 River Street Riverton 2999\\nDistance: 2.6 km", info.Line);
+                // The server stand-in's directions: the straight line at its fixed speed.
+                Assert.Contains("12 River Street Riverton 2999\\nDistance: 0.6 km\\nDuration : 1 mins", info.Line);
                 screen = run.Do("tap #" + info.Number);
 
                 Assert.StartsWith("== JobDetailMainPage", screen);
                 Assert.Contains("Label \"1001\"", screen);
+
+                // Without clustering: one pin a job, and the info window still opens its job.
+                run.Do("back");
+                run.Do("toggle #" + run.Host.Screen.Items.Single(i => i.Kind == "Switch").Number);
+                Assert.Contains("Map pins=3", run.Do("tap #" + run.Host.Screen.Items.First(m => m.Text?.Contains("1003 - ") == true).Number));
+                screen = run.Do("tap #" + run.Host.Screen.Items.Single(i => i.Kind == "InfoWindow").Number);
+                Assert.Contains("Label \"1003\"", screen);
             }
         }
 

@@ -335,6 +335,7 @@ namespace AlviLin.Device.ViewModels
             LocationService = locationService.GetLocationService();
             SyncService = syncService;
             Settings = settings;
+            CustomMap.GoogleMapDirectionsApiUrl = settings.GoogleMapDirectionsApiUrl;
             ConfigurationDataStore = configurationDataStore;
             FileService = fileService;
             Platform = platform;
@@ -374,6 +375,21 @@ namespace AlviLin.Device.ViewModels
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
+            // Messages are subscribed only for a signed-in user; otherwise the app goes to the
+            // login page.
+            if (AuthenticationService.CurrentUser != null)
+            {
+                MessagingCenter.Subscribe<object, string>(this, "ViewJobDetails", OpenJobDetails);
+                MessagingCenter.Subscribe<object>(this, "JobListUpdated", JobListUpdated);
+                MessagingCenter.Subscribe<object>(this, "DisplayViewUpdated", OnDisplayViewUpdated);
+                MessagingCenter.Send<object, Foundation.NavigationIndexes>(this, "SelectMenuIndex", Foundation.NavigationIndexes.Jobs);
+                MessagingCenter.Send<object>(this, "UserChanged");
+            }
+            else
+            {
+                DoNavigate("LoginPage");
+            }
+
             // A second navigation while a load is running is ignored. IsBusy also blocks job
             // selection and the map toggle.
             if (IsBusy)
@@ -440,21 +456,6 @@ namespace AlviLin.Device.ViewModels
                     IsBusy = false;
                 }
             });
-
-            // Messages are subscribed only for a signed-in user; otherwise the app goes to the
-            // login page.
-            if (AuthenticationService.CurrentUser != null)
-            {
-                MessagingCenter.Subscribe<object, string>(this, "ViewJobDetails", OpenJobDetails);
-                MessagingCenter.Subscribe<object>(this, "JobListUpdated", JobListUpdated);
-                MessagingCenter.Subscribe<object>(this, "DisplayViewUpdated", OnDisplayViewUpdated);
-                MessagingCenter.Send<object, Foundation.NavigationIndexes>(this, "SelectMenuIndex", Foundation.NavigationIndexes.Jobs);
-                MessagingCenter.Send<object>(this, "UserChanged");
-            }
-            else
-            {
-                DoNavigate("LoginPage");
-            }
         }
 
 

@@ -159,6 +159,7 @@ namespace AlviLin.Device.Droid.Renderers
             {
                 // Clear also removes any route polyline drawn by GetInfo.
                 NativeMap.Clear();
+                _customMap.Pins.Clear();
                 foreach (var customPin in _customMap.CustomPins)
                 {
                     if (showIds.Contains(customPin.JobId) || showIds.Contains(customPin.JobId))
