@@ -80,13 +80,16 @@ default_setting() {
 }
 default_setting Portal demo
 default_setting ApiProtocol http
-# The image store is Azurite's development account (its documented key) on the port Azurite runs on; a store
-# already set to Azurite follows the port, another store is kept.
-image_store="DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:$blob_port/devstoreaccount1;"
-if [ -f "$settings" ]; then
-  sed -i "s#\"AzureImageStore\": \"\(UseDevelopmentStorage=true\|[^\"]*AccountName=devstoreaccount1;[^\"]*\)\"#\"AzureImageStore\": \"$image_store\"#" "$settings"
-fi
-default_setting AzureImageStore "$image_store"
+# Settings that point at these servers follow their ports (where they match the pattern); other values are kept.
+follow_port() {
+  sed -i "s#\"$1\": \"$2[^\"]*\"#\"$1\": \"$3\"#" "$settings"
+  default_setting "$1" "$3"
+}
+# The image store is Azurite's development account (its documented key) on the port Azurite runs on.
+follow_port AzureImageStore '\(UseDevelopmentStorage=true\|[^"]*AccountName=devstoreaccount1;\)' \
+  "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:$blob_port/devstoreaccount1;"
+# Directions come from the server stand-in.
+follow_port GoogleMapDirectionsApiUrl 'http://127.0.0.1:[0-9]*/' "http://127.0.0.1:$port/maps/api/directions/"
 
 # The phone's proxy: the app's requests go to the server stand-in, this machine's own ones go direct.
 export http_proxy="http://127.0.0.1:$port"

@@ -335,6 +335,7 @@ namespace AlviLin.Device.ViewModels
             LocationService = locationService.GetLocationService();
             SyncService = syncService;
             Settings = settings;
+            CustomMap.GoogleMapDirectionsApiUrl = settings.GoogleMapDirectionsApiUrl;
             ConfigurationDataStore = configurationDataStore;
             FileService = fileService;
             Platform = platform;
