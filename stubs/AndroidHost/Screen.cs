@@ -267,7 +267,7 @@ namespace AlviLin.AndroidHost
             if (e is VisualElement v && !v.IsVisible)
                 return;
 
-            var tappable = e is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || view.GestureRecognizers.OfType<ClickGestureRecognizer>().Any());
+            var tappable = e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             if (e is Cell cell && cell.Parent is ListView)
             {
                 if (cell is TextCell text)

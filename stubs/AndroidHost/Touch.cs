@@ -281,7 +281,7 @@ namespace AlviLin.AndroidHost
                         else
                             list.NotifyRowTapped(row.Index, cell);
                         return;
-                    case View view when view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer):
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                         var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                         var single = taps.Where(t => t.NumberOfTapsRequired <= 1).ToList();
                         // Recognizers that want more taps get them when no single-tap one is there.
@@ -313,7 +313,7 @@ namespace AlviLin.AndroidHost
 
         static bool TakesTouch(View view) =>
             view is Button || view is InputView || view is Picker || view is DatePicker || view is TimePicker || view is Switch || view is CheckBox
-            || view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer);
+            || view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         /// <summary>A long press on a RadListView row (the row under the element).</summary>
         void Hold(string args)
