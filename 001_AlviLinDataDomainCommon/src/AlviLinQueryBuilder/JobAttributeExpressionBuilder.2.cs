@@ -36,7 +36,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
             if (String.IsNullOrEmpty(otherSource))
             {
                 //evaluate job attribute values
-                condition = cond.Equals("AND") ? condition.And(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) 
+                condition = cond.Equals("AND", StringComparison.OrdinalIgnoreCase) ? condition.And(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) 
                 && !string.IsNullOrEmpty(a.Value) && CompareNumber(a.Value, value, oper))) :
                     condition.Or(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) 
                     && !string.IsNullOrEmpty(a.Value) && CompareNumber(a.Value, value, oper)));

@@ -16,7 +16,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
             if (string.IsNullOrEmpty(otherSource))
             {
                 // Attributes with empty values are skipped before CompareDate runs.
-                condition = cond.Equals("AND") ? condition.And(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(a.Value) && CompareDate(a.Value, value, oper))) : condition.Or(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(a.Value) && CompareDate(a.Value, value, oper)));
+                condition = cond.Equals("AND", StringComparison.OrdinalIgnoreCase) ? condition.And(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(a.Value) && CompareDate(a.Value, value, oper))) : condition.Or(p => p.JobAttributes.Any(a => a.Name.Equals(attrName, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(a.Value) && CompareDate(a.Value, value, oper)));
             }
             else
             {

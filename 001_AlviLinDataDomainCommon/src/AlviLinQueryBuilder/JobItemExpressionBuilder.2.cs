@@ -22,14 +22,14 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
         {
             if (string.IsNullOrEmpty(otherSource))
             {
-                condition = cond.Equals("AND") ?
+                condition = cond.Equals("AND", StringComparison.OrdinalIgnoreCase) ?
                     condition.And(p => p.JobItems.Any(t => CurrentTaskId == t.Id && t.TaskKey == taskKey && t.TaskItems.Any(ti => ti.WorkflowTaskItem.TaskItemKey == itemKey && !string.IsNullOrEmpty(ti.Value) && CompareNumber(ti.Value,  value, oper)))) :
                     condition.Or(p => p.JobItems.Any(t => CurrentTaskId == t.Id && t.TaskKey == taskKey && t.TaskItems.Any(ti => ti.WorkflowTaskItem.TaskItemKey == itemKey && !string.IsNullOrEmpty(ti.Value) && CompareNumber(ti.Value,  value, oper))));
             }
             else
             {
-                // Only an exact, case-sensitive "AND" in cond selects And above; any other text
-                // ORs the condition. The branches below compare cond ignoring case.
+                // "AND" in any case selects And above; any other text ORs the condition. The
+                // branches below compare cond ignoring case as well.
                 if (otherSource.Equals("Job Attribute", StringComparison.OrdinalIgnoreCase))
                 {
                     ExpressionStarter<Job> inner = PredicateBuilder.New<Job>();

@@ -12,7 +12,7 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
     {
         /// <summary>
         /// Adds one date comparison on an item of the task whose key is taskKey to condition,
-        /// joined with AND when cond is exactly "AND" and with OR otherwise; otherSource picks what
+        /// joined with AND when cond is "AND" in any case and with OR otherwise; otherSource picks what
         /// the item is compared with, and an empty otherSource means the fixed string value.
         /// </summary>
         internal void EvalDateCondition(ExpressionStarter<Job> condition, string cond, string taskKey, string itemKey, string value, string otherSource, QueryOperator oper)
@@ -22,9 +22,9 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
             {
                 // ExpressionStarter<Job> is a reference type and the assignment only changes the
                 // local parameter, so the caller sees the new clause only through the And/Or call
-                // on the passed-in object. This branch compares cond case-sensitively, while the
-                // branches below ignore case.
-                condition = cond.Equals("AND") ? condition.And(p => p.JobItems.Any(t => t.Id == CurrentTaskId
+                // on the passed-in object. Like the branches below, this branch ignores the case
+                // of cond.
+                condition = cond.Equals("AND", StringComparison.OrdinalIgnoreCase) ? condition.And(p => p.JobItems.Any(t => t.Id == CurrentTaskId
                 && t.TaskKey == taskKey
                 && t.TaskItems.Any(ti => ti.WorkflowTaskItem.TaskItemKey == itemKey
                     && !string.IsNullOrEmpty(ti.Value)
