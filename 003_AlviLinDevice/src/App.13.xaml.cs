@@ -180,7 +180,7 @@ namespace AlviLin.Device
             if (App.MessageListener == null)
             {
                 App.MessageListener = new MessageListener();
-                App.MessageListener.InitializeRecipientListAsync();
+                await App.MessageListener.InitializeRecipientListAsync();
             }
         }
 #endif
