@@ -136,7 +136,7 @@ namespace AlviLin.Device
 
             // device info service
             containerRegistry.Register<IDeviceInfoService>(c =>
-                new DispatchingDeviceInfoService(Container.Resolve<IDeviceInfoService>()));
+                new DispatchingDeviceInfoService(DependencyService.Get<IDeviceInfoService>()));
 
             // device management dispatcher
             containerRegistry.RegisterSingleton<IDeviceSettingsManagementDispatcher, DeviceSettingsManagementDispatcher>();
@@ -162,7 +162,7 @@ namespace AlviLin.Device
             // Format Datetime, NumberInput formats
             FormItemSettings.DateTimeFormat = "{0:d MMM yyyy h:mm tt}";
             FormItemSettings.DateFormat = "{0:d MMM yyyy}";
-            FormItemSettings.TimeFormat = "{0:ddd, MMM d, yyyy}";
+            FormItemSettings.TimeFormat = "{0:h:mm tt}";
             // With the en-US culture set below, 1234.5 shows as "1,234.500".
             FormItemSettings.NumberFormat = "{0:N3}";
             // TimeSpan custom formats need the colon escaped, and "\\:" in C# yields "\:" in the
