@@ -45,7 +45,7 @@ namespace AlviLin.Device
             // Each segment names a registered navigation key and nests left to right: the
             // container page hosts a navigation page, which pushes the landing page. A segment
             // with no matching registration makes navigation fail.
-            await NavigationService.NavigateAsync("ContainerPage/NavigationPage/LandingPage");
+            await NavigationService.NavigateAsync("ContainerPage/NavigationPage/Landing");
         }
 
         /// <summary>
