@@ -244,9 +244,10 @@ namespace AlviLin.Device
 
                 LogDebug("New File Location = " + model.Photo);
 
-                // The album copy is deleted along with the working file. Empty entries are skipped
-                // by the delete loop.
-                paths.Add(file.AlbumPath);
+                // The album copy is kept when saving to the album is on; otherwise it is deleted
+                // along with the working file. Empty entries are skipped by the delete loop.
+                if (!cameraParams.SaveToAlbum)
+                    paths.Add(file.AlbumPath);
                 paths.Add(file.Path);
 
                 file.Dispose();

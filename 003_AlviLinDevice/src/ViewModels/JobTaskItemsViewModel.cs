@@ -706,9 +706,10 @@ namespace AlviLin.Device.ViewModels
 
                 LogDebug("New Task Photo Location = " + SelectedTaskNote.NewUrl);
 
-                // The camera's own file and the album copy are deleted in finally, so only the
-                // copy in the download folder remains.
-                paths.Add(photo.AlbumPath);
+                // The camera's own file, and the album copy unless saving to the album is on,
+                // are deleted in finally.
+                if (!JobDetailPage.Settings.SaveToAlbum)
+                    paths.Add(photo.AlbumPath);
                 paths.Add(photo.Path);
                 photo.Dispose();
               
