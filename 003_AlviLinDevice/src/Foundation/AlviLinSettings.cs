@@ -422,11 +422,12 @@ namespace AlviLin.Device.Foundation
         public static int GetCompressionValue(Dictionary<string, string> cameraSettings)
         {
             var compressionQuality = 1;
-            if ((cameraSettings["photo_compression"] ?? "").Equals("high", System.StringComparison.OrdinalIgnoreCase))
+            cameraSettings.TryGetValue("photo_compression", out string photoCompression);
+            if ((photoCompression ?? "").Equals("high", System.StringComparison.OrdinalIgnoreCase))
             {
                 compressionQuality = 2;
             }
-            else if ((cameraSettings["photo_compression"] ?? "").Equals("low", System.StringComparison.OrdinalIgnoreCase))
+            else if ((photoCompression ?? "").Equals("low", System.StringComparison.OrdinalIgnoreCase))
             {
                 compressionQuality = 0;
             }
@@ -437,18 +438,19 @@ namespace AlviLin.Device.Foundation
         public static int GetPhotoSizeValue(Dictionary<string, string> cameraSettings)
         {
             var photoSize = 3;
-            if ((cameraSettings["photo_size"] ?? "").Equals("small", System.StringComparison.OrdinalIgnoreCase)
-                || (cameraSettings["photo_size"] ?? "").Equals("low", System.StringComparison.OrdinalIgnoreCase))
+            cameraSettings.TryGetValue("photo_size", out string photoSizeSetting);
+            if ((photoSizeSetting ?? "").Equals("small", System.StringComparison.OrdinalIgnoreCase)
+                || (photoSizeSetting ?? "").Equals("low", System.StringComparison.OrdinalIgnoreCase))
             {
                 photoSize = 0;
             }
-            else if ((cameraSettings["photo_size"] ?? "").Equals("medium", System.StringComparison.OrdinalIgnoreCase)
-                || (cameraSettings["photo_size"] ?? "").Equals("medium", System.StringComparison.OrdinalIgnoreCase))
+            else if ((photoSizeSetting ?? "").Equals("medium", System.StringComparison.OrdinalIgnoreCase)
+                || (photoSizeSetting ?? "").Equals("medium", System.StringComparison.OrdinalIgnoreCase))
             {
                 photoSize = 1;
             }
-            if ((cameraSettings["photo_size"] ?? "").Equals("large", System.StringComparison.OrdinalIgnoreCase)
-                || (cameraSettings["photo_size"] ?? "").Equals("high", System.StringComparison.OrdinalIgnoreCase))
+            if ((photoSizeSetting ?? "").Equals("large", System.StringComparison.OrdinalIgnoreCase)
+                || (photoSizeSetting ?? "").Equals("high", System.StringComparison.OrdinalIgnoreCase))
             {
                 photoSize = 2;
             }
