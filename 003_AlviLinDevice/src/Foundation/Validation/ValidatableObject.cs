@@ -82,7 +82,7 @@ namespace AlviLin.Device.Foundation.Validation
             Errors.Clear();
 
             // A non-empty ValueToRequire is validated instead of Value.
-            if (!String.IsNullOrEmpty($"{ValueToRequire}"))
+            if (!String.IsNullOrEmpty($"{ValueToRequire}") && !EqualityComparer<T>.Default.Equals(ValueToRequire, default(T)))
             {
                 var errors = _validations.Where(v => v.ValidationMode == ValidationMode.Error && !v.Check(ValueToRequire))
                      .Select(v => v.ValidationMessage);
@@ -106,7 +106,7 @@ namespace AlviLin.Device.Foundation.Validation
             if (IsValid)
             {
                 // Now lets do the warnings
-                if (!String.IsNullOrEmpty($"{ValueToRequire}"))
+                if (!String.IsNullOrEmpty($"{ValueToRequire}") && !EqualityComparer<T>.Default.Equals(ValueToRequire, default(T)))
                 {
                     var errors = _validations.Where(v => v.ValidationMode == ValidationMode.Warning && !v.Check(ValueToRequire))
                          .Select(v => v.ValidationMessage);
