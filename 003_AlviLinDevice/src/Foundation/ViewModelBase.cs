@@ -29,6 +29,7 @@ namespace AlviLin.Device.Foundation
         public static Guid? WorkingTaskId;
         public static JobItem WorkingTask;
         public static ICollection<UserActivityLog> TimingEntries = new List<UserActivityLog>();
+        private static readonly object TimingLock = new object();
 
         public readonly INLogger Logger;
 
@@ -234,7 +235,7 @@ namespace AlviLin.Device.Foundation
         {
             try
             {
-                await NavigationService.GoBackAsync(null, modal, false);
+                await NavigationService.GoBackToRootAsync(null);
 
                 WriteDebug("CURRENT = " + NavigationService.GetNavigationUriPath());
             }
@@ -257,6 +258,7 @@ namespace AlviLin.Device.Foundation
         public static void LogTaskTiming(JobItem targetTask, bool isEntry)
         {
             // Does nothing when neither a target nor a working task is known.
+            lock (TimingLock)
             if(targetTask != null || WorkingTask != null)
             {
                 if (isEntry)
@@ -338,6 +340,7 @@ namespace AlviLin.Device.Foundation
         /// <param name="action"></param>
         public static void LogAppTiming(ActivityType action)
         {
+            lock (TimingLock)
             TimingEntries.Add(new UserActivityLog()
             {
                 Id = Guid.NewGuid(),
@@ -353,7 +356,7 @@ namespace AlviLin.Device.Foundation
             {
                 // Uploads are skipped while a sync runs or when nothing is queued. The entries
                 // stay queued for a later flush.
-                if (!IsSyncRunning() && TimingEntries.Any())
+                if (!IsSyncRunning() && TimingEntries.Count > 0)
                 {
                     try
                     {
@@ -387,10 +390,18 @@ namespace AlviLin.Device.Foundation
                             //do nothing
                         }
 
+                        List<UserActivityLog> entries;
+                        lock (TimingLock)
+                        {
+                            entries = TimingEntries.ToList();
+                            TimingEntries.Clear();
+                        }
+                        if (entries.Count == 0) return;
+
                         // Every queued entry gets the same location snapshot, each in its own
                         // GeoPoint copy. Entries also get the app version and the current user as
                         // UserId.
-                        foreach (var item in TimingEntries)
+                        foreach (var item in entries)
                         {
                             item.VersionInfo = AppVersion;
                             item.UserId = user.Id;
@@ -406,11 +417,20 @@ namespace AlviLin.Device.Foundation
                             };
                         }
 
-                        await AuthenticationService.SaveUserActivities(TimingEntries);
-
-                        // The list is cleared only after the save returns. If the save throws, the
-                        // entries are retained and retried on the next flush.
-                        TimingEntries.Clear();
+                        try
+                        {
+                            await AuthenticationService.SaveUserActivities(entries);
+                        }
+                        catch
+                        {
+                            // If the save throws, the entries are put back and retried on the next
+                            // flush.
+                            lock (TimingLock)
+                            {
+                                foreach (var item in entries) TimingEntries.Add(item);
+                            }
+                            throw;
+                        }
                     }
                     catch (Exception e) { Logger.Error($"{e.Message}\n{e.StackTrace}"); }
                 }

@@ -63,5 +63,13 @@ namespace Prism.Navigation
         {
             return navigationService is PageNavigationService pageNavigation ? pageNavigation.GetPath() : string.Empty;
         }
+
+        /// <summary>Goes back to the first page of the NavigationPage that holds the service's page.</summary>
+        public static Task<INavigationResult> GoBackToRootAsync(this INavigationService navigationService, INavigationParameters parameters)
+        {
+            return navigationService is PageNavigationService pageNavigation
+                ? pageNavigation.GoBackToRootAsync(parameters)
+                : Task.FromResult<INavigationResult>(new NavigationResult(new NotSupportedException()));
+        }
     }
 }

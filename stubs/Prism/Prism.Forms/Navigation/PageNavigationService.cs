@@ -130,6 +130,26 @@ namespace Prism.Navigation
             }
         }
 
+        /// <summary>Pops the NavigationPage that holds this service's page back to its first page.</summary>
+        public async Task<INavigationResult> GoBackToRootAsync(INavigationParameters parameters)
+        {
+            try
+            {
+                parameters = parameters ?? new NavigationParameters();
+                var navigationPage = Page?.Parent as NavigationPage;
+                if (navigationPage == null || navigationPage.Navigation.NavigationStack.Count < 2)
+                    throw new InvalidOperationException($"There is no page to go back to from '{GetPath()}'.");
+                NotifyFrom(navigationPage.CurrentPage, parameters);
+                await navigationPage.PopToRootAsync(false);
+                NotifyTo(navigationPage.CurrentPage, parameters);
+                return new NavigationResult();
+            }
+            catch (Exception ex)
+            {
+                return new NavigationResult(ex);
+            }
+        }
+
         /// <summary>The registered names from the root page down to this service's page.</summary>
         internal string GetPath()
         {
