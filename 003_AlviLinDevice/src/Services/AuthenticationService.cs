@@ -170,6 +170,7 @@ namespace AlviLin.Device.Services
         {
             CurrentUser = null;
             Token = string.Empty;
+            Settings.AuthToken = Token;
         }
 
         public async Task<bool> ResetDatabase()
