@@ -121,8 +121,13 @@ namespace AlviLin.Device.Services
             catch (Exception e)
             {
                 
-                // Logger may still be null here, because it is assigned only after construction.
-                Logger?.Error($"DbContext creation failed: {DbContext.Database.GetDbConnection().ConnectionString} \n REASON: {e}");
+                // Logger may still be null here, because it is assigned only after construction,
+                // so the logging service logger is used instead.
+                var errorMsg = $"DbContext creation failed: {DbContext.Database.GetDbConnection().ConnectionString} \n REASON: {e}";
+                if (Logger != null)
+                    Logger.Error(errorMsg);
+                else
+                    _loggingService.GetLogger(GetType()).Error(errorMsg);
             }
             
         }
