@@ -7,6 +7,7 @@ using AlviLin.Device.Interfaces;
 using AlviLin.Device.Interfaces.Logging;
 using AlviLin.Device.Services;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace AlviLin.Device.Stores
@@ -22,6 +23,18 @@ namespace AlviLin.Device.Stores
         private readonly IAuthenticationService _authentication;
         private readonly IDeviceDbContextService _deviceDbContextService;
         private readonly DataStoreRawSqlHelper _rawSqlHelper;
+        private static long _lastEventId;
+        private static long NextEventId()
+        {
+            var now = DateTime.Now.Ticks;
+            while (true)
+            {
+                var last = Interlocked.Read(ref _lastEventId);
+                var next = now > last ? now : last + 1;
+                if (Interlocked.CompareExchange(ref _lastEventId, next, last) == last)
+                    return next;
+            }
+        }
         public JobEventDataStore(IDeviceDbContextService deviceDbContextService, IAlviLinLoggingService logger, IDeviceInfoService deviceService, IAuthenticationService authentication)
         {
             _deviceDbContextService = deviceDbContextService;
@@ -145,7 +158,7 @@ namespace AlviLin.Device.Stores
             Guid.TryParse(task.JobId?.ToString(), out var JobId);
             var evt = new JobHistoryEvent
             {
-                Id = DateTime.Now.Ticks,
+                Id = NextEventId(),
                 OfflineId = Guid.NewGuid(),
                 Data = evtData,
                 EventSource = MessageSource.Device,
@@ -176,7 +189,7 @@ namespace AlviLin.Device.Stores
             Guid.TryParse($"{task.JobId}", out var JobId);
             var evt = new JobHistoryEvent
             {
-                Id = DateTime.Now.Ticks,
+                Id = NextEventId(),
                 OfflineId = Guid.NewGuid(),
                 Data = data,
                 EventSource = MessageSource.Device,
