@@ -324,15 +324,14 @@ namespace AlviLin.Device.ViewModels
                 if (canGoBack)
                 {
                     var param = new NavigationParameters();
-                    if (JobModel != null)
+                    if (JobModel?.Job != null)
                     {
                         // Formatted the same way as OriginalStatus so a null status id compares as
                         // an empty string on both sides rather than failing the match.
                         var newStatus = $"{JobModel.Job.CurrentStatusId}";
                         var newUser = JobModel.Job.AssignedUserId ?? "";
                         // Single '|' evaluates both comparisons with no short-circuit. Both
-                        // originals are set only when a job loaded, so a job id that loads nothing
-                        // leaves them null and this line throws, which the catch below only logs.
+                        // originals are set only when a job loaded, which this block requires.
                         if (!OriginalStatus.Equals(newStatus) | !OriginalUser.Equals(newUser))
                         {
                             // Parameters are added only when status or assignee changed since
@@ -654,9 +653,7 @@ namespace AlviLin.Device.ViewModels
                     var tm = new JobTaskModel(ts) { Sequence = indent, ViewTaskItemsCommand = showTaskActionCommand };
 
                     var currentStatus = $"{jobModel.Job?.CurrentStatusId}";
-                    // A task set with no WorkflowItem throws here, since WorkflowItem is
-                    // dereferenced without a null check.
-                    if (!string.IsNullOrEmpty(currentStatus) && item.WorkflowItem.WorkflowItemWorkCycleStatuses.Count > 0)
+                    if (!string.IsNullOrEmpty(currentStatus) && item.WorkflowItem != null && item.WorkflowItem.WorkflowItemWorkCycleStatuses.Count > 0)
                     {
                         // Hidden when the item lists work-cycle statuses and none matches the
                         // job's current status. An item listing no statuses stays visible for
@@ -688,7 +685,7 @@ namespace AlviLin.Device.ViewModels
                 {
                     var y = new JobTaskModel(item) { Sequence = indent, ViewTaskItemsCommand = viewTaskItemsCommand };
                     var currentStatus = $"{jobModel.Job?.CurrentStatusId}";
-                    if (!string.IsNullOrEmpty(currentStatus) && item.WorkflowItem.WorkflowItemWorkCycleStatuses.Count > 0)
+                    if (!string.IsNullOrEmpty(currentStatus) && item.WorkflowItem != null && item.WorkflowItem.WorkflowItemWorkCycleStatuses.Count > 0)
                     {
                         if (item.WorkflowItem.WorkflowItemWorkCycleStatuses.All(a => a.WorkCycleStatusId != long.Parse(currentStatus)))
                         {
