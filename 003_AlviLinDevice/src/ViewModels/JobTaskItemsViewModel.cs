@@ -264,7 +264,7 @@ namespace AlviLin.Device.ViewModels
                             // With no status colour this falls back to "#f4af03". Otherwise the
                             // "#" is prefixed, so "00ff00" becomes "#00ff00".
                             job.MarkerColor = "#" + (SelectedTask.JobStatusColor ?? "f4af03");
-                            job.CurrentStatus = SelectedTask.Task.Job.CurrentStatus.Name ?? "";
+                            job.CurrentStatus = SelectedTask.Task.Job.CurrentStatus?.Name ?? "";
                             job.CurrentStatusId = $"{SelectedTask.Task.Job.CurrentStatus?.Id}";
 
                             AddTrace($"Before RefreshJobInfo");
