@@ -178,13 +178,12 @@ namespace AlviLin.Device.ViewModels
             if (string.IsNullOrEmpty(_settings.CurrentView) || viewNames.Count == 0)
             {
                 // if our user hasn't selected a display view, or there are no named views, then set it to default...
-                SelectedView = DisplayViews.FirstOrDefault(a => a.IsDefault) ?? DisplayViews[0];
+                SelectedView = DisplayViews.FirstOrDefault(a => a.IsDefault) ?? DisplayViews.FirstOrDefault();
             }
             else
             {
-                // A view without a Name would throw here, but such views only come from the
-                // branches that leave viewNames empty, and those never reach this line.
-                var currentView = DisplayViews.FirstOrDefault(a => a.Name.Equals(_settings.CurrentView, StringComparison.OrdinalIgnoreCase));
+                // A view without a Name simply does not match here.
+                var currentView = DisplayViews.FirstOrDefault(a => string.Equals(a.Name, _settings.CurrentView, StringComparison.OrdinalIgnoreCase));
                 if (currentView != null)
                 {
                     SelectedView = currentView;
@@ -735,8 +734,8 @@ namespace AlviLin.Device.ViewModels
 
         /// <summary>
         /// Profiles whose AppSettings deserialize to null are skipped. A profile with no Advanced
-        /// section throws inside the try and is skipped too, but invalid JSON throws out of this
-        /// method.
+        /// section throws inside the try and is skipped too, and so is a profile with invalid
+        /// JSON.
         /// </summary>
         private long? GetDefaultProfile()
         {
@@ -744,7 +743,15 @@ namespace AlviLin.Device.ViewModels
 
             foreach (var profile in profiles)
             {
-                var blah = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(profile.AppSettings);
+                Dictionary<string, Dictionary<string, string>> blah = null;
+                try
+                {
+                    blah = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(profile.AppSettings);
+                }
+                catch (Exception ex)
+                {
+                    this.Logger.TrackError(ex);
+                }
 
                 if (blah != null)
                 {
