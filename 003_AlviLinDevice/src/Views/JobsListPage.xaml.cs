@@ -111,9 +111,8 @@ namespace AlviLin.Device.Views
                 bool isLandscape = width > height;
                 if (this.ViewModel.IsLandscape != isLandscape)
                 {
-                    // Only a switch into landscape rebuilds here. OnAppearing rebuilds for
-                    // portrait.
-                    if (isLandscape) RefreshToolBar();
+                    // Either switch rebuilds here, since OnAppearing does not run on rotation.
+                    RefreshToolBar();
                 }
             }
         }
