@@ -40,6 +40,7 @@ namespace AlviLin.Device.Droid.Renderers
         /// </summary>
         private bool _isDrawn;
         private Bitmap _baseBitmap;
+        private readonly List<Bitmap> _markerBitmaps = new List<Bitmap>();
         private CustomMap _customMap;
         /// <summary>
         /// Collects the positions of the shown pins so the camera can fit them together with the
@@ -476,7 +477,7 @@ namespace AlviLin.Device.Droid.Renderers
                     Canvas canvas = new Canvas(resizedBitmap);
                     canvas.DrawBitmap(resizedBitmap, new Matrix(), paint);
                     var bitmapDescriptor = BitmapDescriptorFactory.FromBitmap(resizedBitmap);
-                    resizedBitmap.Recycle();
+                    _markerBitmaps.Add(resizedBitmap);
                     return bitmapDescriptor;
                 }
             }
@@ -486,6 +487,19 @@ namespace AlviLin.Device.Droid.Renderers
             }
 
             return BitmapDescriptorFactory.FromResource(Resource.Drawable.marker);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+            {
+                foreach (var bitmap in _markerBitmaps)
+                {
+                    bitmap.Recycle();
+                }
+                _markerBitmaps.Clear();
+            }
         }
 
         public void OnClusterItemInfoWindowClick(Java.Lang.Object p0)
