@@ -78,11 +78,11 @@ namespace AlviLin.Device.Droid.Services
         /// When the service is started.
         /// </summary>
         /// <param name="intent"></param>
-        protected override async void OnHandleIntent(Intent intent)
+        protected override void OnHandleIntent(Intent intent)
         {
             try
             {
-                await Task.Run(StartSync);
+                Task.Run(StartSync).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
