@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json;
 using AlviLin.DataDomain.Common.Models.Enums;
 using AlviLin.DataDomain.Common.Models.JobModels;
+using AlviLin.Device.Foundation;
 using AlviLin.Device.Services;
 using AlviLin.Stubs.Server;
 using Microsoft.AspNetCore.Builder;
@@ -157,6 +158,17 @@ namespace AlviLin.Tests
             Assert.Contains("Button \"ep-trash\"", Do("tap Completion-1", "wait 1"));
             Assert.Contains("Tab \"Photos - 0\" (selected)", Do("tap ep-trash", "answer YES", "wait 1"));
             Assert.True(db.JobTaskNotes.IgnoreQueryFilters().AsNoTracking().Single(n => n.Id == note.Id).IsDeleted);
+        }
+
+        [Fact]
+        public void TaskPhoto_AlbumCopyKeptWhenSavingToTheAlbum()
+        {
+            _app.Resolve<IAlviLinSettings>().SaveToAlbum = true;
+
+            Do("tap Completion", "wait 2", "tap Photos", "tap Add Photo", "photo " + RedPng(), "tap Save", "wait 1");
+
+            Assert.Single(Directory.GetFiles(Path.Combine(_folder, "app", "DCIM", "TempFiles")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(_folder, "app", "Pictures", "TempFiles")));
         }
     }
 }

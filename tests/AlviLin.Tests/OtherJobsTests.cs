@@ -66,6 +66,27 @@ namespace AlviLin.Tests
         }
 
         [Fact]
+        public void AProfileWithoutAPhotoSizeOrViewsIsStillApplied()
+        {
+            using (var run = new AppRun())
+            {
+                run.Login("field1", "Field1-pass");
+                var profile = CacheManager.GetOrSetProfiles().Single(p => p.Id == 1);
+                profile.AppSettings = "{\"Sync\": {}, \"Advanced\": {\"api_request_timeout\": \"7\"}, \"Camera\": {\"photo_compression\": \"high\"}}";
+                profile.Views = "";
+
+                // The Jobs entry loads the profile and its views again.
+                var screen = run.Do("menu", "tap Jobs", "wait 1");
+
+                Assert.DoesNotContain("[crash]", screen);
+                var settings = run.Resolve<IAlviLinSettings>();
+                Assert.Equal(2, settings.CompressionQuality);
+                Assert.Equal(3, settings.PhotoSize);
+                Assert.Equal(7, settings.HttpTimeout);
+            }
+        }
+
+        [Fact]
         public void PurgeActivityLogsOlderThanTheDaysGiven()
         {
             using (var run = new AppRun())
