@@ -6,7 +6,7 @@ namespace AlviLin.Device
 {
     public partial class App
     {
-        private sealed partial class ai
+        private sealed partial class TimePickerItemTemplate
         {
             /// <summary>
             /// Builds the cell for a time entry: title, time picker with clear button and suffix.

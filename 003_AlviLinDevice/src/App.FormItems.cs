@@ -9,7 +9,7 @@ namespace AlviLin.Device
         // The nested template classes of the pieces build their cells from the App's handlers.
         private sealed partial class SwitchItemTemplate { internal App root; }
         private sealed partial class NumericEntryTemplate { internal App root; }
-        private sealed partial class ai { internal App root; }
+        private sealed partial class TimePickerItemTemplate { internal App root; }
 
         /// <summary>
         /// Builds the cell for one task-item control type (ControlTypes) from that type's template
@@ -34,9 +34,9 @@ namespace AlviLin.Device
                     made = Resources["GRID"];
                     break;
                 case ControlTypes.DATEPICKER: made = CreateDateItemTemplate(); break;
-                case ControlTypes.TIMEPICKER_12HR: made = new ai { root = this }.LoadDataTemplate(); break;
+                case ControlTypes.TIMEPICKER_12HR: made = new TimePickerItemTemplate { root = this }.LoadDataTemplate(); break;
                 case ControlTypes.TIMEPICKER_24HR:
-                    var cell = (ViewCell)new ai { root = this }.LoadDataTemplate();
+                    var cell = (ViewCell)new TimePickerItemTemplate { root = this }.LoadDataTemplate();
                     foreach (var picker in Descendants(cell.View).OfType<CustomTimePicker>())
                         picker.Format = "HH:mm";
                     made = cell;

@@ -50,11 +50,11 @@ namespace AlviLin.Device.Stores
                 // Takes the newest ModifiedTime over every row, soft-deleted ones included because
                 // query filters are ignored, so the server is asked only for changes after it. On
                 // an empty table it stays DateTime.MinValue and everything is fetched.
-                var evn = await AppDb.WorkCycles.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
+                var modifiedTimes = await AppDb.WorkCycles.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
                     .ToListAsync();
-                if (evn.Any())
+                if (modifiedTimes.Any())
                 {
-                    lastModified = evn.OrderBy(a => a).Last();
+                    lastModified = modifiedTimes.OrderBy(a => a).Last();
                 }
 
                 var dataFromApi = await _apiClientService.GetWorkCycles(lastModified);
@@ -310,11 +310,11 @@ namespace AlviLin.Device.Stores
             {
                 var lastModified = DateTime.MinValue;
 
-                var evn = await AppDb.AssetTypes.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
+                var modifiedTimes = await AppDb.AssetTypes.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
                     .ToListAsync();
-                if (evn.Any())
+                if (modifiedTimes.Any())
                 {
-                    lastModified = evn.OrderBy(a => a).Last();
+                    lastModified = modifiedTimes.OrderBy(a => a).Last();
                 }
 
                 var dataFromApi = await _apiClientService.GetAssetTypes(lastModified);
@@ -423,24 +423,24 @@ namespace AlviLin.Device.Stores
                             var notDeleted = attributes.Where(a => !a.IsDeleted).ToList();
 
                             AssetTypeAttribute att;
-                            var wcAdds = await SyncHelper.GetAdded<AssetTypeAttribute, long>(AppDb.AssetTypeAttributes.AsNoTracking().IgnoreQueryFilters(), notDeleted);
-                            if (wcAdds != null && wcAdds.Any())
+                            var attributeAdds = await SyncHelper.GetAdded<AssetTypeAttribute, long>(AppDb.AssetTypeAttributes.AsNoTracking().IgnoreQueryFilters(), notDeleted);
+                            if (attributeAdds != null && attributeAdds.Any())
                             {
-                                foreach (AssetTypeAttribute item in wcAdds)
+                                foreach (AssetTypeAttribute item in attributeAdds)
                                 {
                                     // The back reference is cleared so adding an attribute does
                                     // not also attach the owning asset type.
                                     item.AssetType = null;
                                 }
 
-                                await AppDb.AssetTypeAttributes.AddRangeAsync(wcAdds);
+                                await AppDb.AssetTypeAttributes.AddRangeAsync(attributeAdds);
                                 await AppDb.SaveChangesAsync();
                             }
 
-                            var wcUpdates = await SyncHelper.GetUpdated<AssetTypeAttribute, long>(AppDb.AssetTypeAttributes.AsNoTracking().IgnoreQueryFilters(), notDeleted);
-                            if (wcUpdates != null && wcUpdates.Any())
+                            var attributeUpdates = await SyncHelper.GetUpdated<AssetTypeAttribute, long>(AppDb.AssetTypeAttributes.AsNoTracking().IgnoreQueryFilters(), notDeleted);
+                            if (attributeUpdates != null && attributeUpdates.Any())
                             {
-                                foreach (AssetTypeAttribute item in wcUpdates)
+                                foreach (AssetTypeAttribute item in attributeUpdates)
                                 {
                                     // Find
                                     att = await AppDb.AssetTypeAttributes.FindAsync(item.Id);
@@ -465,15 +465,15 @@ namespace AlviLin.Device.Stores
                             var notToDelete = notDeleted.Select(x => x.Id).ToList();
                             // Local live attributes of this asset type that are missing from the
                             // server's live set are removed.
-                            var wcDeletes = await AppDb.AssetTypeAttributes
+                            var attributeDeletes = await AppDb.AssetTypeAttributes
                                 .AsNoTracking()
                                 .IgnoreQueryFilters()
                                 .Where(a => a.AssetTypeId == assetType.Id && !a.IsDeleted && !notToDelete.Contains(a.Id))
                                 .ToListAsync();
 
-                            if (wcDeletes.Any())
+                            if (attributeDeletes.Any())
                             {
-                                foreach (AssetTypeAttribute item in wcDeletes)
+                                foreach (AssetTypeAttribute item in attributeDeletes)
                                 {
                                     // Find
                                     att = await AppDb.AssetTypeAttributes.FindAsync(item.Id);
@@ -535,11 +535,11 @@ namespace AlviLin.Device.Stores
             {
                 var lastModified = DateTime.MinValue;
 
-                var evn = await AppDb.ValidValueLists.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
+                var modifiedTimes = await AppDb.ValidValueLists.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
                     .ToListAsync();
-                if (evn.Any())
+                if (modifiedTimes.Any())
                 {
-                    lastModified = evn.OrderBy(a => a).Last();
+                    lastModified = modifiedTimes.OrderBy(a => a).Last();
                 }
 
                 var dataFromApi = await _apiClientService.GetOptionLists(lastModified);
@@ -659,10 +659,10 @@ namespace AlviLin.Device.Stores
                         {
                             var itemsNotDeleted = items.Where(a => !a.IsDeleted).ToList();
 
-                            var wcAdds = await SyncHelper.GetAdded<ValidValueListItem, long>(AppDb.ValidValueListItems.AsNoTracking().IgnoreQueryFilters(), itemsNotDeleted);
-                            if (wcAdds != null && wcAdds.Any())
+                            var listItemAdds = await SyncHelper.GetAdded<ValidValueListItem, long>(AppDb.ValidValueListItems.AsNoTracking().IgnoreQueryFilters(), itemsNotDeleted);
+                            if (listItemAdds != null && listItemAdds.Any())
                             {
-                                foreach (ValidValueListItem item in wcAdds)
+                                foreach (ValidValueListItem item in listItemAdds)
                                 {
                                     // Every navigation is cleared so each item is inserted on its
                                     // own row, with no parent, owner or children attached.
@@ -671,14 +671,14 @@ namespace AlviLin.Device.Stores
                                     item.ChildValidValueListItems = null;
                                 }
 
-                                await AppDb.ValidValueListItems.AddRangeAsync(wcAdds);
+                                await AppDb.ValidValueListItems.AddRangeAsync(listItemAdds);
                                 await AppDb.SaveChangesAsync();
                             }
 
-                            var wcUpdates = await SyncHelper.GetUpdated<ValidValueListItem, long>(AppDb.ValidValueListItems.AsNoTracking().IgnoreQueryFilters(), itemsNotDeleted);
-                            if (wcUpdates != null && wcUpdates.Any())
+                            var listItemUpdates = await SyncHelper.GetUpdated<ValidValueListItem, long>(AppDb.ValidValueListItems.AsNoTracking().IgnoreQueryFilters(), itemsNotDeleted);
+                            if (listItemUpdates != null && listItemUpdates.Any())
                             {
-                                foreach (ValidValueListItem item in wcUpdates)
+                                foreach (ValidValueListItem item in listItemUpdates)
                                 {
                                     // Find
                                     ValidValueListItem entity =
@@ -706,15 +706,15 @@ namespace AlviLin.Device.Stores
                             var notToDelete = itemsNotDeleted.Select(x => x.Id).ToList();
                             // Local live items of this list that are missing from the server's
                             // live set are removed.
-                            var wcDeletes = await AppDb.ValidValueListItems
+                            var listItemDeletes = await AppDb.ValidValueListItems
                                 .AsNoTracking()
                                 .IgnoreQueryFilters()
                                 .Where(a => a.ValidValueListId == validValueList.Id && !a.IsDeleted && !notToDelete.Contains(a.Id))
                                 .ToListAsync();
 
-                            if (wcDeletes != null && wcDeletes.Any())
+                            if (listItemDeletes != null && listItemDeletes.Any())
                             {
-                                foreach (ValidValueListItem item in wcDeletes)
+                                foreach (ValidValueListItem item in listItemDeletes)
                                 {
                                     // Find
                                     ValidValueListItem entity =
@@ -772,11 +772,11 @@ namespace AlviLin.Device.Stores
             {
                 var lastModified = DateTime.MinValue;
 
-                var evn = await AppDb.Organisations.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
+                var modifiedTimes = await AppDb.Organisations.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
                     .ToListAsync();
-                if (evn.Any())
+                if (modifiedTimes.Any())
                 {
-                    lastModified = evn.OrderBy(a => a).Last();
+                    lastModified = modifiedTimes.OrderBy(a => a).Last();
                 }
 
                 var dataFromApi = await _apiClientService.GetOrganisations(lastModified);
@@ -959,11 +959,11 @@ namespace AlviLin.Device.Stores
             {
                 var lastModified = DateTime.MinValue;
 
-                var evn = await AppDb.GlobalAttributes.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
+                var modifiedTimes = await AppDb.GlobalAttributes.AsNoTracking().IgnoreQueryFilters().Select(a => a.ModifiedTime)
                     .ToListAsync();
-                if (evn.Any())
+                if (modifiedTimes.Any())
                 {
-                    lastModified = evn.OrderBy(a => a).Last();
+                    lastModified = modifiedTimes.OrderBy(a => a).Last();
                 }
 
                 var dataFromApi = await _apiClientService.GetGlobalAttributes(lastModified);

@@ -153,16 +153,16 @@ namespace AlviLin.Device.Stores
 			// stored watermark says.
 			if (!await AppDb.Jobs.AnyAsync())
 				lastMod = DateTime.MinValue;
-			var evk = await _apiClientService.GetJobs(lastMod);
+			var dataFromApi = await _apiClientService.GetJobs(lastMod);
 			sw.Stop();
 			LogEvent("SyncJobsAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
 			// Only jobs assigned to this user seed AssignedJobIds. The child steps that follow
 			// filter their rows against this list.
-			var assigned = evk.Where(t => t.AssignedUserId == user.Id).ToList();
+			var assigned = dataFromApi.Where(t => t.AssignedUserId == user.Id).ToList();
 			if (assigned.Any())
 				AssignedJobIds.AddRange(assigned.Select(a => a.Id));
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.Jobs.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.Jobs.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// Staged jobs owned by the user also count as assigned, so their children are still
@@ -177,9 +177,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<Job> adds = new List<Job>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} jobs");
@@ -205,7 +205,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count} jobs");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							// Rows held only in the main database were staged by the adds above.
 							var temp = tempData.First(t => t.Id == id);
 							temp.Owner = entity.AssignedUserId;
@@ -220,7 +220,7 @@ namespace AlviLin.Device.Stores
 					var deltaDeletes = apiDelta.Where(a => a.IsDeleted).Select(a => a.Id).ToList();
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deltaDeletes.Count} jobs");
 						foreach (var d in deletes)
 						{
@@ -238,8 +238,8 @@ namespace AlviLin.Device.Stores
 				else
 				{
 					LogDebug($"Adding {apiDelta.Count} jobs");
-					// Every fetched job is in apiDelta, so this selects all of evk.
-					var adds = evk.Where(a => apiDelta.Any(x => x.Id == a.Id));
+					// Every fetched job is in apiDelta, so this selects all of dataFromApi.
+					var adds = dataFromApi.Where(a => apiDelta.Any(x => x.Id == a.Id));
 					foreach (var add in adds)
 					{
 						var data = new TempJobModel
@@ -262,7 +262,7 @@ namespace AlviLin.Device.Stores
 
 			// Unlike the child steps, the job watermark is the newest ModifiedTime over all
 			// fetched jobs, assigned or not. When nothing came back it uses the device clock.
-			_settings.LastJobSync = evk.Any() ? evk.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			_settings.LastJobSync = dataFromApi.Any() ? dataFromApi.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
 			// The return value is the count of jobs the API returned, not the number written.
 			// SyncAll stores it in AffectedJobs.
 			return apiDelta.Count;
@@ -272,17 +272,17 @@ namespace AlviLin.Device.Stores
 		{
 			var sw = Stopwatch.StartNew();
 			var lastMod = SyncHelper.ParseDate(_settings.LastLocationSync);
-			var evk = await _apiClientService.GetJobLocations(lastMod);
+			var dataFromApi = await _apiClientService.GetJobLocations(lastMod);
 			sw.Stop();
 			LogEvent("SyncLocationsAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
 			// Child ids are added to AssignedJobIds, so that list ends up holding job, location,
 			// contact and attribute ids together.
-			var assigned = evk.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).ToList();
+			var assigned = dataFromApi.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).ToList();
 			if (assigned.Any())
 				AssignedJobIds.AddRange(assigned.Select(a => a.Id));
 
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobLocations.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobLocations.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// JobId.Value throws InvalidOperationException for a staged location with no JobId.
@@ -296,9 +296,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<JobLocation> adds = new List<JobLocation>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} job locations");
@@ -324,7 +324,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count()} job locations");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
 							temp.JobId = entity.JobId;
 							temp.ModifiedTime = entity.ModifiedTime;
@@ -341,7 +341,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deltaDeletes.Count} job locations");
 						foreach (var d in deletes)
 						{
@@ -357,7 +357,7 @@ namespace AlviLin.Device.Stores
 					if (apiDelta.Any())
 						LogDebug($"Adding initial {apiDelta.Count} job locations");
 
-					var adds = evk.Where(a => apiDelta.Any(x => x.Id == a.Id));
+					var adds = dataFromApi.Where(a => apiDelta.Any(x => x.Id == a.Id));
 					foreach (var add in adds)
 					{
 						var data = new TempJobLocationModel
@@ -389,15 +389,15 @@ namespace AlviLin.Device.Stores
 			var sw = Stopwatch.StartNew();
 
 			var lastMod = SyncHelper.ParseDate(_settings.LastContactSync);
-			var evk = await _apiClientService.GetJobContacts(lastMod);
+			var dataFromApi = await _apiClientService.GetJobContacts(lastMod);
 			sw.Stop();
 			LogEvent("SyncContactsAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
-			var assigned = evk.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).ToList();
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
+			var assigned = dataFromApi.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).ToList();
 			if (assigned.Any())
 				AssignedJobIds.AddRange(assigned.Select(a => a.Id));
 
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobContacts.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobContacts.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// Same rule as for locations: a staged contact with no JobId throws here.
@@ -411,9 +411,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<JobContact> adds = new List<JobContact>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} job contacts");
@@ -439,7 +439,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count()} job contacts");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
 							temp.JobId = entity.JobId;
 							temp.ModifiedTime = entity.ModifiedTime;
@@ -456,7 +456,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deltaDeletes.Count} job contacts");
 						foreach (var d in deletes)
 						{
@@ -470,7 +470,7 @@ namespace AlviLin.Device.Stores
 				else
 				{
 					LogDebug($"Adding initial {apiDelta.Count} job contacts");
-					var adds = evk.Where(x => apiDelta.Any(a => a.Id == x.Id));
+					var adds = dataFromApi.Where(x => apiDelta.Any(a => a.Id == x.Id));
 					foreach (var add in adds)
 					{
 						var data = new TempJobContactModel
@@ -500,15 +500,15 @@ namespace AlviLin.Device.Stores
 		{
 			var sw = Stopwatch.StartNew();
 			var lastMod = SyncHelper.ParseDate(_settings.LastAttributeSync);
-			var evk = await _apiClientService.GetJobAttributes(lastMod);
+			var dataFromApi = await _apiClientService.GetJobAttributes(lastMod);
 			sw.Stop();
 			LogEvent("SyncAttibutesAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
-			var assigned = evk.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).ToList();
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
+			var assigned = dataFromApi.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).ToList();
 			if (assigned.Any())
 				AssignedJobIds.AddRange(assigned.Select(a => a.Id));
 
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobsAttributes.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobAttributes.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// A staged attribute with no JobId throws here.
@@ -522,9 +522,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<JobAttribute> adds = new List<JobAttribute>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} job attributes");
@@ -550,7 +550,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count()} job attributes");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
 							temp.JobId = entity.JobId;
 							temp.ModifiedTime = entity.ModifiedTime;
@@ -566,7 +566,7 @@ namespace AlviLin.Device.Stores
 					Debug.WriteLine($"SyncAttibutesAsync:Deltas, Adds={deltaAdds.Count}, Updates={updatedIds.Count} Deletes={deltaDeletes.Count}");
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 
 						LogDebug($"Deleting {deltaDeletes.Count} job attributes");
 						foreach (var d in deletes)
@@ -581,7 +581,7 @@ namespace AlviLin.Device.Stores
 				else
 				{
 					LogDebug($"Adding initial {apiDelta.Count} job attributes");
-					var adds = evk.Where(x => apiDelta.Any(a => a.Id == x.Id));
+					var adds = dataFromApi.Where(x => apiDelta.Any(a => a.Id == x.Id));
 					foreach (var a in adds)
 					{
 						var data = new TempJobAttributeModel
@@ -612,17 +612,17 @@ namespace AlviLin.Device.Stores
 			var sw = Stopwatch.StartNew();
 
 			var lastMod = SyncHelper.ParseDate(_settings.LastJobNoteSync);
-			var evk = await _apiClientService.GetJobTaskNotes(lastMod);
+			var dataFromApi = await _apiClientService.GetJobTaskNotes(lastMod);
 			sw.Stop();
 			LogEvent("SyncJobTaskNotesAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
 			// Notes are matched by JobItemId against job item ids, so this must run after
 			// SyncJobItemsAsync. A note with no JobItemId throws.
-			var assigned = evk.Where(a => AssignedJobItemIds.Contains(a.JobItemId.Value)).ToList();
+			var assigned = dataFromApi.Where(a => AssignedJobItemIds.Contains(a.JobItemId.Value)).ToList();
 			if (assigned.Any())
 				AssignedJobItemIds.AddRange(assigned.Select(a => a.Id));
 
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobTaskNotes.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobTaskNotes.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			AssignedJobItemIds.AddRange(tempData.Where(a => AssignedJobItemIds.Contains(a.JobItemId.Value)).Select(a => a.Id));
@@ -635,9 +635,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<JobTaskNote> adds = new List<JobTaskNote>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} job task notes");
@@ -668,7 +668,7 @@ namespace AlviLin.Device.Stores
 					if (updatedIds.Any())
 					{
 						LogDebug($"Updating {updatedIds.Count} job task notes");
-						var updates = evk.Where(a => updatedIds.Contains(a.Id) && tempData.Any(t => t.Id == a.Id)).ToList();
+						var updates = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.Any(t => t.Id == a.Id)).ToList();
 						foreach (var att in updates)
 						{
 							var temp = tempData.First(t => t.Id == att.Id);
@@ -694,7 +694,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deletes.Count()} job task notes");
 						foreach (var d in deletes)
 						{
@@ -707,10 +707,10 @@ namespace AlviLin.Device.Stores
 				}
 				else
 				{
-					// This logs evk.Count, where the other steps log apiDelta.Count. The two are
+					// This logs dataFromApi.Count, where the other steps log apiDelta.Count. The two are
 					// equal.
-					LogDebug($"Adding initial {evk.Count} job task notes");
-					var adds = evk.Where(x => apiDelta.Any(a => a.Id == x.Id));
+					LogDebug($"Adding initial {dataFromApi.Count} job task notes");
+					var adds = dataFromApi.Where(x => apiDelta.Any(a => a.Id == x.Id));
 					foreach (var a in adds)
 					{
 						var data = new TempNoteModel
@@ -745,16 +745,16 @@ namespace AlviLin.Device.Stores
 			var sw = Stopwatch.StartNew();
 
 			var lastMod = SyncHelper.ParseDate(_settings.LastJobItemSync);
-			var evk = await _apiClientService.GetJobItems(lastMod);
+			var dataFromApi = await _apiClientService.GetJobItems(lastMod);
 			sw.Stop();
 			LogEvent("SyncJobItemsAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
 			// Job items are assigned by parent job. Their ids go into AssignedJobItemIds, which
 			// the note and task item steps read.
-			var assigned = evk.Where(t => AssignedJobIds.Contains(t.JobId.Value)).ToList();
+			var assigned = dataFromApi.Where(t => AssignedJobIds.Contains(t.JobId.Value)).ToList();
 			if (assigned.Any())
 				AssignedJobItemIds.AddRange(assigned.Select(a => a.Id));
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			// The rows are read without tracking, so the field changes below reach the database
 			// only through the raw SQL update.
 			var tempData = await SyncDb.JobItems.AsNoTracking().ToListAsync();
@@ -769,9 +769,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<JobItem> adds = new List<JobItem>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} job items");
@@ -798,7 +798,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count()} job items");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
 							temp.JobId = entity.JobId;
 							temp.ModifiedTime = entity.ModifiedTime;
@@ -815,7 +815,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deletes.Count()} job items");
 						foreach (var d in deletes)
 						{
@@ -829,7 +829,7 @@ namespace AlviLin.Device.Stores
 				else
 				{
 					LogDebug($"Adding initial {apiDelta.Count} job items");
-					var adds = evk.Where(a => apiDelta.Any(x => x.Id == a.Id));
+					var adds = dataFromApi.Where(a => apiDelta.Any(x => x.Id == a.Id));
 					foreach (var add in adds)
 					{
 						var temp = new TempTaskModel()
@@ -875,16 +875,16 @@ namespace AlviLin.Device.Stores
 					lastMod = d > DateTime.MinValue ? d.AddSeconds(-0.1) : d;
 			}
 
-			var evk = await _apiClientService.GetJobTaskItems(lastMod);
+			var dataFromApi = await _apiClientService.GetJobTaskItems(lastMod);
 			sw.Stop();
 			LogEvent("SyncJobTaskItemsAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
 
 			// With an empty result nothing runs, and neither watermark is touched.
-			if (evk.Any())
+			if (dataFromApi.Any())
 			{
 				var updates = new List<ISyncEntity<Guid>>();
-				var apiDelta = evk.Select(a => a as ISyncEntity<Guid>).ToList();
+				var apiDelta = dataFromApi.Select(a => a as ISyncEntity<Guid>).ToList();
 				var tempData = await SyncDb.JobTaskItems.AsNoTracking().ToListAsync();
 				var mainData = await AppDb.JobTaskItems.AsNoTracking().ToListAsync();
 				var existingData = GetSyncData(tempData.Select(a => a as ISyncEntity<Guid>).ToList(), mainData.Select(a => a as ISyncEntity<Guid>).ToList());
@@ -1061,7 +1061,7 @@ namespace AlviLin.Device.Stores
 				}
 
 				// The watermark is the newest ModifiedTime among the rows just fetched.
-				var last = evk.OrderBy(a => a.ModifiedTime).LastOrDefault();
+				var last = dataFromApi.OrderBy(a => a.ModifiedTime).LastOrDefault();
 				_settings.LastJobTaskItemSync = last != null ? last.ModifiedTime.ToString("o") : DateTime.Now.ToString("o");
 			}
 		}
@@ -1071,23 +1071,23 @@ namespace AlviLin.Device.Stores
 			var sw = Stopwatch.StartNew();
 
 			var lastMod = SyncHelper.ParseDate(_settings.LastJobAssetSync);
-			var evk = await _apiClientService.GetJobAssets(lastMod);
+			var dataFromApi = await _apiClientService.GetJobAssets(lastMod);
 			sw.Stop();
 			LogEvent("SyncAssetsAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
 			// Assets are assigned by parent job. JobId.Value throws for an asset with no JobId.
-			var parentIds = evk.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id).ToList();
+			var parentIds = dataFromApi.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id).ToList();
 
 			AssignedAssetIds.AddRange(parentIds);
 			foreach (var parent in parentIds)
 			{
 				// Only direct children of assigned assets are added. Grandchildren returned in the
 				// same batch are not.
-				var children = evk.Where(a => a.ParentAssetId == parent).Select(e => e.Id).ToList();
+				var children = dataFromApi.Where(a => a.ParentAssetId == parent).Select(e => e.Id).ToList();
 				if (children.Any())
 					AssignedAssetIds.AddRange(children);
 			}
-			var apiDelta = evk.Select(a => a.GetSyncMetaData()).ToList();
+			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.Assets.AsNoTracking().ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.Assets.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
 			// This re-adds staged assets already in the list, so the list can hold duplicates.
@@ -1102,9 +1102,9 @@ namespace AlviLin.Device.Stores
 					IEnumerable<Asset> adds = new List<Asset>();
 					var updatedIds = existingData.Intersect(apiDelta, new SyncMetaUpdateComparer()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id));
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id)));
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id)));
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count()} job assets");
@@ -1131,7 +1131,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count()} job assets");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
 							// Assets are marked Updated on change, like notes.
 							temp.State = AbstractTempModel.Updated;
@@ -1151,7 +1151,7 @@ namespace AlviLin.Device.Stores
 
 					if (deltaDeletes.Any())
 					{
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 						LogDebug($"Deleting {deletes.Count()} job assets");
 						foreach (var d in deletes)
 						{
@@ -1164,7 +1164,7 @@ namespace AlviLin.Device.Stores
 				}
 				else
 				{
-					var adds = evk.Where(x =>  apiDelta.Any(a => a.Id == x.Id));
+					var adds = dataFromApi.Where(x =>  apiDelta.Any(a => a.Id == x.Id));
 					LogDebug($"Adding initial {adds.Count()} job assets");
 					foreach (var a in adds)
 					{
@@ -1189,7 +1189,7 @@ namespace AlviLin.Device.Stores
 
 			// The asset watermark is the newest of all fetched assets, assigned or not, and falls
 			// back to the device clock.
-			_settings.LastJobAssetSync = evk.Any() ? evk.Max(a => a.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			_settings.LastJobAssetSync = dataFromApi.Any() ? dataFromApi.Max(a => a.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
 		}
 
 		private async Task SyncJobAssetAttributesAsync(string userId)
@@ -1199,11 +1199,11 @@ namespace AlviLin.Device.Stores
 			var lastMod = SyncHelper.ParseDate(_settings.LastJobAssetAttributeSync);
 			// The request is limited to AssignedAssetIds, so SyncAssetsAsync must run first in the
 			// same session.
-			var evk = await _apiClientService.GetJobAssetAttributes(lastMod, AssignedAssetIds);
+			var dataFromApi = await _apiClientService.GetJobAssetAttributes(lastMod, AssignedAssetIds);
 			sw.Stop();
 			LogEvent("SyncJobAssetAttributesAsync: Get Data from API", _settings.UserName,
-				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {evk.Count}");
-			var metaData = evk.Select(a => a as ISyncEntity<Guid>).ToList();
+				$"Elapsed: {sw.Elapsed.TotalSeconds} secs, LastMod = {lastMod}, Result = {dataFromApi.Count}");
+			var metaData = dataFromApi.Select(a => a as ISyncEntity<Guid>).ToList();
 			var tempData = await SyncDb.AssetAttributes.AsNoTracking().ToListAsync();
 			var main = await AppDb.AssetAttributes.AsNoTracking().ToListAsync();
 			var dbData = tempData.Select(a => a as ISyncEntity<Guid>).ToList();
@@ -1232,15 +1232,15 @@ namespace AlviLin.Device.Stores
 					var adds = new List<ISyncEntity<Guid>>();
 					var updatedIds = theData.Intersect(data, new SyncUpdateComparer<ISyncEntity<Guid>>()).Select(a => a.Id).ToList();
 					if (updatedIds.Any())
-						adds = evk.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id)).Select(a=>a as ISyncEntity<Guid>).ToList();
+						adds = dataFromApi.Where(a => updatedIds.Contains(a.Id) && tempData.All(t => t.Id != a.Id)).Select(a=>a as ISyncEntity<Guid>).ToList();
 
-					adds = adds.Concat(evk.Where(a => deltaAdds.Contains(a.Id))).ToList();
+					adds = adds.Concat(dataFromApi.Where(a => deltaAdds.Contains(a.Id))).ToList();
 					if (adds.Any())
 					{
 						LogDebug($"Adding {adds.Count} job asset attributes");
-						// Contains compares against the same evk instances placed in adds above,
+						// Contains compares against the same dataFromApi instances placed in adds above,
 						// so each selected attribute is written once.
-						foreach (var a in evk.Where(a => adds.Contains(a)))
+						foreach (var a in dataFromApi.Where(a => adds.Contains(a)))
 						{
 							var tempJobAssetAttrib = new TempJobAssetAttributesModel
 							{
@@ -1262,7 +1262,7 @@ namespace AlviLin.Device.Stores
 						LogDebug($"Updating {updatedIds.Count} job asset attributes");
 						foreach (var id in updatedIds.Where(i => tempData.Any(t => t.Id == i)))
 						{
-							var entity = evk.First(t => t.Id == id);
+							var entity = dataFromApi.First(t => t.Id == id);
 							var temp = tempData.First(t => t.Id == id);
 							temp.ModifiedTime = entity.ModifiedTime;
 							temp.ModifiedBy = entity.ModifiedBy;
@@ -1279,7 +1279,7 @@ namespace AlviLin.Device.Stores
 					if (deltaDeletes.Any())
 					{
 						LogDebug($"Deleting {deltaDeletes.Count} job asset attributes");
-						var deletes = evk.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
+						var deletes = dataFromApi.Where(a => deltaDeletes.Contains(a.Id) && tempData.Any(t => t.Id == a.Id));
 
 						foreach (var d in deletes)
 						{
@@ -1294,7 +1294,7 @@ namespace AlviLin.Device.Stores
 				{
 					// When nothing exists locally, every fetched attribute is in deltas and all
 					// are staged as Added.
-					var adds = evk.Where(x=> deltas.Any(a => a.Id == x.Id));
+					var adds = dataFromApi.Where(x=> deltas.Any(a => a.Id == x.Id));
 					LogDebug($"Adding initial {adds.Count()} job asset attributes");
 					foreach (var a in adds)
 					{
@@ -1318,7 +1318,7 @@ namespace AlviLin.Device.Stores
 
 			// The attribute watermark is the newest fetched attribute time, and falls back to the
 			// device clock.
-			_settings.LastJobAssetAttributeSync = evk.Any() ? evk.Max(a => a.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			_settings.LastJobAssetAttributeSync = dataFromApi.Any() ? dataFromApi.Max(a => a.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
 		}
 
 		private async Task UpdateSyncMessage(string message)

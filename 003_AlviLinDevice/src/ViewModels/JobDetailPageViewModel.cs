@@ -555,16 +555,16 @@ namespace AlviLin.Device.ViewModels
                 foreach (var asset in assets)
                 {
                     //Parent Assets
-                    var ass = new JobAssetModel(asset);
+                    var assetModel = new JobAssetModel(asset);
                     // Only the first task linked to an asset is shown. Sequence numbers count only
                     // linked assets and sub-assets, in list order, starting from zero.
                     var task = tasks.FirstOrDefault(a => a.AssetId == asset.Id);
                     if(task != null)
                     {
-                        ass.TaskLinked = true;
-                        ass.TaskName = task.Name;
-                        ass.Sequence = seq++;
-                        foreach (var a in ass.Attributes)
+                        assetModel.TaskLinked = true;
+                        assetModel.TaskName = task.Name;
+                        assetModel.Sequence = seq++;
+                        foreach (var a in assetModel.Attributes)
                         {
                             if (a.Type.Equals("date", StringComparison.OrdinalIgnoreCase)
                                 && !string.IsNullOrWhiteSpace(a.Value))
@@ -576,21 +576,21 @@ namespace AlviLin.Device.ViewModels
                         }
                     }
                     
-                    jobModel.JobAssets.Add(ass);
+                    jobModel.JobAssets.Add(assetModel);
 
                     //Sub Assets
                     if (asset.SubAssets.Any())
                     {
-                        foreach (var subAss in asset.SubAssets)
+                        foreach (var subAsset in asset.SubAssets)
                         {
-                            var sass = new JobAssetModel(subAss);
-                            var stask = tasks.FirstOrDefault(a => a.AssetId == subAss.Id);
-                            if (stask != null)
+                            var subAssetModel = new JobAssetModel(subAsset);
+                            var subAssetTask = tasks.FirstOrDefault(a => a.AssetId == subAsset.Id);
+                            if (subAssetTask != null)
                             {
-                                sass.TaskLinked = true;
-                                sass.TaskName = stask.Name;
-                                sass.Sequence = seq++;
-                                foreach (var a in sass.Attributes)
+                                subAssetModel.TaskLinked = true;
+                                subAssetModel.TaskName = subAssetTask.Name;
+                                subAssetModel.Sequence = seq++;
+                                foreach (var a in subAssetModel.Attributes)
                                 {
                                     if (a.Type.Equals("date", StringComparison.OrdinalIgnoreCase)
                                         && !string.IsNullOrWhiteSpace(a.Value))
@@ -601,7 +601,7 @@ namespace AlviLin.Device.ViewModels
                                     }
                                 }
                             }
-                            jobModel.JobAssets.Add(sass);
+                            jobModel.JobAssets.Add(subAssetModel);
                         }
                     }
                 }

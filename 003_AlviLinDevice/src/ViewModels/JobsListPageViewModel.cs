@@ -997,33 +997,33 @@ namespace AlviLin.Device.ViewModels
         private async void ResetGrouping(string groupby, SortOrder sortOrder, bool fromSelect = false)
         {
             bool extractFromAttributes = false;
-            GroupDescriptorBase ascendingField = new PropertyGroupDescriptor() { PropertyName = "TargetDateDisplay", SortOrder = SortOrder.Ascending };
+            GroupDescriptorBase groupDescriptor = new PropertyGroupDescriptor() { PropertyName = "TargetDateDisplay", SortOrder = SortOrder.Ascending };
 
             if (groupby.Equals("Duration") || groupby.Equals("DurationDisplay"))
             {
-                ((PropertyGroupDescriptor)ascendingField).PropertyName = "DurationDisplay";
+                ((PropertyGroupDescriptor)groupDescriptor).PropertyName = "DurationDisplay";
             }
             else if (groupby.Equals("Target Date") || groupby.Equals("TargetDateDisplay"))
             {
-                ((PropertyGroupDescriptor)ascendingField).PropertyName = "TargetDateDisplay";
+                ((PropertyGroupDescriptor)groupDescriptor).PropertyName = "TargetDateDisplay";
                 // Target Date groups default to newest first. When the user picks from the menu,
                 // the sort-order sheet can still change this.
-                ascendingField.SortOrder = SortOrder.Descending;
+                groupDescriptor.SortOrder = SortOrder.Descending;
             }
             else if (groupby.Equals("Current Status") || groupby.Equals("CurrentStatus"))
             {
-                ((PropertyGroupDescriptor)ascendingField).PropertyName = "CurrentStatus";
+                ((PropertyGroupDescriptor)groupDescriptor).PropertyName = "CurrentStatus";
             }
             else if (groupby.Equals("Number") || groupby.Equals("Workstream") || groupby.Equals("Organisation"))
             {
-                ((PropertyGroupDescriptor)ascendingField).PropertyName = groupby;
+                ((PropertyGroupDescriptor)groupDescriptor).PropertyName = groupby;
             }
             else
             {
                 extractFromAttributes = true;
                 GlobalAttributeKey = groupby;
 
-                ascendingField = new DelegateGroupDescriptor()
+                groupDescriptor = new DelegateGroupDescriptor()
                 {
                     KeyExtractor = new Func<object, object>(GlobalAttributeKeyExtractor)
                 };
@@ -1031,12 +1031,12 @@ namespace AlviLin.Device.ViewModels
 
             if (fromSelect)
             {
-                var result = await SetSortOrder(ascendingField.SortOrder);
-                ascendingField.SortOrder = result;
+                var result = await SetSortOrder(groupDescriptor.SortOrder);
+                groupDescriptor.SortOrder = result;
             }
             else
             {
-                ascendingField.SortOrder = sortOrder;
+                groupDescriptor.SortOrder = sortOrder;
             }
 
             GroupDescriptors.Clear();
@@ -1044,22 +1044,22 @@ namespace AlviLin.Device.ViewModels
 
             if (!extractFromAttributes)
             {
-                GroupDescriptors.Add(ascendingField as PropertyGroupDescriptor);
+                GroupDescriptors.Add(groupDescriptor as PropertyGroupDescriptor);
                 // Saved as "Property#SortOrder", for example "CurrentStatus#Ascending". For
                 // attributes the attribute name is stored, so on restore it falls through to the
                 // attribute branch.
-                Settings.JobGroup = $"{(ascendingField as PropertyGroupDescriptor).PropertyName}#{ascendingField.SortOrder}";
-                GroupName = (ascendingField as PropertyGroupDescriptor).PropertyName ?? "";
+                Settings.JobGroup = $"{(groupDescriptor as PropertyGroupDescriptor).PropertyName}#{groupDescriptor.SortOrder}";
+                GroupName = (groupDescriptor as PropertyGroupDescriptor).PropertyName ?? "";
             }
             else
             {
-                GroupDescriptors.Add(ascendingField as DelegateGroupDescriptor);
-                Settings.JobGroup = $"{GlobalAttributeKey}#{ascendingField.SortOrder}";
+                GroupDescriptors.Add(groupDescriptor as DelegateGroupDescriptor);
+                Settings.JobGroup = $"{GlobalAttributeKey}#{groupDescriptor.SortOrder}";
 
                 GroupName = GlobalAttributeKey ?? "";
             }
 
-            Logger.TrackEvent($"Job Grouping Applied : {groupby} : {ascendingField.SortOrder}", AuthenticationService?.CurrentUser?.UserName);
+            Logger.TrackEvent($"Job Grouping Applied : {groupby} : {groupDescriptor.SortOrder}", AuthenticationService?.CurrentUser?.UserName);
         }
 
         /// <summary>
@@ -1117,26 +1117,26 @@ namespace AlviLin.Device.ViewModels
 
             if (action != null && action != "Cancel")
             {
-                PropertySortDescriptor descendingField = new PropertySortDescriptor() { PropertyName = "Number", SortOrder = SortOrder.Ascending };
+                PropertySortDescriptor sortDescriptor = new PropertySortDescriptor() { PropertyName = "Number", SortOrder = SortOrder.Ascending };
                 switch (action)
                 {
-                    case "Duration": descendingField.PropertyName = "Duration"; break;
-                    case "Target Date": descendingField.PropertyName = "TargetDateDisplay"; descendingField.SortOrder = SortOrder.Descending; break;
-                    case "Current Status": descendingField.PropertyName = "CurrentStatus"; break;
+                    case "Duration": sortDescriptor.PropertyName = "Duration"; break;
+                    case "Target Date": sortDescriptor.PropertyName = "TargetDateDisplay"; sortDescriptor.SortOrder = SortOrder.Descending; break;
+                    case "Current Status": sortDescriptor.PropertyName = "CurrentStatus"; break;
                     default:
-                        descendingField.PropertyName = action; break;
+                        sortDescriptor.PropertyName = action; break;
                 }
 
-                var result = await SetSortOrder(descendingField.SortOrder);
+                var result = await SetSortOrder(sortDescriptor.SortOrder);
 
-                descendingField.SortOrder = result;
+                sortDescriptor.SortOrder = result;
 
                 SortDescriptors.Clear();
-                SortDescriptors.Add(descendingField);
+                SortDescriptors.Add(sortDescriptor);
 
-                Settings.JobSort = $"{descendingField.PropertyName}#{descendingField.SortOrder}";
+                Settings.JobSort = $"{sortDescriptor.PropertyName}#{sortDescriptor.SortOrder}";
 
-                Logger.TrackEvent($"Job Sorting Applied {action} : {descendingField.SortOrder}", AuthenticationService?.CurrentUser?.UserName);
+                Logger.TrackEvent($"Job Sorting Applied {action} : {sortDescriptor.SortOrder}", AuthenticationService?.CurrentUser?.UserName);
             }
         }
 

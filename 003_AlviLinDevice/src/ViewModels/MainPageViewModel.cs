@@ -743,21 +743,21 @@ namespace AlviLin.Device.ViewModels
 
             foreach (var profile in profiles)
             {
-                Dictionary<string, Dictionary<string, string>> blah = null;
+                Dictionary<string, Dictionary<string, string>> profileSettings = null;
                 try
                 {
-                    blah = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(profile.AppSettings);
+                    profileSettings = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(profile.AppSettings);
                 }
                 catch (Exception ex)
                 {
                     this.Logger.TrackError(ex);
                 }
 
-                if (blah != null)
+                if (profileSettings != null)
                 {
                     try
                     {
-                        var isDefault = (blah["Advanced"].GetStringValue("is_default", "false") ?? "").Equals("true", StringComparison.OrdinalIgnoreCase);
+                        var isDefault = (profileSettings["Advanced"].GetStringValue("is_default", "false") ?? "").Equals("true", StringComparison.OrdinalIgnoreCase);
 
                         if (isDefault)
                             return profile.Id;

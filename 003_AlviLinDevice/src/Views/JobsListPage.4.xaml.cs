@@ -5,7 +5,7 @@ namespace AlviLin.Device.Views {
     
     
     public partial class JobsListPage : global::Xamarin.Forms.ContentPage {
-        private sealed partial class aq
+        private sealed partial class JobRowTemplate
         {
             
             /// <summary>

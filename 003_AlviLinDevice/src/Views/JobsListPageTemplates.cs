@@ -54,7 +54,7 @@ namespace AlviLin.Device.Views
         /// </summary>
         private object LoadJobItemTemplate()
         {
-            return new aq().LoadDataTemplate();
+            return new JobRowTemplate().LoadDataTemplate();
         }
     }
 }

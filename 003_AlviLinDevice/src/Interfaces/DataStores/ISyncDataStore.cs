@@ -52,7 +52,7 @@ namespace AlviLin.Device.Interfaces.DataStores
         /// </summary>
         Task PushTaskAttachments(ICollection<SyncSetting> notes, ICollection<SyncSetting> processed);
 
-        #region GroundActionModel Methods
+        #region Activity log and inactive job pushes
 
         /// <summary>
         /// Returns a bool for whether the activity logs were pushed.

@@ -115,9 +115,9 @@ namespace AlviLin.Device.Views.JobDetail
                 {
                     // Keeps the picked file's extension. With no '.' in the name, LastIndexOf
                     // gives -1 and the whole file name becomes the extension.
-                    var _file = file.Path.Substring(file.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                    var _exe = _file.Substring(_file.LastIndexOf('.') + 1);
-                    var newFileName = $"{ViewModel.SelectedTask.Title}_{ViewModel.CurrentUser.UserName}_{ts}.{_exe}";
+                    var fileName = file.Path.Substring(file.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                    var extension = fileName.Substring(fileName.LastIndexOf('.') + 1);
+                    var newFileName = $"{ViewModel.SelectedTask.Title}_{ViewModel.CurrentUser.UserName}_{ts}.{extension}";
                     var fileLocation = Path.Combine(ViewModel.FilePath, AFileService.HandleSpecialChars(newFileName));
                     // Copy runs before Delete, so the picked file is removed only after the copy
                     // succeeds. An existing file with the same name is overwritten.
