@@ -66,7 +66,7 @@ namespace AlviLin.AndroidHost
             Phone.SetLocation(latitude, longitude);
         }
 
-        /// <summary>Carries out one command line (see the plan's table), then returns the screen.</summary>
+        /// <summary>Carries out one command line (see the command list under Start in README.md), then returns the screen.</summary>
         public string Do(string line)
         {
             line = (line ?? "").Trim();
