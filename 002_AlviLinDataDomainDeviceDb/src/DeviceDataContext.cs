@@ -219,8 +219,7 @@ namespace AlviLin.DataDomain.DeviceDb
             var prop = Expression.Call(PropertyMethod, parm, Expression.Constant("IsDeleted"));
 
             var condition = Expression.MakeBinary(ExpressionType.Equal, prop, Expression.Constant(false));
-            var lambda = Expression.Lambda(condition, parm);
-            return lambda;
+            return Expression.Lambda(condition, parm);
         }
 
         /// <summary>
@@ -726,9 +725,8 @@ namespace AlviLin.DataDomain.DeviceDb
         /// </summary>
         private bool IsDraft(Workflow workflow)
         {
-            bool isDraft = !workflow.Workstreams.Any()
-                           && !workflow.Jobs.Any();
-            return isDraft;
+            return !workflow.Workstreams.Any()
+                   && !workflow.Jobs.Any();
         }
 
         /// <summary>

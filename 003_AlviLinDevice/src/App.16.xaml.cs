@@ -226,11 +226,9 @@ namespace AlviLin.Device
                 Children = { layout }
             };
 
-            ViewCell cell = new ViewCell {
+            return new ViewCell {
                 View = grid
             };
-
-            return cell;
         }
     }
 }

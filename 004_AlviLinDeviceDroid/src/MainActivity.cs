@@ -60,7 +60,7 @@ namespace AlviLin.Device.Droid
             SyncServiceToStart = new Intent(this, typeof(SyncBackgroundService));
             // From Android O, a background-started service must use StartForegroundService and
             // then call StartForeground soon after, or the system stops it.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 StartForegroundService(SyncServiceToStart);
             }
@@ -123,7 +123,7 @@ namespace AlviLin.Device.Droid
         void CreateNotificationChannel()
         {
             // Notification channels exist only from Android O, so older versions skip this step.
-            if ((int)Android.OS.Build.VERSION.SdkInt < (int)BuildVersionCodes.O)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
             var name = "AlviLin Cloud";
             var description = "AlviLin Cloud Notification Channel";

@@ -127,16 +127,14 @@ namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
 		{
 			// Throws on null input; a string without spaces is returned whole.
 			string[] dtTimeArr = dtTimeString.Split(' ');
-			var res = dtTimeArr[0];
-			return res;
+			return dtTimeArr[0];
 		}
 
 		public DateTime DateTimeParse(string dateString)
 		{
 			try
 			{
-				var datetime = DateTime.Parse(dateString);
-				return datetime;
+				return DateTime.Parse(dateString);
 			}
 			catch (Exception)
 			{

@@ -86,8 +86,7 @@ namespace AlviLin.DataDomain.DeviceDb.AlviLinQueryBuilder
                     .ThenInclude(c => c.Attributes);
                 // The parsed condition calls the builders' comparers, which the database cannot
                 // run, so it is applied to the loaded jobs.
-                var jobs = (await query.ToListAsync()).Where(queryCondition.Compile()).ToList();
-                return jobs;
+                return (await query.ToListAsync()).Where(queryCondition.Compile()).ToList();
             }
             else
             {

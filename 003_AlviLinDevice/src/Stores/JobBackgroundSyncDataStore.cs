@@ -906,7 +906,7 @@ namespace AlviLin.Device.Stores
 
 				// Deletes are soft deletes carried by IsDeleted. They go through the same update
 				// statement, and an item can appear in both adds or updates and deletes.
-				var deletes = apiDelta.Where(a => ((ISoftDelete)a).IsDeleted).ToList();
+				var deletes = apiDelta.Where(a => a.IsDeleted).ToList();
 
 				if (adds.Any())
 				{
@@ -1272,7 +1272,7 @@ namespace AlviLin.Device.Stores
 						}
 					}
 
-					var deltaDeletes = metaData.Where(a => ((ISoftDelete)a).IsDeleted).Select(a => a.Id).ToList();
+					var deltaDeletes = metaData.Where(a => a.IsDeleted).Select(a => a.Id).ToList();
 
 					Debug.WriteLine($"SyncJobAssetAttributesAsync:Deltas, Adds={deltaAdds.Count}, Updates={updatedIds.Count} Deletes={deltaDeletes.Count}");
 

@@ -1708,14 +1708,12 @@ namespace AlviLin.Device.Stores
         {
             // Rows with a null ParentId would throw on .Value if the query is evaluated on the
             // client.
-            var notes = await TempDbContext.OfflineChanges.AsNoTracking().Where(a => a.Type == TempOfflineModel.Note && parentIds.Contains(a.ParentId.Value)).ToListAsync();
-            return notes;
+            return await TempDbContext.OfflineChanges.AsNoTracking().Where(a => a.Type == TempOfflineModel.Note && parentIds.Contains(a.ParentId.Value)).ToListAsync();
         }
 
         public async Task<ICollection<TempOfflineModel>> GetTempTaskItems(Guid taskId, int state)
         {
-            var items = await TempDbContext.OfflineChanges.AsNoTracking().Where(a => a.Type == TempOfflineModel.Task && a.ParentId.Equals(taskId)).ToListAsync();
-            return items;
+            return await TempDbContext.OfflineChanges.AsNoTracking().Where(a => a.Type == TempOfflineModel.Task && a.ParentId.Equals(taskId)).ToListAsync();
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace AlviLin.Device.Droid.Services
         private Notification BuildNotification(string message)
         {
             // Channels exist only from Android O, as in MainActivity.CreateNotificationChannel.
-            var builder = ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            var builder = (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 ? new Notification.Builder(this, MainActivity.CHANNEL_ID)
                 : new Notification.Builder(this);
             return builder

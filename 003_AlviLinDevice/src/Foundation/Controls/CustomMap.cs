@@ -223,9 +223,7 @@ namespace AlviLin.Device.Foundation.Controls
 
                 string content = await result.Content.ReadAsStringAsync();
 
-                var directionsResult = JsonConvert.DeserializeObject<DirectionsResponse>(content);
-
-                return directionsResult;
+                return JsonConvert.DeserializeObject<DirectionsResponse>(content);
             }
             catch (Exception)
             {
