@@ -1,6 +1,0 @@
-namespace AlviLin.DataDomain.Common.AlviLinQueryBuilder
-{
-	public partial class AssetAttributeExpressionBuilder:ExpressionsHelper
-	{
-	}
-}
