@@ -55,7 +55,7 @@ namespace Android.App
         public void Notify(int id, Notification notification)
         {
             // From Android O a notification on no existing channel is not posted.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26 && GetNotificationChannel(notification.ChannelId ?? "") == null)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O && GetNotificationChannel(notification.ChannelId ?? "") == null)
                 return;
             lock (Phone.Notifications)
                 Phone.Notifications[id] = notification;
