@@ -123,11 +123,7 @@ namespace AlviLin.Device.Services
                 
                 // Logger may still be null here, because it is assigned only after construction,
                 // so the logging service logger is used instead.
-                var errorMsg = $"DbContext creation failed: {DbContext.Database.GetDbConnection().ConnectionString} \n REASON: {e}";
-                if (Logger != null)
-                    Logger.Error(errorMsg);
-                else
-                    _loggingService.GetLogger(GetType()).Error(errorMsg);
+                (Logger ?? _loggingService.GetLogger(GetType())).Error($"DbContext creation failed: {DbContext.Database.GetDbConnection().ConnectionString} \n REASON: {e}");
             }
             
         }
