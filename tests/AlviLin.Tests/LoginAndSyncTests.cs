@@ -70,6 +70,9 @@ namespace AlviLin.Tests
             var users = app.Resolve<IDeviceDbContextService>().DbContext.Users.ToList();
             Assert.Equal(new[] { "field1", "field2" }, users.Select(u => u.UserName).OrderBy(n => n));
             Assert.All(users, u => Assert.False(string.IsNullOrEmpty(u.PasswordHash)));
+            // The kept password reads back, and the preferences file doesn't hold it.
+            Assert.Equal("Field1-pass", app.Resolve<IAlviLinSettings>().Password);
+            Assert.DoesNotContain("Field1-pass", File.ReadAllText(Path.Combine(_folder, "app", "Settings.json")));
         });
 
         [Fact]

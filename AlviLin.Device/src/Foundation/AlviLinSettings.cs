@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
+using Xamarin.Essentials;
 
 namespace AlviLin.Device.Foundation
 {
@@ -76,10 +77,18 @@ namespace AlviLin.Device.Foundation
             }
         }
         
+        /// <summary>
+        /// Kept in the platform's secure storage, encrypted, rather than in the plain preferences.
+        /// </summary>
         public string Password
         {
-            get => AppSettings.GetValueOrDefault(nameof(Password), string.Empty);
-            set => AppSettings.AddOrUpdateValue(nameof(Password), value);
+            get => SecureStorage.GetAsync(nameof(Password)).Result ?? string.Empty;
+            set
+            {
+                // A copy that an earlier version kept in the preferences is removed.
+                AppSettings.AddOrUpdateValue(nameof(Password), null);
+                SecureStorage.SetAsync(nameof(Password), value ?? string.Empty).Wait();
+            }
         }
 
         public bool RememberPassword
