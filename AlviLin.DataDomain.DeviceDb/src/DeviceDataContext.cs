@@ -403,14 +403,14 @@ namespace AlviLin.DataDomain.DeviceDb
                 new AlviLinRole("Coordinator")
                 {
                     Id = "1df783e8-0986-4333-a3c1-72a268cedb7a",
-                    NormalizedName = "Coordinator",
+                    NormalizedName = "COORDINATOR",
                     IsInternal = false,
                     ConcurrencyStamp = "b2f7c796-200c-4f87-846f-8a8bb403e651",
                     Description = "Can execute all job operations such as creating new jobs, editing master data, job attributes, job task results, changing status, scheduling, archiving etc."},
                new AlviLinRole("Reviewer")
                {
                    Id = "fe7b00ea-0192-4388-8d7a-5ae177446ce7",
-                   NormalizedName = "Reviewer",
+                   NormalizedName = "REVIEWER",
                    IsInternal = false,
                    ConcurrencyStamp = "3a5fce64-3829-4b85-8efb-052f0abf62fc",
                    Description = "Has read-only access to jobs and reports."
@@ -418,7 +418,7 @@ namespace AlviLin.DataDomain.DeviceDb
                new AlviLinRole("Manager")
                {
                    Id = "a3f20579-f206-47ad-bd06-9b45eff76b33",
-                   NormalizedName = "Manager",
+                   NormalizedName = "MANAGER",
                    IsInternal = false,
                    ConcurrencyStamp = "587ac591-6c32-4f36-808d-32295ea61fc0",
                    Description = "Can manage all job configurations, as well as users, groups and roles configuration."
@@ -426,7 +426,7 @@ namespace AlviLin.DataDomain.DeviceDb
                new AlviLinRole("Administrator")
                {
                    Id = "41f4caad-a523-4e7d-b78c-efd555ccc500",
-                   NormalizedName = "Administrator",
+                   NormalizedName = "ADMINISTRATOR",
                    IsInternal = false,
                    ConcurrencyStamp = "6fc06802-1931-45ca-ae21-776119966154",
                    Description = "Has full permission to modify all configurations and perform all application operations, including Job Automation and API Key management."
@@ -434,7 +434,7 @@ namespace AlviLin.DataDomain.DeviceDb
                new AlviLinRole("Operator")
                {
                    Id = "13554dbc-78d8-4d86-bbf7-f2a0982da684",
-                   NormalizedName = "Operator",
+                   NormalizedName = "OPERATOR",
                    IsInternal = false,
                    ConcurrencyStamp = "960737fb-cfc7-40be-aed3-29c0b6d95fc1",
                    Description= "Can execute job tasks, but cannot edit job master data or properties."
@@ -442,7 +442,7 @@ namespace AlviLin.DataDomain.DeviceDb
                new AlviLinRole("APIUser")
                {
                    Id = "75689aeb-1230-4f0c-89ce-092697fbba3a",
-                   NormalizedName = "APIUser",
+                   NormalizedName = "APIUSER",
                    IsInternal = false,
                    ConcurrencyStamp = "f376444e-7efc-4f94-8604-b2bb57d471e0",
                    Description= "API User"
@@ -450,7 +450,7 @@ namespace AlviLin.DataDomain.DeviceDb
                 new AlviLinRole("DeviceUser")
                 {
                     Id = "b5fa6e82-f899-4b57-9e54-6ec6750f72f1",
-                    NormalizedName = "DeviceUser",
+                    NormalizedName = "DEVICEUSER",
                     IsInternal = true,
                     ConcurrencyStamp = "779d044a-af72-410c-96e8-f6c33bd97933",
                     Description = "Device User"

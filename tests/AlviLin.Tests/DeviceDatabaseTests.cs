@@ -74,6 +74,9 @@ namespace AlviLin.Tests
 
                 Assert.Equal(7, context.AlviLinRoles.Count());
                 Assert.Contains(context.AlviLinRoles.ToList(), r => r.Name == "DeviceUser" && r.IsInternal);
+                // Identity looks a role up by its name normalised to upper case.
+                var roleStore = new Microsoft.AspNetCore.Identity.EntityFrameworkCore.RoleStore<AlviLin.DataDomain.Common.Models.Identity.AlviLinRole>(context);
+                Assert.NotNull(await roleStore.FindByNameAsync(new Microsoft.AspNetCore.Identity.UpperInvariantLookupNormalizer().NormalizeName("DeviceUser")));
                 Assert.Equal(18, context.ControlTypes.Count());
                 Assert.Equal("BarcodeScanner", (await context.ControlTypes.FindAsync(18L)).Name);
                 Assert.Equal("Default Group", context.AlviLinGroups.Single().Name);

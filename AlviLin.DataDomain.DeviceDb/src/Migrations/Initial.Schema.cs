@@ -1651,37 +1651,37 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "b5fa6e82-f899-4b57-9e54-6ec6750f72f1", "779d044a-af72-410c-96e8-f6c33bd97933", "AlviLinRole", "DeviceUser", "DeviceUser", "Device User", true });
+                values: new object[] { "b5fa6e82-f899-4b57-9e54-6ec6750f72f1", "779d044a-af72-410c-96e8-f6c33bd97933", "AlviLinRole", "DeviceUser", "DEVICEUSER", "Device User", true });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "13554dbc-78d8-4d86-bbf7-f2a0982da684", "960737fb-cfc7-40be-aed3-29c0b6d95fc1", "AlviLinRole", "Operator", "Operator", "Can execute job tasks, but cannot edit job master data or properties.", false });
+                values: new object[] { "13554dbc-78d8-4d86-bbf7-f2a0982da684", "960737fb-cfc7-40be-aed3-29c0b6d95fc1", "AlviLinRole", "Operator", "OPERATOR", "Can execute job tasks, but cannot edit job master data or properties.", false });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "41f4caad-a523-4e7d-b78c-efd555ccc500", "6fc06802-1931-45ca-ae21-776119966154", "AlviLinRole", "Administrator", "Administrator", "Has full permission to modify all configurations and perform all application operations, including Job Automation and API Key management.", false });
+                values: new object[] { "41f4caad-a523-4e7d-b78c-efd555ccc500", "6fc06802-1931-45ca-ae21-776119966154", "AlviLinRole", "Administrator", "ADMINISTRATOR", "Has full permission to modify all configurations and perform all application operations, including Job Automation and API Key management.", false });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "a3f20579-f206-47ad-bd06-9b45eff76b33", "587ac591-6c32-4f36-808d-32295ea61fc0", "AlviLinRole", "Manager", "Manager", "Can manage all job configurations, as well as users, groups and roles configuration.", false });
+                values: new object[] { "a3f20579-f206-47ad-bd06-9b45eff76b33", "587ac591-6c32-4f36-808d-32295ea61fc0", "AlviLinRole", "Manager", "MANAGER", "Can manage all job configurations, as well as users, groups and roles configuration.", false });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "fe7b00ea-0192-4388-8d7a-5ae177446ce7", "3a5fce64-3829-4b85-8efb-052f0abf62fc", "AlviLinRole", "Reviewer", "Reviewer", "Has read-only access to jobs and reports.", false });
+                values: new object[] { "fe7b00ea-0192-4388-8d7a-5ae177446ce7", "3a5fce64-3829-4b85-8efb-052f0abf62fc", "AlviLinRole", "Reviewer", "REVIEWER", "Has read-only access to jobs and reports.", false });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "1df783e8-0986-4333-a3c1-72a268cedb7a", "b2f7c796-200c-4f87-846f-8a8bb403e651", "AlviLinRole", "Coordinator", "Coordinator", "Can execute all job operations such as creating new jobs, editing master data, job attributes, job task results, changing status, scheduling, archiving etc.", false });
+                values: new object[] { "1df783e8-0986-4333-a3c1-72a268cedb7a", "b2f7c796-200c-4f87-846f-8a8bb403e651", "AlviLinRole", "Coordinator", "COORDINATOR", "Can execute all job operations such as creating new jobs, editing master data, job attributes, job task results, changing status, scheduling, archiving etc.", false });
 
             migrationBuilder.InsertData(
                 table: "AspNetRoles",
                 columns: new[] { "Id", "ConcurrencyStamp", "Discriminator", "Name", "NormalizedName", "Description", "IsInternal" },
-                values: new object[] { "75689aeb-1230-4f0c-89ce-092697fbba3a", "f376444e-7efc-4f94-8604-b2bb57d471e0", "AlviLinRole", "APIUser", "APIUser", "API User", false });
+                values: new object[] { "75689aeb-1230-4f0c-89ce-092697fbba3a", "f376444e-7efc-4f94-8604-b2bb57d471e0", "AlviLinRole", "APIUser", "APIUSER", "API User", false });
 
             migrationBuilder.InsertData(
                 table: "ControlTypes",

@@ -2702,16 +2702,16 @@ namespace AlviLin.DataDomain.DeviceDb.Migrations
 
                     // Role seed rows use fixed Id and ConcurrencyStamp strings so the snapshot
                     // stays the same from build to build. Newly generated values would make every
-                    // migration emit updates of these rows. NormalizedName is seeded equal to
-                    // Name, and IsInternal is true only for DeviceUser.
+                    // migration emit updates of these rows. NormalizedName is seeded as the
+                    // Name in upper case, and IsInternal is true only for DeviceUser.
                     b.HasData(
-                        new { Id = "1df783e8-0986-4333-a3c1-72a268cedb7a", ConcurrencyStamp = "b2f7c796-200c-4f87-846f-8a8bb403e651", Description = "Can execute all job operations such as creating new jobs, editing master data, job attributes, job task results, changing status, scheduling, archiving etc.", IsInternal = false, Name = "Coordinator", NormalizedName = "Coordinator" },
-                        new { Id = "fe7b00ea-0192-4388-8d7a-5ae177446ce7", ConcurrencyStamp = "3a5fce64-3829-4b85-8efb-052f0abf62fc", Description = "Has read-only access to jobs and reports.", IsInternal = false, Name = "Reviewer", NormalizedName = "Reviewer" },
-                        new { Id = "a3f20579-f206-47ad-bd06-9b45eff76b33", ConcurrencyStamp = "587ac591-6c32-4f36-808d-32295ea61fc0", Description = "Can manage all job configurations, as well as users, groups and roles configuration.", IsInternal = false, Name = "Manager", NormalizedName = "Manager" },
-                        new { Id = "41f4caad-a523-4e7d-b78c-efd555ccc500", ConcurrencyStamp = "6fc06802-1931-45ca-ae21-776119966154", Description = "Has full permission to modify all configurations and perform all application operations, including Job Automation and API Key management.", IsInternal = false, Name = "Administrator", NormalizedName = "Administrator" },
-                        new { Id = "13554dbc-78d8-4d86-bbf7-f2a0982da684", ConcurrencyStamp = "960737fb-cfc7-40be-aed3-29c0b6d95fc1", Description = "Can execute job tasks, but cannot edit job master data or properties.", IsInternal = false, Name = "Operator", NormalizedName = "Operator" },
-                        new { Id = "75689aeb-1230-4f0c-89ce-092697fbba3a", ConcurrencyStamp = "f376444e-7efc-4f94-8604-b2bb57d471e0", Description = "API User", IsInternal = false, Name = "APIUser", NormalizedName = "APIUser" },
-                        new { Id = "b5fa6e82-f899-4b57-9e54-6ec6750f72f1", ConcurrencyStamp = "779d044a-af72-410c-96e8-f6c33bd97933", Description = "Device User", IsInternal = true, Name = "DeviceUser", NormalizedName = "DeviceUser" }
+                        new { Id = "1df783e8-0986-4333-a3c1-72a268cedb7a", ConcurrencyStamp = "b2f7c796-200c-4f87-846f-8a8bb403e651", Description = "Can execute all job operations such as creating new jobs, editing master data, job attributes, job task results, changing status, scheduling, archiving etc.", IsInternal = false, Name = "Coordinator", NormalizedName = "COORDINATOR" },
+                        new { Id = "fe7b00ea-0192-4388-8d7a-5ae177446ce7", ConcurrencyStamp = "3a5fce64-3829-4b85-8efb-052f0abf62fc", Description = "Has read-only access to jobs and reports.", IsInternal = false, Name = "Reviewer", NormalizedName = "REVIEWER" },
+                        new { Id = "a3f20579-f206-47ad-bd06-9b45eff76b33", ConcurrencyStamp = "587ac591-6c32-4f36-808d-32295ea61fc0", Description = "Can manage all job configurations, as well as users, groups and roles configuration.", IsInternal = false, Name = "Manager", NormalizedName = "MANAGER" },
+                        new { Id = "41f4caad-a523-4e7d-b78c-efd555ccc500", ConcurrencyStamp = "6fc06802-1931-45ca-ae21-776119966154", Description = "Has full permission to modify all configurations and perform all application operations, including Job Automation and API Key management.", IsInternal = false, Name = "Administrator", NormalizedName = "ADMINISTRATOR" },
+                        new { Id = "13554dbc-78d8-4d86-bbf7-f2a0982da684", ConcurrencyStamp = "960737fb-cfc7-40be-aed3-29c0b6d95fc1", Description = "Can execute job tasks, but cannot edit job master data or properties.", IsInternal = false, Name = "Operator", NormalizedName = "OPERATOR" },
+                        new { Id = "75689aeb-1230-4f0c-89ce-092697fbba3a", ConcurrencyStamp = "f376444e-7efc-4f94-8604-b2bb57d471e0", Description = "API User", IsInternal = false, Name = "APIUser", NormalizedName = "APIUSER" },
+                        new { Id = "b5fa6e82-f899-4b57-9e54-6ec6750f72f1", ConcurrencyStamp = "779d044a-af72-410c-96e8-f6c33bd97933", Description = "Device User", IsInternal = true, Name = "DeviceUser", NormalizedName = "DEVICEUSER" }
                     );
                 });
 
