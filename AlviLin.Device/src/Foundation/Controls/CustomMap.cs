@@ -63,6 +63,7 @@ namespace AlviLin.Device.Foundation.Controls
                 // A non-empty collection builds pins. Null or empty clears all pins.
                 if (value != null && value.Any())
                 {
+                    CustomPins.Clear();
                     RefreshCustomPins();
                     return;
                 }
@@ -100,7 +101,7 @@ namespace AlviLin.Device.Foundation.Controls
             if (locations == null)
             {
                 CustomPins.Clear();
-                JobLocations.Clear();
+                JobLocations?.Clear();
             }
             else
             {
