@@ -327,6 +327,7 @@ namespace AlviLin.Device.Stores
                 AddTrace("After get job items");
                 if (task == null)
                 {
+                    DbContext.Database.RollbackTransaction();
                     return false;
                 }
                 var lastLocation = LocationService.GetLastKnownLocation();
@@ -528,10 +529,10 @@ namespace AlviLin.Device.Stores
                             var newId = newValues.ItemValue.Value ?? "";
                             if (assId.Equals(newId, StringComparison.OrdinalIgnoreCase) == false)
                             {
-                                // The assignee changes only when both the old and new ids are
-                                // present and the new id is a cached user. An unknown id puts the
-                                // previous assignee back into the model.
-                                if (!string.IsNullOrEmpty(newId) && !string.IsNullOrEmpty(assId))
+                                // The assignee changes when the new id is present and is a cached
+                                // user. An unknown id puts the previous assignee back into the
+                                // model.
+                                if (!string.IsNullOrEmpty(newId))
                                 {
                                     var assignedUser = users.FirstOrDefault(a => a.Id == newId);
                                     if (assignedUser != null)
@@ -549,7 +550,7 @@ namespace AlviLin.Device.Stores
                                 }
                                 else
                                 {
-                                    // When one side is empty, the assignment is removed only if
+                                    // When the new id is empty, the assignment is removed only if
                                     // the model carries a selected user.
                                     if (newValues.SelectedUser != null)
                                     {
