@@ -285,8 +285,7 @@ namespace AlviLin.Device.Stores
 			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobLocations.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobLocations.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
-			// JobId.Value throws InvalidOperationException for a staged location with no JobId.
-			AssignedJobIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
+			AssignedJobIds.AddRange(tempData.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
 			using (SyncDb.Database.BeginTransaction())
 			{
@@ -400,8 +399,7 @@ namespace AlviLin.Device.Stores
 			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobContacts.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobContacts.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
-			// Same rule as for locations: a staged contact with no JobId throws here.
-			AssignedJobIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
+			AssignedJobIds.AddRange(tempData.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
 			using (SyncDb.Database.BeginTransaction())
 			{
@@ -511,8 +509,7 @@ namespace AlviLin.Device.Stores
 			var apiDelta = dataFromApi.Select(a => a.GetSyncMetaData()).ToList();
 			var tempData = await SyncDb.JobsAttributes.ToListAsync();
 			var existingData = GetSyncMetaData(tempData.Select(a => a.GetSyncMetaData()).ToList(), (await AppDb.JobAttributes.AsNoTracking().IgnoreQueryFilters().ToListAsync()).Select(a => a.GetSyncMetaData()).ToList());
-			// A staged attribute with no JobId throws here.
-			AssignedJobIds.AddRange(tempData.Where(a => AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
+			AssignedJobIds.AddRange(tempData.Where(a => a.JobId.HasValue && AssignedJobIds.Contains(a.JobId.Value)).Select(a => a.Id));
 
 			using (SyncDb.Database.BeginTransaction())
 			{
