@@ -491,7 +491,7 @@ namespace AlviLin.Device.Stores
 
         /// <summary>
         /// Updates each workflow item one at a time, each in its own transaction. An exception is
-        /// logged and rolled back but not rethrown, so the caller goes on to the next step.
+        /// logged, rolled back and rethrown, so the caller fails without moving its sync markers.
         /// </summary>
         private async Task UpdateWorkflowItemRawSql(ICollection<WorkflowItem> updates)
         {
@@ -584,6 +584,7 @@ namespace AlviLin.Device.Stores
             {
                 _logger.Error($"SyncWorkflowItems : UpdateWorkflowItemRawSql failed with -> {e}");
                 AppDb.Database.RollbackTransaction();
+                throw;
             }
         }
 
