@@ -925,7 +925,7 @@ namespace AlviLin.Device.Stores
         {
             // The row is reloaded by id instead of removing the passed instance, so a detached or
             // stale object can still be deleted.
-            var oldItem = await SyncDbContext.SyncSettings.AsNoTracking().FirstOrDefaultAsync(a => a.Id == setting.Id);
+            var oldItem = await SyncDbContext.SyncSettings.FirstOrDefaultAsync(a => a.Id == setting.Id);
             if (oldItem != null)
             {
                 SyncDbContext.Remove(oldItem);
