@@ -133,9 +133,9 @@ namespace AlviLin.Device.Services
                     return true;
             }
 
-            // Renewal reads CurrentUser, so it needs a signed-in user; network errors from the
-            // challenge request itself are not caught here.
-            return (renew && await OnlineAuthentication(Portal, CurrentUser.UserName, Settings.Password));
+            // Renewal uses the signed-in user's name, or the one kept in settings when no user is
+            // set; network errors from the challenge request itself are not caught here.
+            return (renew && await OnlineAuthentication(Portal, CurrentUser?.UserName ?? Settings.UserName, Settings.Password));
         }
 
         /// <summary>
