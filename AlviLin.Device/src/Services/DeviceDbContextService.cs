@@ -40,13 +40,14 @@ namespace AlviLin.Device.Services
             {
                 _loggingService.EnableSqlLogging();
             }
-            // Creation runs in the background without being awaited; the continuation logs even if
-            // migration failed, because EnsureCreated catches its own errors.
-            EnsureCreated().ContinueWith(a =>
+            // Creation runs on a pool thread and is waited for, so no caller uses the context before
+            // migration ends; the continuation logs even if migration failed, because EnsureCreated
+            // catches its own errors.
+            Task.Run(EnsureCreated).ContinueWith(a =>
             {
                 _loggingService.GetLogger(GetType()).Debug("DB Instance Created.");
                 return;
-            });
+            }).Wait();
             
         }
 
