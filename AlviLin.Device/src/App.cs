@@ -102,10 +102,10 @@ namespace AlviLin.Device
                 // SelectedIndexChanged instead of Unfocused.
                 picker.Focused+= this.ItemFocused;
                 picker.SelectedIndexChanged += OnSelectedChanged;
-                // SelectedItem is bound before ItemsSource, so the bound selection is matched only
-                // once the list of values arrives.
-                picker.SetBinding(Picker.SelectedItemProperty, pickerBindingSelectedItem);
+                // ItemsSource is bound before SelectedItem, so the bound selection is matched
+                // against the list of values and not reset when the list arrives.
                 picker.SetBinding(Picker.ItemsSourceProperty, pickerBindingItemsSource);
+                picker.SetBinding(Picker.SelectedItemProperty, pickerBindingSelectedItem);
 
                 grid.Children.Add(picker);
                 Grid.SetColumn(picker, 1);
