@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -24,6 +25,7 @@ namespace AlviLin.Tests
         private readonly string _folder = Path.Combine(Path.GetTempPath(), $"alvilin-job-{Guid.NewGuid():N}");
         private readonly WebApplication _server;
         private readonly AppServices _app;
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
 
         public JobDetailTests()
         {
@@ -43,6 +45,7 @@ namespace AlviLin.Tests
         {
             _app.Dispose();
             _server.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            CultureInfo.CurrentCulture = _culture;
         }
 
         /// <summary>The user's commands, one after the other; returns the screens after each.</summary>
@@ -108,6 +111,8 @@ namespace AlviLin.Tests
         [Fact]
         public void CompleteTask_ValidationStopsThenRuleHidesAndTaskCompletes()
         {
+            // The phone writes numbers with a decimal comma (Dispose restores the culture).
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             // The seed stores the new serial hidden: it shows only when a reading is below the previous one (2001).
             Assert.DoesNotContain("New meter serial", Do("tap Meter Reading", "wait 2"));
             var screen = Do("tap Complete");
@@ -119,11 +124,11 @@ namespace AlviLin.Tests
             Assert.Contains("Label \"New meter serial\"", Do("type #14 1500"));
             Assert.DoesNotContain("New meter serial", Do("type #14 2100"));
 
-            Assert.Contains("[toast] Task has been completed.", Do("type #11 AB123456", "tap Complete", "wait 2"));
+            Assert.Contains("[toast] Task has been completed.", Do("type #11 AB123456", "type #14 2100,5", "tap Complete", "wait 2"));
             var db = _app.Resolve<IDeviceDbContextService>().DbContext;
             var task = db.JobItems.AsNoTracking().OfType<JobTask>().Single(t => t.JobId == Guid.Parse(Job1001) && t.TaskKey == "READ");
             Assert.Equal(TaskState.TaskCompleted, task.State);
-            Assert.Equal("2100", db.JobTaskItems.AsNoTracking().Single(i => i.JobItemId == task.Id && i.TaskItemKey == "READING").Value);
+            Assert.Equal("2100.5", db.JobTaskItems.AsNoTracking().Single(i => i.JobItemId == task.Id && i.TaskItemKey == "READING").Value);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using AlviLin.Stubs.Server;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -20,7 +21,12 @@ namespace AlviLin.Tests
 
         public JobListTests()
         {
-            _server = ServerApp.Create(new[] { "--Port", "0", "--DataFolder", Path.Combine(_folder, "server") });
+            // Job 1003 comes without a description.
+            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            seed["Jobs"].AsArray().OfType<JsonObject>().Single(j => (long)j["Number"] == 1003).Remove("Description");
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "seed.json"), seed.ToJsonString());
+            _server = ServerApp.Create(new[] { "--Port", "0", "--DataFolder", Path.Combine(_folder, "server"), "--Seed", Path.Combine(_folder, "seed.json") });
             _server.StartAsync().GetAwaiter().GetResult();
             _app = new AppServices(Path.Combine(_folder, "app"), _server.Urls.First());
             _app.Host.Screen.Show();

@@ -158,6 +158,12 @@ namespace AlviLin.Tests
             Assert.Equal("1", sync.Statistics["JobsReceived"]);
             await jobs.CheckJobUpdates(user);
             Assert.Contains(await jobs.GetJobs(user), j => j.Number == 1004);
+
+            // A sync that brings no job keeps the job watermark at the newest job's time.
+            var watermark = app.Resolve<IAlviLinSettings>().LastJobSync;
+            await sync.PushOfflineChanges(true);
+            Assert.Equal("0", sync.Statistics["JobsReceived"]);
+            Assert.Equal(watermark, app.Resolve<IAlviLinSettings>().LastJobSync);
         });
     }
 }

@@ -261,8 +261,8 @@ namespace AlviLin.Device.Stores
 			}
 
 			// Unlike the child steps, the job watermark is the newest ModifiedTime over all
-			// fetched jobs, assigned or not. When nothing came back it uses the device clock.
-			_settings.LastJobSync = dataFromApi.Any() ? dataFromApi.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// fetched jobs, assigned or not. When nothing came back it is kept.
+			_settings.LastJobSync = dataFromApi.Any() ? dataFromApi.Max(j => j.ModifiedTime).ToString("o") : _settings.LastJobSync;
 			// The return value is the count of jobs the API returned, not the number written.
 			// SyncAll stores it in AffectedJobs.
 			return apiDelta.Count;
@@ -379,8 +379,8 @@ namespace AlviLin.Device.Stores
 
 			// The watermark advances only from locations linked to assigned jobs. Unassigned rows
 			// returned in the same batch can be fetched again next time. With no assigned rows it
-			// moves to the device clock.
-			_settings.LastLocationSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// is kept.
+			_settings.LastLocationSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : _settings.LastLocationSync;
 		}
 
 		public async Task SyncContactsAsync(string userId)
@@ -489,9 +489,8 @@ namespace AlviLin.Device.Stores
 				SyncDb.Database.CommitTransaction();
 			}
 
-			// The contact watermark follows only assigned contacts, and falls back to the device
-			// clock.
-			_settings.LastContactSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// The contact watermark follows only assigned contacts, and is kept without them.
+			_settings.LastContactSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : _settings.LastContactSync;
 		}
 
 		public async Task SyncAttibutesAsync(string userId)
@@ -599,9 +598,8 @@ namespace AlviLin.Device.Stores
 				SyncDb.Database.CommitTransaction();
 			}
 
-			// The attribute watermark follows only assigned attributes, and falls back to the
-			// device clock.
-			_settings.LastAttributeSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// The attribute watermark follows only assigned attributes, and is kept without them.
+			_settings.LastAttributeSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : _settings.LastAttributeSync;
 		}
 
 		public async Task SyncJobTaskNotesAsync(string userId)
@@ -732,9 +730,9 @@ namespace AlviLin.Device.Stores
 				SyncDb.Database.CommitTransaction();
 			}
 
-			// The note watermark follows only notes on assigned job items, and falls back to the
-			// device clock.
-			_settings.LastJobNoteSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// The note watermark follows only notes on assigned job items, and is kept without
+			// them.
+			_settings.LastJobNoteSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : _settings.LastJobNoteSync;
 		}
 
 		public async Task SyncJobItemsAsync(string userId)
@@ -848,9 +846,9 @@ namespace AlviLin.Device.Stores
 				SyncDb.Database.CommitTransaction();
 			}
 
-			// The job item watermark follows only items under assigned jobs, and falls back to the
-			// device clock. SyncJobTaskItemsAsync may later clear it.
-			_settings.LastJobItemSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// The job item watermark follows only items under assigned jobs, and is kept without
+			// them. SyncJobTaskItemsAsync may later clear it.
+			_settings.LastJobItemSync = assigned.Any() ? assigned.Max(j => j.ModifiedTime).ToString("o") : _settings.LastJobItemSync;
 		}
 
 		public async Task SyncJobTaskItemsAsync(string userId)
@@ -1184,9 +1182,9 @@ namespace AlviLin.Device.Stores
 				SyncDb.Database.CommitTransaction();
 			}
 
-			// The asset watermark is the newest of all fetched assets, assigned or not, and falls
-			// back to the device clock.
-			_settings.LastJobAssetSync = dataFromApi.Any() ? dataFromApi.Max(a => a.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// The asset watermark is the newest of all fetched assets, assigned or not, and is
+			// kept when none came back.
+			_settings.LastJobAssetSync = dataFromApi.Any() ? dataFromApi.Max(a => a.ModifiedTime).ToString("o") : _settings.LastJobAssetSync;
 		}
 
 		private async Task SyncJobAssetAttributesAsync(string userId)
@@ -1313,9 +1311,9 @@ namespace AlviLin.Device.Stores
 				SyncDb.Database.CommitTransaction();
 			}
 
-			// The attribute watermark is the newest fetched attribute time, and falls back to the
-			// device clock.
-			_settings.LastJobAssetAttributeSync = dataFromApi.Any() ? dataFromApi.Max(a => a.ModifiedTime).ToString("o") : DateTime.Now.ToString("o");
+			// The attribute watermark is the newest fetched attribute time, and is kept when none
+			// came back.
+			_settings.LastJobAssetAttributeSync = dataFromApi.Any() ? dataFromApi.Max(a => a.ModifiedTime).ToString("o") : _settings.LastJobAssetAttributeSync;
 		}
 
 		private async Task UpdateSyncMessage(string message)

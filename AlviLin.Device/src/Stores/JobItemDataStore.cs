@@ -426,11 +426,10 @@ namespace AlviLin.Device.Stores
                                 {
                                     if (double.TryParse(newValues.ItemValue.Value, out var doubleVal))
                                     {
-                                        // A parsed number is rewritten by interpolation, so the
-                                        // current culture's format applies. For example, "3.50"
-                                        // becomes "3.5". Text that is not numeric is stored
-                                        // unchanged.
-                                        newValues.ItemValue.Value = $"{doubleVal}";
+                                        // A parsed number is written in invariant culture, as
+                                        // SaveTaskOfflineAsync does. For example, "3.50" becomes
+                                        // "3.5". Text that is not numeric is stored unchanged.
+                                        newValues.ItemValue.Value = doubleVal.ToString(CultureInfo.InvariantCulture);
                                     }
                                 }
                                 else
@@ -692,12 +691,11 @@ namespace AlviLin.Device.Stores
                     jobItemModel.Task.Job.AssignedUserId = jobItemModel.Task.Job.AssignedUser?.Id;
                     jobItemModel.Task.Job.CurrentStatusId = jobItemModel.Task.Job.CurrentStatus?.Id;
                 }
-                // This line and the ones after it read Task.Job without the null check used above.
-                jobItemModel.JobStatusId = $"{jobItemModel.Task.Job.CurrentStatus?.Id}";
-                jobItemModel.JobAssigneeId = jobItemModel.Task.Job.AssignedUser?.Id;
-                jobItemModel.JobStatusName = jobItemModel.Task.Job.CurrentStatus?.Name;
+                jobItemModel.JobStatusId = $"{jobItemModel.Task.Job?.CurrentStatus?.Id}";
+                jobItemModel.JobAssigneeId = jobItemModel.Task.Job?.AssignedUser?.Id;
+                jobItemModel.JobStatusName = jobItemModel.Task.Job?.CurrentStatus?.Name;
                 // White is the fallback marker colour when the job has no resolvable status.
-                jobItemModel.JobStatusColor = jobItemModel.Task.Job.CurrentStatus?.MarkerColor ?? "ffffff";
+                jobItemModel.JobStatusColor = jobItemModel.Task.Job?.CurrentStatus?.MarkerColor ?? "ffffff";
                 Logger.Debug($"CompleteTaskAsync DbContext.SaveChangesAsync(): END >> JOBID = {jobId}");
                 CacheManager.OfflineTasks.Remove(jobItemModel.Task.Id);
                 Notifier.ToastMessage("Task has been completed.");
@@ -786,7 +784,7 @@ namespace AlviLin.Device.Stores
                                     {
                                         if (double.TryParse(newValues.ItemValue.Value, out var doubleVal))
                                         {
-                                            // Unlike CompleteTaskAsync, the number is written in
+                                            // As in CompleteTaskAsync, the number is written in
                                             // invariant culture. For example, "3.50" becomes
                                             // "3.5".
                                             newValues.ItemValue.Value = doubleVal.ToString(CultureInfo.InvariantCulture);
@@ -1235,8 +1233,7 @@ namespace AlviLin.Device.Stores
 
         /// <summary>
         /// This soft-deletes the note, not its attachment rows, and queues the change for sync. A
-        /// note that does not exist returns false without committing the transaction that was
-        /// opened.
+        /// note that does not exist rolls the transaction back and returns false.
         /// </summary>
         private async Task<bool> DeleteAttachmentAsync(JobTaskModel parentTask, Guid noteId)
         {
@@ -1270,7 +1267,7 @@ namespace AlviLin.Device.Stores
 
                     return true;
                 }
-
+                DbContext.Database.RollbackTransaction();
             }
             catch (Exception e)
             {

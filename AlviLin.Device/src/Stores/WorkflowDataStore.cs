@@ -1013,9 +1013,9 @@ namespace AlviLin.Device.Stores
                             await AppDb.Database.BeginTransactionAsync();
 
                             await _rawSqlHelper.UpdateWorkstreamRawSql(update, AppDb);
-                            // Attributes are reconciled only when the API copy has some. An empty
-                            // collection leaves the stored attributes unchanged.
-                            if (update.WorkstreamAttributes.Any())
+                            // Attributes are reconciled only when the API copy has some. A null or
+                            // empty collection leaves the stored attributes unchanged.
+                            if (update.WorkstreamAttributes?.Any() == true)
                             {
                                 var addWsAttributes = await SyncHelper.GetAdded<WorkstreamAttribute, long>(AppDb.WorkstreamAttributes.IgnoreQueryFilters().AsNoTracking(), update.WorkstreamAttributes);
                                 if (addWsAttributes.Any())

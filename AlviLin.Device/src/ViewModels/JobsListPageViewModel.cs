@@ -562,32 +562,42 @@ namespace AlviLin.Device.ViewModels
         }
 
         /// <summary>
-        /// This is a MessagingCenter handler, so nobody awaits it. IsBusy stays true for the whole
-        /// reload, and pins are rebuilt only when the map is showing.
+        /// This is a MessagingCenter handler, so nobody awaits it: a failure is logged here. IsBusy
+        /// stays true for the whole reload, and pins are rebuilt only when the map is showing.
         /// </summary>
         private async void JobListUpdated(object sender)
         {
             IsBusy = true;
-            await Task.Delay(50);
-            await CheckSyncChanges();
-            await LoadAllJobs();
-            if (IsDisplayMap)
+            try
             {
-                await ShowLocations();
-
-                if (JobListView != null)
+                await Task.Delay(50);
+                await CheckSyncChanges();
+                await LoadAllJobs();
+                if (IsDisplayMap)
                 {
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    await ShowLocations();
+
+                    if (JobListView != null)
                     {
-                        ShowHideMarkers(JobListView, false);
-                    });
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ShowHideMarkers(JobListView, false);
+                        });
+                    }
+                }
+                foreach (var item in JobGridDataSource)
+                {
+                    Foundation.CacheManager.AddOrRemoveAssignedJobId(item.Job.Id, false);
                 }
             }
-            foreach (var item in JobGridDataSource)
+            catch (Exception ex)
             {
-                Foundation.CacheManager.AddOrRemoveAssignedJobId(item.Job.Id, false);
+                Logger.Error($"JobListUpdated Failed : {ex}");
             }
-            IsBusy = false;
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
@@ -1070,7 +1080,7 @@ namespace AlviLin.Device.ViewModels
         {
             const string key = "[Empty]";
             var value = arg as JobModel;
-            var val = value?.Job.JobAttributes.FirstOrDefault(a => a.Name == GlobalAttributeKey);
+            var val = value?.Job.JobAttributes?.FirstOrDefault(a => a.Name == GlobalAttributeKey);
             if (val != null)
             {
                 var result = val.Value;
@@ -1413,7 +1423,7 @@ namespace AlviLin.Device.ViewModels
                 return true;
             }
 
-            if (jobModel.Description.ToLower().Contains(FilterValue.ToLower()))
+            if (jobModel.Description?.ToLower().Contains(FilterValue.ToLower()) == true)
             {
                 return true;
             }
@@ -1448,7 +1458,7 @@ namespace AlviLin.Device.ViewModels
 
         private bool IsAttributeFound(Job job, string attribute)
         {
-            return job.JobAttributes.Any(a => a.Value != null && a.Value.ToLower().Contains(attribute.ToLower()));
+            return job.JobAttributes?.Any(a => a.Value != null && a.Value.ToLower().Contains(attribute.ToLower())) == true;
         }
 
         /// <summary>

@@ -23,11 +23,11 @@ namespace AlviLin.Device.Foundation.Controls
     public class CustomMap : ClusteredMap
     {
         /// <summary>
-        /// The default list comes from a single BindableProperty.Create call.
+        /// Each map gets its own default list.
         /// </summary>
         public static readonly BindableProperty JobLocationsProperty = BindableProperty.Create(propertyName: "JobLocations",
             returnType: typeof(ICollection<JobLocationModel>), declaringType: typeof(CustomMap), 
-            defaultValue: new List<JobLocationModel>(), defaultBindingMode: BindingMode.TwoWay);
+            defaultValueCreator: bindable => new List<JobLocationModel>(), defaultBindingMode: BindingMode.TwoWay);
 
         public static readonly BindableProperty IsClusterEnabledProperty = BindableProperty.Create(propertyName: "IsClusterEnabled",
             returnType: typeof(bool), declaringType: typeof(CustomMap),
